@@ -45,7 +45,7 @@ namespace MELBETRA.DROID
             // Requests may wait up to five minutes before timing out, so a slow network holds the
             // awaiting caller that long.
             _httpClient.Timeout = new TimeSpan(0, 5, 0);
-            _httpClient.BaseAddress = new Uri("https://maps.googleapis.com/maps/api/");
+            _httpClient.BaseAddress = new Uri(Environment.GetEnvironmentVariable("MELBETRA_MAPS_URL") ?? "https://maps.googleapis.com/maps/api/");
         }
 
         #endregion
