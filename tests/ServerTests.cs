@@ -10,26 +10,20 @@ using Xunit;
 
 namespace MELBETRA.Tests
 {
-    /// <summary>eBusinessManager and DashboardBroker against the stand-in server, started for each test on a free loopback port.</summary>
+    /// <summary>eBusinessManager and DashboardBroker against the stand-in server, with the app booted on the device, for each test.</summary>
     public class ServerTests : IDisposable
     {
-        readonly WebApplication _server;
-        readonly string _rootUrl = Configuration.Settings.RootURL;
+        readonly AppSession _session;
         readonly Seed _seed;
 
         public ServerTests()
         {
-            (_server, Configuration.Settings.RootURL) = StandInServer.Start();
-            _seed = StandInServer.Seed;
+            _session = new AppSession();
+            _seed = _session.Seed;
             User.Instance.Logout();
         }
 
-        public void Dispose()
-        {
-            User.Instance.Logout();
-            Configuration.Settings.RootURL = _rootUrl;
-            _server.DisposeAsync().AsTask().Wait();
-        }
+        public void Dispose() => _session.Dispose();
 
         static UserAccess Login(string userName, string password) =>
             eBusinessManager.AuthenticateMobileLogin(userName, password, new CancellationTokenSource()).Result;

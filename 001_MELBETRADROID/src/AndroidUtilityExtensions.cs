@@ -4,13 +4,13 @@ using System;
 
 namespace MELBETRA.DROID
 {
-    public class AndroidUtilityExtensions
+    public static class AndroidUtilityExtensions
     {
         /// <summary>
         /// Fades the view toward alpha over duration milliseconds and applies viewState when the
         /// fade ends.
         /// </summary>
-        public static void AnimateView(View view, ViewStates viewState, 
+        public static void AnimateView(this View view, ViewStates viewState, 
             float alpha, int duration)
         {
             bool isVisible = (viewState == ViewStates.Visible);

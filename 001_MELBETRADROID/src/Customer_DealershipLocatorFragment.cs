@@ -728,7 +728,7 @@ namespace MELBETRA.DROID
             {
                 // The Tag set by RefreshData holds the ID. A result of 0 is skipped, so the
                 // searched-location marker, which has no tag, opens nothing.
-                int id = General.ConvertStringToInt(marker.Tag.ToString());
+                int id = General.ConvertStringToInt(marker.Tag?.ToString());
                 
                 if (id != 0)
                 {

@@ -171,7 +171,7 @@ namespace MELBETRA.DROID
                         type = User.Instance.ClaimsDesktopAccess ? VIEW_CLAIMS_DESKTOP_ITEM : VIEW_EMPTY_FILLER_ITEM;
                         break;
                     case 1:
-                        type = VIEW_EMPTY_FILLER_ITEM;
+                        type = User.Instance.PPMDesktopAccess ? VIEW_PPM_DESKTOP_ITEM : VIEW_EMPTY_FILLER_ITEM;
                         break;
                     case 2:
                         type = User.Instance.DashboardAccess ? VIEW_DASHBOARD_ITEM : VIEW_EMPTY_FILLER_ITEM;

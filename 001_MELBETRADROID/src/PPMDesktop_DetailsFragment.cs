@@ -144,6 +144,7 @@ namespace MELBETRA.DROID
             const int VIEW_LOADING = 2;
 
             PPMDesktop_DetailsFragment _fragment;
+            readonly HashSet<RecyclerView.ViewHolder> _phoneClickHooked = new HashSet<RecyclerView.ViewHolder>();
 
             public PPMDetailsListAdapter(PPMDesktop_DetailsFragment fragment)
             {
@@ -225,9 +226,10 @@ namespace MELBETRA.DROID
                         viewHolder.phoneNumberTextView.Text = agreement.Customer.PrimaryPhone;
                     }
 
-                    // A new handler is attached every time this row is bound. If the holder is
-                    // rebound, the earlier handlers remain, so one tap can open more than one
-                    // dialog.
+                    // The click is hooked once per holder, so a rebound row opens one dialog, and
+                    // CALL reads the agreement shown at tap time.
+                    if (!_phoneClickHooked.Add(viewHolder))
+                        return;
                     viewHolder.phoneNumberTextView.Click += (d, e) =>
                     {
                         var makeCallDialog = new Builder(context);
@@ -241,7 +243,7 @@ namespace MELBETRA.DROID
                             // Without the permission, the intent is not started.
                             if (ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.CallPhone) == Android.Content.PM.Permission.Granted)
                             {
-                                Intent callIntent = new Intent(Intent.ActionCall, Android.Net.Uri.Parse("tel:" + agreement.Customer.PrimaryPhone));
+                                Intent callIntent = new Intent(Intent.ActionCall, Android.Net.Uri.Parse("tel:" + _fragment._agreement.Customer.PrimaryPhone));
                                 context.StartActivity(callIntent);
                             }
                             else

@@ -190,7 +190,7 @@ namespace MELBETRA.DROID
 
         static string AppVersion()
         {
-            return "1.0"; // lead: PackageManager
+            return Android.App.Application.Context.PackageManager.GetPackageInfo(Android.App.Application.Context.PackageName, 0).VersionName;
         }
 
         /// <summary>The method's URL; query holds name, value, name, value...</summary>

@@ -1,0 +1,8 @@
+namespace MELBETRA.DROID
+{
+    public enum UserOnboardingType
+    {
+        Client,
+        Customer
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using MELBETRA.DROID;
+using MELBETRA.PortableLibrary;
+using MELBETRA.Server;
+using Microsoft.AspNetCore.Builder;
+using StandIn;
+
+namespace MELBETRA.Tests
+{
+    /// <summary>The app on the stand-in device, from its launcher, against the stand-in server on one loopback port.</summary>
+    public sealed class AppSession : IDisposable
+    {
+        static readonly int Port = FreePort();
+        readonly WebApplication _server;
+        readonly StringBuilder _notices = new StringBuilder();
+        public readonly string DataFolder;
+
+        static AppSession()
+        {
+            Environment.SetEnvironmentVariable("MELBETRA_MAPS_URL", "http://127.0.0.1:" + Port + "/maps/api/");
+        }
+
+        public AppSession(bool largeScreen = false, Action<Seed> seed = null)
+        {
+            (_server, Configuration.Settings.RootURL) = StandInServer.Start(Port);
+            seed?.Invoke(StandInServer.Seed);
+            DataFolder = Path.Combine(Path.GetTempPath(), "melbetra-test-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MELBETRA_DEVICE_DATA", DataFolder);
+            Environment.SetEnvironmentVariable("MELBETRA_DEVICE_SCREEN", largeScreen ? "large" : "phone");
+            Boot();
+        }
+
+        public Seed Seed => StandInServer.Seed;
+
+        /// <summary>Starts the app again on the same device (its data folder kept), as after a restart of the phone.</summary>
+        public void Boot()
+        {
+            User.Instance.Logout();
+            Device.Boot(typeof(App).Assembly);
+            Device.WaitIdle(TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>Runs a device command and returns the screen after it.</summary>
+        public string Do(string command)
+        {
+            _notices.Clear();
+            return Keep(Device.Execute(command));
+        }
+
+        /// <summary>Waits (generously) until the screen, or what happened outside the app since the last command, shows every text.</summary>
+        public string WaitFor(params string[] texts)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            string screen;
+            while (true)
+            {
+                screen = Keep(Device.Screen());
+                bool all = true;
+                foreach (var t in texts) all &= screen.Contains(t) || _notices.ToString().Contains(t);
+                if (all) return screen;
+                if (DateTime.UtcNow > deadline) throw new Xunit.Sdk.XunitException("Waited for \"" + string.Join("\", \"", texts) + "\" on:\n" + screen + _notices);
+                Thread.Sleep(100);
+            }
+        }
+
+        string Keep(string screen)
+        {
+            foreach (var line in screen.Split('\n'))
+                if (line.StartsWith("* ") || line.StartsWith("!! ")) _notices.AppendLine(line);
+            if (screen.Contains("!! crash")) throw new Xunit.Sdk.XunitException("The app crashed:\n" + screen);
+            return screen;
+        }
+
+        public void Dispose()
+        {
+            Device.Shutdown();
+            User.Instance.Logout();
+            _server.DisposeAsync().AsTask().Wait();
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
