@@ -45,6 +45,18 @@ namespace MELBETRA.Tests
             Device.WaitIdle(TimeSpan.FromSeconds(30));
         }
 
+        /// <summary>Logs a client in from the start screen, past the first-time onboarding, to the client menu's Home.</summary>
+        public string LoginAsClient(string userName = "dcole", string password = "orange42", bool saveLogin = false)
+        {
+            Do("tap client_LoginButton");
+            Do("type client_login_username_editText " + userName);
+            Do("type client_login_password_editText " + password);
+            if (saveLogin) Do("tap client_login_save_login_credentials_checkBox");
+            Do("tap client_login_login_button");
+            if (WaitFor("==").Contains("onboarding_DoneButton")) Do("tap onboarding_DoneButton");
+            return WaitFor("== Home ==");
+        }
+
         /// <summary>Runs a device command and returns the screen after it.</summary>
         public string Do(string command)
         {
