@@ -53,7 +53,8 @@ namespace MELBETRA.Tests
             Do("type client_login_password_editText " + password);
             if (saveLogin) Do("tap client_login_save_login_credentials_checkBox");
             Do("tap client_login_login_button");
-            if (WaitFor("==").Contains("onboarding_DoneButton")) Do("tap onboarding_DoneButton");
+            if (WaitUntil(s => s.Contains("onboarding_DoneButton") || s.Contains("== Home =="), "the onboarding or Home").Contains("onboarding_DoneButton"))
+                Do("tap onboarding_DoneButton");
             return WaitFor("== Home ==");
         }
 
@@ -65,17 +66,17 @@ namespace MELBETRA.Tests
         }
 
         /// <summary>Waits (generously) until the screen, or what happened outside the app since the last command, shows every text.</summary>
-        public string WaitFor(params string[] texts)
+        public string WaitFor(params string[] texts) =>
+            WaitUntil(screen => Array.TrueForAll(texts, t => screen.Contains(t) || _notices.ToString().Contains(t)), "\"" + string.Join("\", \"", texts) + "\"");
+
+        public string WaitUntil(Func<string, bool> done, string what)
         {
             var deadline = DateTime.UtcNow.AddSeconds(30);
-            string screen;
             while (true)
             {
-                screen = Keep(Device.Screen());
-                bool all = true;
-                foreach (var t in texts) all &= screen.Contains(t) || _notices.ToString().Contains(t);
-                if (all) return screen;
-                if (DateTime.UtcNow > deadline) throw new Xunit.Sdk.XunitException("Waited for \"" + string.Join("\", \"", texts) + "\" on:\n" + screen + _notices);
+                var screen = Keep(Device.Screen());
+                if (done(screen)) return screen;
+                if (DateTime.UtcNow > deadline) throw new Xunit.Sdk.XunitException("Waited for " + what + " on:\n" + screen + _notices);
                 Thread.Sleep(100);
             }
         }
