@@ -176,6 +176,7 @@ namespace Android.App
         }
         internal void PerformStop()
         {
+            if (!Created) return;
             var state = new Bundle();
             OnSaveInstanceState(state);
             foreach (var c in Application.LifecycleCallbacks.ToList()) c.OnActivitySaveInstanceState(this, state);
@@ -184,7 +185,7 @@ namespace Android.App
         }
         internal void PerformDestroy()
         {
-            if (Destroyed) return;
+            if (Destroyed || !Created) return;
             Destroyed = true;
             AllFragmentManagers().ToList().ForEach(m => m.DispatchDestroy());
             foreach (var d in Dialog.Showing.Where(d => d.Owner == this).ToList()) d.Dismiss();
