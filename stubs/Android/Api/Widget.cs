@@ -66,6 +66,7 @@ namespace Android.Widget
             var text = Attr(e, "text");
             if (text != null) _text = Resources.Text(text);
             Hint = Resources.Text(Attr(e, "hint"));
+            if (Attr(e, "inputType") == "textPassword") InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword;
         }
 
         internal override string Describe() => (_text.Length > 0 ? _text : null) + (Error != null ? " ! " + Error : null);
@@ -78,7 +79,7 @@ namespace Android.Widget
         public EditText(Context context) : base(context) { Focusable = true; }
         public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
         public void SetSelection(int index) { }
-        internal override string Describe() => "[" + (Text.Length > 0 ? Text : "_" + Hint + "_") + "]" + (Error != null ? " ! " + Error : null);
+        internal override string Describe() => "[" + (Text.Length > 0 ? (InputType.HasFlag(Android.Text.InputTypes.TextVariationPassword) ? new string('*', Text.Length) : Text) : "_" + Hint + "_") + "]" + (Error != null ? " ! " + Error : null);
     }
 
     public class AutoCompleteTextView : EditText
