@@ -36,7 +36,7 @@ namespace StandIn
         internal static event Action LocationChanged;
 
         /// <summary>Settings: MELBETRA_DEVICE_DATA (data folder), MELBETRA_DEVICE_SCREEN (phone|large),
-        /// MELBETRA_DEVICE_LOCATION ("lat,lng").</summary>
+        /// MELBETRA_DEVICE_LOCATION ("lat,lng"), MELBETRA_DEVICE_NETWORK (off: the device starts without a network).</summary>
         public static void Boot(Assembly app)
         {
             Shutdown();
@@ -47,7 +47,7 @@ namespace StandIn
             var location = (Environment.GetEnvironmentVariable("MELBETRA_DEVICE_LOCATION") ?? "41.8781,-87.6298").Split(',');
             Latitude = double.Parse(location[0], System.Globalization.CultureInfo.InvariantCulture);
             Longitude = double.Parse(location[1], System.Globalization.CultureInfo.InvariantCulture);
-            NetworkOn = true;
+            NetworkOn = Environment.GetEnvironmentVariable("MELBETRA_DEVICE_NETWORK") != "off";
             Crashes.Clear(); Notices.Clear(); Barcodes.Clear(); NextFile = null;
             Dialog.Showing.Clear(); Android.Support.Design.Widget.Snackbar.Showing.Clear();
             Resources.Load(app);
