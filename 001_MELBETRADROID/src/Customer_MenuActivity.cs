@@ -33,6 +33,7 @@ namespace MELBETRA.DROID
 			SetSupportActionBar(FindViewById<Toolbar>(Resource.Id.general_toolbar));
 			Title = string.Format("{0} {1}", Intent.GetStringExtra("FIRST_NAME"), Intent.GetStringExtra("LAST_NAME"));
 			SetFragment();
+			LinkCustomerLoginDevice();
 		}
 
 		#region OVERRIDES
@@ -104,6 +105,18 @@ namespace MELBETRA.DROID
 				_detailsFragment = Customer_PPMDetailsFragment.NewInstance(agreement);
 				_detailsFragment.RetainInstance = true;
 				fragmentManager.BeginTransaction().Add(Resource.Id.general_container, _detailsFragment, FRAGMENT_TAG).Commit();
+			}
+		}
+
+		/// <summary>
+		/// Links the registered push device to the customer's login, as HomeFragment does for a client.
+		/// </summary>
+		private void LinkCustomerLoginDevice()
+		{
+			int pushDeviceID = ((App)Application).LoadPushDeviceCredentials().Item1;
+			if (pushDeviceID != 0)
+			{
+				eBusinessManager.AddCustomerLoginDevice(User.Instance.LoginID, pushDeviceID);
 			}
 		}
 
