@@ -194,7 +194,8 @@ namespace StandIn
                 var view = root.Walk().FirstOrDefault(v => v.Id == id && v.IsShownOnScreen());
                 if (view != null) return view;
             }
-            return null;
+            return (Tasks.Top?.OptionsMenu as Menu)?.Items.Where(i => i.Expanded && i.IsVisible && i.ActionView != null)
+                .SelectMany(i => i.ActionView.Walk()).FirstOrDefault(v => v.Id == id && v.Visibility == ViewStates.Visible);
         }
 
         /// <summary>What the user sees, top first: the dialogs, the snackbars' and the activity's window.</summary>
