@@ -51,8 +51,9 @@ namespace Android.Widget
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
         public void SetText(string text, BufferType type) => Text = text;
-        public void SetTextColor(Color color) { }
-        public void SetTextColor(Android.Content.Res.ColorStateList colors) { }
+        public int CurrentTextColor { get; private set; }
+        public void SetTextColor(Color color) { CurrentTextColor = color; }
+        public void SetTextColor(Android.Content.Res.ColorStateList colors) { CurrentTextColor = colors.DefaultColor; }
         public void SetHintTextColor(Color color) { }
         public void SetTypeface(Typeface typeface, TypefaceStyle style) { Typeface = typeface; }
         public void SetTextSize(Android.Util.ComplexUnitType unit, float size) { TextSize = size; }
