@@ -47,6 +47,7 @@ namespace StandIn
             var location = (Environment.GetEnvironmentVariable("MELBETRA_DEVICE_LOCATION") ?? "41.8781,-87.6298").Split(',');
             Latitude = double.Parse(location[0], System.Globalization.CultureInfo.InvariantCulture);
             Longitude = double.Parse(location[1], System.Globalization.CultureInfo.InvariantCulture);
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             NetworkOn = Environment.GetEnvironmentVariable("MELBETRA_DEVICE_NETWORK") != "off";
             Crashes.Clear(); Notices.Clear(); Barcodes.Clear(); NextFile = null;
             Dialog.Showing.Clear(); Android.Support.Design.Widget.Snackbar.Showing.Clear();

@@ -50,7 +50,7 @@ namespace StandIn
                 case "tap":
                     {
                         var view = Find(Arg(1));
-                        if (view != null) { view.PerformClick(); return; }
+                        if (view != null) { Touch(view); return; }
                         var item = MenuItemNamed(Arg(1)) ?? throw new CommandException("no view " + p[1]);
                         SelectMenuItem(item);
                         return;
@@ -85,8 +85,7 @@ namespace StandIn
                         {
                             case RecyclerView rv:
                                 var row = rv.GetChildAt(n) ?? throw new CommandException("no row " + n);
-                                var target = row.Walk().FirstOrDefault(v => v.HasClickHandler) ?? row;
-                                target.PerformClick();
+                                Touch(row.Walk().FirstOrDefault(v => v.HasClickHandler && v.Clickable) ?? row);
                                 return;
                             case ListView list: if (n >= list.Adapter.Count) throw new CommandException("no row " + n); list.ClickItem(n); return;
                             case Android.Support.Design.Widget.NavigationView nav: nav.Select(nav.VisibleItems.ElementAt(n)); return;
@@ -161,6 +160,13 @@ namespace StandIn
             }
         }
 
+        /// <summary>A touch goes to the view, or up to the first parent that takes clicks.</summary>
+        static void Touch(View view)
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+                if (v.Clickable || v is Toolbar) { v.PerformClick(); return; }
+        }
+
         internal static void CameraStarted()
         {
             if (Barcodes.Count > 0) Android.Gms.Vision.CameraSource.Running.Show(Barcodes.Dequeue());
@@ -194,14 +200,16 @@ namespace StandIn
                 var view = root.Walk().FirstOrDefault(v => v.Id == id && v.IsShownOnScreen());
                 if (view != null) return view;
             }
+            if (Dialog.Showing.Count > 0) return null;
             return (Tasks.Top?.OptionsMenu as Menu)?.Items.Where(i => i.Expanded && i.IsVisible && i.ActionView != null)
                 .SelectMany(i => i.ActionView.Walk()).FirstOrDefault(v => v.Id == id && v.Visibility == ViewStates.Visible);
         }
 
-        /// <summary>What the user sees, top first: the dialogs, the snackbars' and the activity's window.</summary>
+        /// <summary>What the user can touch: the top dialog (it is modal), else the activity's window.</summary>
         static IEnumerable<View> Roots()
         {
-            foreach (var d in Dialog.Showing.AsEnumerable().Reverse()) yield return d.Window.DecorView;
+            var dialog = Dialog.Showing.LastOrDefault();
+            if (dialog != null) { yield return dialog.Window.DecorView; yield break; }
             var top = Tasks.Top;
             if (top != null) yield return top.Window.DecorView;
         }

@@ -124,7 +124,7 @@ namespace Android.Views
                 case "invisible": Visibility = ViewStates.Invisible; break;
             }
             if (Attr(e, "enabled") == "false") Enabled = false;
-            if (Attr(e, "clickable") == "true") Clickable = true;
+            if (Attr(e, "clickable") != null) Clickable = Attr(e, "clickable") == "true";
         }
 
         internal static string Attr(XElement e, string name, bool app = false) =>
