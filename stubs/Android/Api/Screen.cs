@@ -50,7 +50,7 @@ namespace StandIn
                 case "tap":
                     {
                         var view = Find(Arg(1));
-                        if (view != null) { view.PerformClick(); return; }
+                        if (view != null) { while (!view.PerformClick() && view.Parent is View parent) view = parent; return; } // a touch no view takes goes on to its parent
                         var item = MenuItemNamed(Arg(1)) ?? throw new CommandException("no view " + p[1]);
                         SelectMenuItem(item);
                         return;
@@ -194,7 +194,8 @@ namespace StandIn
                 var view = root.Walk().FirstOrDefault(v => v.Id == id && v.IsShownOnScreen());
                 if (view != null) return view;
             }
-            return null;
+            var menu = Tasks.Top?.OptionsMenu as Menu;
+            return menu?.Items.Where(i => i.Expanded && i.IsVisible).SelectMany(i => i.ActionView.Walk()).FirstOrDefault(v => v.Id == id);
         }
 
         /// <summary>What the user sees, top first: the dialogs, the snackbars' and the activity's window.</summary>
