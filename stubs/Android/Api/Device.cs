@@ -139,10 +139,14 @@ namespace StandIn
             WaitIdle(TimeSpan.FromSeconds(30));
         }
 
+        /// <summary>The longest any wait for idle lasts; a test holding the server up may shorten it.</summary>
+        public static TimeSpan IdleWait { get; set; } = TimeSpan.FromSeconds(30);
+
         /// <summary>Idle: nothing queued or running on the UI thread, no HTTP request open, no pool work
         /// pending, no delayed post due soon, for a quiet stretch.</summary>
         public static bool WaitIdle(TimeSpan max)
         {
+            if (max > IdleWait) max = IdleWait;
             var watch = Stopwatch.StartNew();
             int quiet = 0;
             while (watch.Elapsed < max)
