@@ -171,10 +171,10 @@ namespace MELBETRA.DROID
             _progressDialog.SetProgressStyle(ProgressDialogStyle.Spinner);
             _progressDialog.Indeterminate = true;
             _progressDialog.SetButton("Cancel", (s1, e1) => { });
-            // Dismissing the progress dialog cancels the pending request. The Cancel button has an
+            // Dismissing the progress dialog cancels the pending request and ends the load. The Cancel button has an
             // empty handler because pressing it already dismisses the dialog, which triggers this
             // event.
-            _progressDialog.DismissEvent += (s2, e2) => { _cancellationTokenSource.Cancel(); };
+            _progressDialog.DismissEvent += (s2, e2) => { _cancellationTokenSource.Cancel(); _isLoadingData = false; };
 
             _progressDialog.Show();
         }
@@ -230,7 +230,7 @@ namespace MELBETRA.DROID
                         _cancellationTokenSource = new CancellationTokenSource();
                         ShowProgressDialog();
                         // Only one list load runs at a time: _isLoadingData is set before the
-                        // request and cleared in the load callback, so taps on any row are ignored
+                        // request and cleared in the load callback (or on Cancel), so taps on any row are ignored
                         // until the list dialog appears. The continuation runs on the UI thread so
                         // the dialog can be built there.
                         eBusinessManager.GetDealerGroupList(_cancellationTokenSource).ContinueWith(arg => LoadDealerGroupList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
