@@ -85,12 +85,12 @@ namespace Android.Views
             if (this is ViewGroup g) foreach (var c in g.Children.ToList()) foreach (var v in c.Walk()) yield return v;
         }
 
-        /// <summary>Visible itself and through every parent up to a window.</summary>
+        /// <summary>Visible itself and through every parent up to a window, and not on a pager's page other than the current one.</summary>
         internal bool IsShownOnScreen()
         {
             for (View v = this; v != null; v = v.Parent as View)
             {
-                if (v.Visibility != ViewStates.Visible) return false;
+                if (v.Visibility != ViewStates.Visible || v.Parent is Android.Support.V4.View.ViewPager pager && pager.CurrentPageView != v) return false;
                 if (v is DecorView) return true;
             }
             return false;
