@@ -75,8 +75,8 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { Focusable = true; }
-        public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
+        public EditText(Context context) : base(context) { Focusable = true; Background = new Drawable(); }
+        public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { Focusable = true; Background = new Drawable(); }
         public void SetSelection(int index) { }
         internal override string Describe() => "[" + (Text.Length > 0 ? Text : "_" + Hint + "_") + "]" + (Error != null ? " ! " + Error : null);
     }
