@@ -277,6 +277,8 @@ namespace Android.Views
             }
             view.ApplyXml(e);
             view.LayoutParameters = new ViewGroup.LayoutParams(Size(View.Attr(e, "layout_width")), Size(View.Attr(e, "layout_height")));
+            if (parent is Android.Support.Design.Widget.CoordinatorLayout)
+                view.LayoutParameters = new Android.Support.Design.Widget.CoordinatorLayout.LayoutParams(view.LayoutParameters.Width, view.LayoutParameters.Height) { BehaviorName = View.Attr(e, "layout_behavior", true) };
             if (view is ViewGroup group)
                 foreach (var child in e.Elements()) group.AddView(Build(child, group));
             return view;

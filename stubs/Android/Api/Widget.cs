@@ -151,7 +151,7 @@ namespace Android.Widget
         public ProgressBar(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
         public ProgressBar(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public bool Indeterminate { get; set; } = true;
-        public Drawable IndeterminateDrawable { get; set; }
+        public Drawable IndeterminateDrawable { get; set; } = new Drawable();
         public int Progress { get; set; }
         public int Max { get; set; } = 100;
         internal override string Describe() => Indeterminate ? "(loading)" : "(" + Progress + "/" + Max + ")";
@@ -370,6 +370,7 @@ namespace Android.Widget
             readonly PopupMenu _popup;
             public PopupDialog(Context context, PopupMenu popup) : base(context) { _popup = popup; }
             internal override IList<string> ItemTexts => _popup.VisibleItems.Select(i => i.Title).ToList();
+            internal override void OnCreate() { foreach (var i in _popup.VisibleItems) ContentFrame.AddView(new CheckBox(Context) { Text = i.Title, Checked = i.IsChecked }); }
             internal override void ChooseItem(int index) { var item = _popup.VisibleItems.ElementAt(index); Dismiss(); _popup.Select(item); }
         }
     }
