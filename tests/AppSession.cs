@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using MELBETRA.DROID;
@@ -41,8 +42,20 @@ namespace MELBETRA.Tests
         public void Boot()
         {
             User.Instance.Logout();
+            ForgetLocation();
             Device.Boot(typeof(App).Assembly);
             Device.WaitIdle(TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>A boot is a fresh process: the app's location singleton drops the client, the location and the listeners of
+        /// the run before.</summary>
+        static void ForgetLocation()
+        {
+            var fused = FusedLocationManager.Instance;
+            fused.Disconnect();
+            const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(FusedLocationManager).GetField("_lastKnownLocation", field).SetValue(fused, null);
+            typeof(FusedLocationManager).GetField("LocationUpdated", field).SetValue(fused, (EventHandler<LocationUpdatedEventArgs>)delegate { });
         }
 
         /// <summary>Logs a client in from the start screen, past the first-time onboarding, to the client menu's Home.</summary>
@@ -56,6 +69,24 @@ namespace MELBETRA.Tests
             if (WaitUntil(s => s.Contains("onboarding_DoneButton") || s.Contains("== Home =="), "the onboarding or Home").Contains("onboarding_DoneButton"))
                 Do("tap onboarding_DoneButton");
             return WaitFor("== Home ==");
+        }
+
+        /// <summary>Logs in the customer of a seed agreement from the start screen, past the first-time onboarding, to the
+        /// customer menu with the agreement's PPM details.</summary>
+        public string LoginAsCustomer(string agreementNumber)
+        {
+            var agreement = Seed.Agreement(agreementNumber);
+            var customer = Seed.Customers.Find(c => c.ID == agreement.Customer);
+            var name = customer.FullName.Split(' ');
+            Do("tap customer_DoneButton");
+            Do("type customer_login_vin_editText " + agreement.Vin.Substring(agreement.Vin.Length - 8));
+            Do("type customer_login_first_name_editText " + name[0]);
+            Do("type customer_login_last_name_editText " + name[1]);
+            Do("type customer_login_zip_code_editText " + customer.Zip);
+            Do("tap customer_login_login_button");
+            if (WaitUntil(s => s.Contains("onboarding_DoneButton") || s.Contains("agreementNumberTextView"), "the onboarding or the PPM details").Contains("onboarding_DoneButton"))
+                Do("tap onboarding_DoneButton");
+            return WaitFor("agreementNumberTextView: " + agreementNumber);
         }
 
         /// <summary>Runs a device command and returns the screen after it.</summary>

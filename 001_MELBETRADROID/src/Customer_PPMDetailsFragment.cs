@@ -151,8 +151,10 @@ namespace MELBETRA.DROID
 								using (XmlWriter sww = System.Xml.XmlWriter.Create(sw))
 								{
 									xs.Serialize(sww, _agreement);
+									// The buffer is read inside the writer's using block, before
+									// the writer is disposed and flushes its last output.
+									xml = sw.ToString();
 								}
-								xml = sw.ToString();
 							}
 							intent.PutExtra("AGREEMENT_XML", xml);
 							intent.SetClass(this.Activity, typeof(Customer_PPMCard_RegistrationActivity));
