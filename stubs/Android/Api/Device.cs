@@ -49,7 +49,7 @@ namespace StandIn
             Longitude = double.Parse(location[1], System.Globalization.CultureInfo.InvariantCulture);
             System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             NetworkOn = Environment.GetEnvironmentVariable("MELBETRA_DEVICE_NETWORK") != "off";
-            Crashes.Clear(); Notices.Clear(); Barcodes.Clear(); NextFile = null;
+            Crashes.Clear(); Notices.Clear(); Barcodes.Clear(); NextFile = null; LocationChanged = null;
             Dialog.Showing.Clear(); Android.Support.Design.Widget.Snackbar.Showing.Clear();
             Resources.Load(app);
             Tasks.Clear();
@@ -155,7 +155,7 @@ namespace StandIn
                 bool delayedSoon;
                 lock (_delayed) delayedSoon = _delayed.Any(d => d.due <= DateTime.UtcNow.AddSeconds(2));
                 bool idle = _queue != null && _queue.Count == 0 && Volatile.Read(ref _busy) == 0 && Volatile.Read(ref _httpInFlight) == 0
-                    && ThreadPool.PendingWorkItemCount == 0 && !delayedSoon && Tasks.Idle;
+                    && ThreadPool.PendingWorkItemCount == 0 && !delayedSoon;
                 quiet = idle ? quiet + 1 : 0;
                 if (quiet >= 5) return true;
                 Thread.Sleep(20);
@@ -211,7 +211,6 @@ namespace StandIn
     public static class Tasks
     {
         internal static readonly List<Activity> Stack = new List<Activity>();
-        internal static bool Idle => true;
         public static Activity Top => Stack.LastOrDefault(a => !a.IsFinishing);
         internal static void Clear() { Stack.Clear(); }
     }
