@@ -126,7 +126,7 @@ namespace MELBETRA.Tests
                 Assert.Contains("confirmCardNumberTextInputEditText: [7008] ! Card Numbers Do Not Match", mismatch);
 
                 app.Do("type confirmCardNumberTextInputEditText 7009");
-                var pass = Step(app, "button positive", "toast: Registration Successsful", "ppmBarcodeTextView: 7009");
+                var pass = Step(app, "button positive", "toast: Registration Successful", "ppmBarcodeTextView: 7009");
                 Assert.Contains("QRBarcode 7009", pass);
                 Assert.Equal("7009", app.Seed.Agreement("DC200102").Card);
 
@@ -144,7 +144,7 @@ namespace MELBETRA.Tests
                 app.WaitFor("Prepaid Maintenance Card Unregistered");
                 Step(app, "button positive", "customerProductdetailsscanButton");
                 Assert.Contains("== Scan Barcode ==", app.Do("tap customerProductdetailsscanButton"));
-                var pass = Step(app, "camera 7001000000200107", "toast: Registration Successsful", "== My Maintenance Card ==", "ppmBarcodeTextView: 7001000000200107");
+                var pass = Step(app, "camera 7001000000200107", "toast: Registration Successful", "== My Maintenance Card ==", "ppmBarcodeTextView: 7001000000200107");
                 Assert.Contains("QRBarcode 7001000000200107", pass);
                 Assert.Equal("7001000000200107", app.Seed.Agreement("MP200107").Card);
 
@@ -376,7 +376,7 @@ namespace MELBETRA.Tests
                 app.Do("tap customerProductdetailsenterButton");
                 app.Do("type cardNumberTextInputEditText  AB12 ");
                 app.Do("type confirmCardNumberTextInputEditText AB12");
-                Step(app, "button positive", "toast: Registration Successsful", "ppmBarcodeTextView: AB12");
+                Step(app, "button positive", "toast: Registration Successful", "ppmBarcodeTextView: AB12");
                 Assert.Equal("AB12", app.Seed.Agreement("DC200102").Card);
             }
         }

@@ -277,7 +277,7 @@ namespace MELBETRA.DROID
             {
                 // The flag flips only on success; a failure leaves the registration view in place.
                 _isRegistered = true;
-                Toast.MakeText(Activity, "Registration Successsful", ToastLength.Long).Show();
+                Toast.MakeText(Activity, "Registration Successful", ToastLength.Long).Show();
                 _adapter.NotifyItemRangeChanged(0, 1);
             }
             else
