@@ -25,18 +25,12 @@ namespace Android.App
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public string Theme { get; set; }
-        public string Icon { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
-        public Type ParentActivity { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class ServiceAttribute : Attribute
     {
-        public bool Exported { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -96,8 +90,6 @@ namespace Android.App
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
         public View CurrentFocus => Window.DecorView.FindFocus();
         public bool IsFinishing { get; internal set; }
-        public bool IsDestroyed => Destroyed;
-        public ComponentName ComponentName => new ComponentName(this, GetType());
 
         public string Title
         {
@@ -123,7 +115,6 @@ namespace Android.App
         public virtual void Finish() => Activities.Finish(this);
         public void RunOnUiThread(Action action) => StandIn.Device.Post(action);
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-        public void InvalidateOptionsMenu() { MenuDirty = true; }
         public void RequestPermissions(string[] permissions, int requestCode) => PermissionPrompt.Request(this, permissions, requestCode, null);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -356,11 +347,9 @@ namespace Android.App
         internal FragmentManager(FragmentManagerCore core) { Core = core; }
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(Core);
         public Fragment FindFragmentByTag(string tag) => Core.FindByTag(tag) as Fragment;
-        public Fragment FindFragmentById(int id) => Core.FindById(id) as Fragment;
         public bool PopBackStackImmediate() => Core.PopBackStack();
         public void PopBackStack() => Core.PopBackStack();
         public bool ExecutePendingTransactions() => Core.ExecutePending();
-        public int BackStackEntryCount => Core.BackStackCount;
     }
 
     public class FragmentTransaction : Java.Lang.Object
@@ -377,10 +366,8 @@ namespace Android.App
         public FragmentTransaction Show(Fragment fragment) { _core.Hide(fragment, false); return this; }
         public FragmentTransaction SetTransition(FragmentTransit transit) => this;
         public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
         public FragmentTransaction AddToBackStack(string name) { _core.AddToBackStack(); return this; }
         public int Commit() => _core.Commit(false);
-        public int CommitAllowingStateLoss() => _core.Commit(false);
         public void CommitNow() => _core.Commit(true);
     }
 
@@ -388,7 +375,6 @@ namespace Android.App
     {
         public Dialog Dialog { get; private set; }
         public bool Cancelable { get; set; } = true;
-        public bool ShowsDialog { get; set; } = true;
 
         public void Show(FragmentManager manager, string tag)
         {
@@ -404,7 +390,6 @@ namespace Android.App
             if (Dialog != null && Dialog.IsShowing) Dialog.Dismiss();
             else RemoveSelf();
         }
-        public void DismissAllowingStateLoss() => Dismiss();
         public virtual void OnDismiss(IDialogInterface dialog) { RemoveSelf(); }
         public virtual void OnCancel(IDialogInterface dialog) { }
         public void SetStyle(int style, int theme) { }
@@ -455,10 +440,7 @@ namespace StandIn
         public bool IsAdded => Manager != null && State > 0 && !Removing;
         public bool IsHidden => _hidden;
         public bool IsVisible => IsAdded && !_hidden && View != null && View.IsShownOnScreen();
-        public bool IsResumed => State >= 4;
-        public bool IsDetached => Manager == null;
         public bool UserVisibleHint { get; set; } = true;
-        public Bundle Arguments { get; set; }
         public Context Context => HostActivity;
         public Android.Content.Res.Resources Resources => HostActivity.Resources;
         public string GetString(int resId) => Resources.GetString(resId);

@@ -32,17 +32,13 @@ namespace Android.Content
     {
         public const string ConnectivityService = "connectivity";
         public const string InputMethodService = "input_method";
-        public const string LocationService = "location";
 
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
         public Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.Instance;
         public string PackageName => StandIn.Resources.PackageName;
         public PM.PackageManager PackageManager => PM.PackageManager.Instance;
         public ContentResolver ContentResolver => ContentResolver.Instance;
-        public Context ApplicationContext => StandIn.Device.Application;
         public Java.IO.File FilesDir => Dir("files");
-        public Java.IO.File CacheDir => Dir("cache");
-        public Java.IO.File GetExternalFilesDir(string type) => Dir("external" + (type == null ? "" : "/" + type));
         public string GetString(int resId) => Resources.GetString(resId);
 
         static Java.IO.File Dir(string name)
@@ -137,20 +133,12 @@ namespace Android.Content
         }
     }
 
-    public class ComponentName : Java.Lang.Object
-    {
-        public ComponentName(Context context, Type type) { ClassName = type.FullName; }
-        public string ClassName { get; }
-    }
-
     public interface IParcelable : Android.Runtime.IJavaObject { }
 
     public class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionCall = "android.intent.action.CALL";
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ActionSend = "android.intent.action.SEND";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
@@ -185,7 +173,6 @@ namespace Android.Content
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddCategory(string category) { _categories.Add(category); return this; }
 
         public Intent PutExtra(string name, string value) { Extras.Put(name, value); return this; }
@@ -194,11 +181,8 @@ namespace Android.Content
         public Intent PutExtra(string name, double value) { Extras.Put(name, value); return this; }
         public Intent PutExtra(string name, string[] value) { Extras.Put(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { Extras.Put(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { Extras.PutAll(extras); return this; }
         public string GetStringExtra(string name) => Extras.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => Extras.Get(name) is int i ? i : defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras.Get(name) is bool b ? b : defaultValue;
-        public double GetDoubleExtra(string name, double defaultValue) => Extras.Get(name) is double d ? d : defaultValue;
         public bool HasExtra(string name) => Extras.ContainsKey(name);
         public void RemoveExtra(string name) => Extras.Remove(name);
 
@@ -244,11 +228,6 @@ namespace Android.Content
         void OnCancel(IDialogInterface dialog);
     }
 
-    public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
-    {
-        void OnClick(IDialogInterface dialog, int which);
-    }
-
     public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
 
     public class DialogClickEventArgs : EventArgs
@@ -284,8 +263,6 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
-    [Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024, KeyboardHidden = 32 }
 
     public class PackageInfo : Java.Lang.Object
     {

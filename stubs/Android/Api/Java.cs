@@ -16,7 +16,6 @@ namespace Android.Runtime
     {
         public RegisterAttribute(string name) { }
         public RegisterAttribute(string name, string signature, string connector) { }
-        public bool DoNotGenerateAcw { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.All)]
@@ -78,23 +77,11 @@ namespace Java.Lang
     {
         readonly int _value;
         public Integer(int value) { _value = value; }
-        public int IntValue() => _value;
         public override string ToString() => _value.ToString();
         public override bool Equals(object obj) => obj is Integer i && i._value == _value;
         public override int GetHashCode() => _value;
     }
 
-    public interface IRunnable : Android.Runtime.IJavaObject
-    {
-        void Run();
-    }
-
-    public class Runnable : Object, IRunnable
-    {
-        readonly Action _action;
-        public Runnable(Action action) { _action = action; }
-        public void Run() => _action();
-    }
 }
 
 namespace Java.Lang.Reflect
@@ -133,7 +120,6 @@ namespace Java.IO
         public string Path => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(AbsolutePath);
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
         public override string ToString() => AbsolutePath;
     }
 }

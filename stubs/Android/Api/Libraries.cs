@@ -149,7 +149,6 @@ namespace Android.Gms.Maps.Model
     public static class BitmapDescriptorFactory
     {
         public const float HueAzure = 210f;
-        public const float HueRed = 0f;
         public static BitmapDescriptor DefaultMarker(float hue) => new BitmapDescriptor();
         public static BitmapDescriptor DefaultMarker() => new BitmapDescriptor();
     }
@@ -172,7 +171,6 @@ namespace Android.Gms.Maps.Model
         public Java.Lang.Object Tag { get; set; }
         internal bool InfoWindowShown;
         public void ShowInfoWindow() { InfoWindowShown = true; }
-        public void HideInfoWindow() { InfoWindowShown = false; }
         public void Remove() { }
     }
 
@@ -182,7 +180,6 @@ namespace Android.Gms.Maps.Model
         public CircleOptions InvokeCenter(LatLng center) { Center = center; return this; }
         public CircleOptions InvokeRadius(double radius) { Radius = radius; return this; }
         public CircleOptions InvokeStrokeWidth(float width) => this;
-        public CircleOptions InvokeStrokeColor(int color) => this;
         public CircleOptions InvokeFillColor(int color) => this;
     }
 
@@ -193,7 +190,6 @@ namespace Android.Gms.Maps.Model
         internal readonly List<LatLng> Points = new List<LatLng>();
         public PolylineOptions Add(params LatLng[] points) { Points.AddRange(points); return this; }
         public PolylineOptions InvokeColor(int color) => this;
-        public PolylineOptions InvokeWidth(float width) => this;
     }
 
     public class Polyline : Java.Lang.Object { }
@@ -222,7 +218,6 @@ namespace Android.Gms.Maps
     {
         public static CameraUpdate NewCameraPosition(CameraPosition position) => new CameraUpdate { Apply = _ => position };
         public static CameraUpdate NewLatLng(LatLng latLng) => new CameraUpdate { Apply = p => new CameraPosition(latLng, p.Zoom) };
-        public static CameraUpdate NewLatLngZoom(LatLng latLng, float zoom) => new CameraUpdate { Apply = _ => new CameraPosition(latLng, zoom) };
         public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding) => new CameraUpdate { Apply = p => new CameraPosition(bounds.Center, p.Zoom) };
     }
 
@@ -231,7 +226,6 @@ namespace Android.Gms.Maps
         public bool CompassEnabled { get; set; }
         public bool MyLocationButtonEnabled { get; set; }
         public bool MapToolbarEnabled { get; set; }
-        public bool ZoomControlsEnabled { get; set; }
     }
 
     /// <summary>Keeps its markers, shapes and camera; moving the camera (the device's map command) tells the idle listener.</summary>
@@ -252,7 +246,6 @@ namespace Android.Gms.Maps
         public Circle AddCircle(CircleOptions options) { Circles++; return new Circle(); }
         public Polyline AddPolyline(PolylineOptions options) { Polylines++; return new Polyline(); }
         public void Clear() { Markers.Clear(); Circles = 0; Polylines = 0; }
-        public void MoveCamera(CameraUpdate update) => AnimateCamera(update);
         public void AnimateCamera(CameraUpdate update)
         {
             CameraPosition = update.Apply(CameraPosition);
@@ -322,7 +315,6 @@ namespace Android.Gms.Vision
         {
             readonly Detector _detector;
             public Builder(Context context, Detector detector) { _detector = detector; }
-            public Builder SetAutoFocusEnabled(bool enabled) => this;
             public CameraSource Build() => new CameraSource(_detector);
         }
     }
@@ -342,7 +334,6 @@ namespace Android.Gms.Vision.Barcodes
         public class Builder : Java.Lang.Object
         {
             public Builder(Context context) { }
-            public Builder SetBarcodeFormats(int formats) => this;
             public BarcodeDetector Build() => new BarcodeDetector();
         }
     }

@@ -56,18 +56,6 @@ namespace Android.OS
 
     public class Message : Java.Lang.Object { }
 
-    public class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-        public Handler(Looper looper) { }
-        public bool Post(Action action) { StandIn.Device.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { StandIn.Device.Post(action, delayMillis); return true; }
-    }
 }
 
 // Namespaces the app imports without using a type of them.
@@ -86,7 +74,6 @@ namespace Android.Net
         internal static Uri ForFile(string text, string localFile) => new Uri(text, localFile);
         public string Scheme => _text.Contains(':') ? _text.Substring(0, _text.IndexOf(':')) : null;
         public string Path => LocalFile ?? new System.Uri(_text).AbsolutePath;
-        public string LastPathSegment => System.IO.Path.GetFileName(Path);
         public override string ToString() => _text;
     }
 
@@ -111,18 +98,11 @@ namespace Android.Util
     {
         public float Density => 2f;
         public int WidthPixels => StandIn.Device.LargeScreen ? 1600 : 1080;
-        public int HeightPixels => StandIn.Device.LargeScreen ? 2560 : 1920;
     }
 
     public static class TypedValue
     {
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit == ComplexUnitType.Px ? value : value * metrics.Density;
-    }
-
-    public static class Log
-    {
-        public static int Debug(string tag, string message) => 0;
-        public static int Error(string tag, string message) => 0;
     }
 }
 

@@ -38,7 +38,6 @@ namespace StandIn
                     var key = e.Attribute("name")?.Value;
                     if (key == null) continue;
                     var kind = e.Name.LocalName == "item" ? e.Attribute("type")?.Value : e.Name.LocalName;
-                    if (kind == "string-array" || kind == "integer-array") kind = "array";
                     _values[kind + "/" + key] = e;
                 }
             var manifest = app.GetManifestResourceNames().Contains("AndroidManifest.xml") ? Load("AndroidManifest.xml").Root : null;
@@ -113,7 +112,6 @@ namespace Android.Content.Res
     {
         internal ColorStateList(int color) { DefaultColor = color; }
         public int DefaultColor { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color.ToArgb());
     }
 
     public class AssetManager : Java.Lang.Object
@@ -130,16 +128,7 @@ namespace Android.Content.Res
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
 
         public string GetString(int id) => StandIn.Resources.Text("@string/" + StandIn.Resources.NameOf(id, "String"));
-        public string[] GetStringArray(int id) =>
-            StandIn.Resources.Value("array", StandIn.Resources.NameOf(id, "Array")).Elements("item").Select(e => StandIn.Resources.Text(StandIn.Resources.Unescape(e.Value))).ToArray();
         public int GetColor(int id) => StandIn.Resources.Color("@color/" + StandIn.Resources.NameOf(id, "Color"));
-        public float GetDimension(int id)
-        {
-            var text = StandIn.Resources.Value("dimen", StandIn.Resources.NameOf(id, "Dimension")).Value.Trim();
-            var number = new string(text.TakeWhile(c => char.IsDigit(c) || c == '.').ToArray());
-            return float.Parse(number, System.Globalization.CultureInfo.InvariantCulture) * (text.EndsWith("px") ? 1 : DisplayMetrics.Density);
-        }
-
         public class NotFoundException : Exception
         {
             public NotFoundException(string message) : base(message) { }

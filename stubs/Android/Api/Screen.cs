@@ -221,11 +221,6 @@ namespace StandIn
             if (activity == null) return null;
             var options = ((Menu)activity.BuildOptionsMenu()).Items.FirstOrDefault(i => i.ItemId == id && i.IsVisible);
             if (options != null) return options;
-            foreach (var t in activity.Window.DecorView.Walk().OfType<Toolbar>().Where(t => t.Menu != null && t.IsShownOnScreen()))
-            {
-                var item = ((Menu)t.Menu).Items.FirstOrDefault(i => i.ItemId == id && i.IsVisible);
-                if (item != null) { item.Owner = t; return item; }
-            }
             return activity.Window.DecorView.Walk().OfType<Android.Support.Design.Widget.NavigationView>().Where(n => n.IsShownOnScreen())
                 .SelectMany(n => n.VisibleItems.Select(i => { i.Owner = n; return i; })).FirstOrDefault(i => i.ItemId == id);
         }
@@ -234,7 +229,6 @@ namespace StandIn
         {
             switch (item.Owner)
             {
-                case Toolbar t: t.ClickMenuItem(item); return;
                 case Android.Support.Design.Widget.NavigationView n: n.Select(item); return;
             }
             if (item.ActionViewClass != null && !item.Expanded) { item.ExpandActionView(); Tasks.Top.MenuDirty = false; return; }

@@ -181,7 +181,6 @@ namespace Android.Support.V4.Widget
         public bool Refreshing { get => _refreshing; set => _refreshing = value; }
         public event EventHandler Refresh;
         public void SetColorSchemeResources(params int[] colorResIds) { }
-        public void SetColorSchemeColors(params int[] colors) { }
         internal void PullToRefresh() { _refreshing = true; Refresh?.Invoke(this, EventArgs.Empty); }
         internal override string Describe() => _refreshing ? "(refreshing)" : null;
     }
@@ -211,9 +210,6 @@ namespace Android.Support.V7.App
         internal ActionBar(AppCompatActivity activity) { _activity = activity; }
         internal bool HomeAsUp;
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { HomeAsUp = showHomeAsUp; }
-        public void SetHomeButtonEnabled(bool enabled) { }
-        public void SetDisplayShowTitleEnabled(bool show) { }
-        public void SetHomeAsUpIndicator(int resId) { }
         public string Title { get => _activity.Title; set => _activity.Title = value; }
     }
 
@@ -253,14 +249,8 @@ namespace Android.Support.V7.Widget
         public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
         public string Title { get; set; }
-        public string Subtitle { get; set; }
-        public IMenu Menu { get; private set; }
-        public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
         public void SetNavigationIcon(int resId) { StandIn.Resources.File("drawable", resId); }
         public void SetNavigationOnClickListener(IOnClickListener listener) { _navigation = listener; }
-        public void SetTitleTextColor(Color color) { }
-        public void InflateMenu(int resId) { Menu = Menu ?? new Android.Views.Menu(Context); new MenuInflater(Context).Inflate(resId, Menu); }
-        internal void ClickMenuItem(IMenuItem item) => MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
         public override bool PerformClick()
         {
             if (_navigation != null) { _navigation.OnClick(this); return true; }
@@ -269,13 +259,6 @@ namespace Android.Support.V7.Widget
         }
         internal override void ApplyXml(XElement e) { base.ApplyXml(e); Title = StandIn.Resources.Text(Attr(e, "title", true)); }
         internal override string Describe() => (_navigation != null || (Host?.ActionBarToolbar == this && Host.SupportActionBar.HomeAsUp) ? "(<) " : "") + Title;
-
-        public class MenuItemClickEventArgs : EventArgs
-        {
-            public MenuItemClickEventArgs(bool handled, IMenuItem item) { Handled = handled; Item = item; }
-            public bool Handled { get; set; }
-            public IMenuItem Item { get; }
-        }
     }
 
     public class CardView : FrameLayout
@@ -310,11 +293,8 @@ namespace Android.Support.V7.Widget
         }
         public Adapter GetAdapter() => _adapter;
         public void SetLayoutManager(LayoutManager layout) { _layoutManager = layout; if (layout != null) layout.RecyclerView = this; RequestLayoutPass(); }
-        public LayoutManager GetLayoutManager() => _layoutManager;
         public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
-        public void RemoveOnScrollListener(OnScrollListener listener) => _scrollListeners.Remove(listener);
         public void ScrollToPosition(int position) { FirstVisible = Math.Max(0, Math.Min(position, Children.Count - 1)); }
-        public void SetHasFixedSize(bool hasFixedSize) { }
 
         internal void RequestLayoutPass()
         {
@@ -363,12 +343,9 @@ namespace Android.Support.V7.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
             public virtual long GetItemId(int position) => -1;
-            public bool HasStableIds { get; set; }
             void Changed() { foreach (var r in Attached.ToList()) r.RequestLayoutPass(); }
             public void NotifyDataSetChanged() => Changed();
             public void NotifyItemChanged(int position) => Changed();
-            public void NotifyItemInserted(int position) => Changed();
-            public void NotifyItemRemoved(int position) => Changed();
             public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
             public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed();
             public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed();
@@ -381,9 +358,7 @@ namespace Android.Support.V7.Widget
             protected ViewHolder(Android.Views.View itemView) { ItemView = itemView; }
             public Android.Views.View ItemView { get; }
             public int AdapterPosition => Owner == null ? -1 : Position;
-            public int LayoutPosition => Position;
             public int ItemViewType { get; internal set; }
-            public int OldPosition => -1;
         }
 
         public abstract class LayoutManager : Java.Lang.Object
@@ -397,7 +372,6 @@ namespace Android.Support.V7.Widget
         public abstract class OnScrollListener : Java.Lang.Object
         {
             public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
-            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
         }
     }
 
@@ -406,7 +380,6 @@ namespace Android.Support.V7.Widget
         public LinearLayoutManager(Context context) { }
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { }
         public int FindFirstVisibleItemPosition() => RecyclerView == null || ItemCount == 0 ? -1 : RecyclerView.FirstVisible;
-        public int FindLastVisibleItemPosition() => RecyclerView == null || ItemCount == 0 ? -1 : Math.Min(ItemCount, RecyclerView.FirstVisible + RecyclerView.Window) - 1;
     }
 
     public class GridLayoutManager : LinearLayoutManager
@@ -565,7 +538,7 @@ namespace Android.Support.Design.Widget
                     kv.Value.OnNestedScroll(this, kv.Key, target, 0, 0, 0, dy);
         }
 
-        public new class LayoutParams : ViewGroup.MarginLayoutParams
+        public new class LayoutParams : ViewGroup.LayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
             internal string BehaviorName;
@@ -584,7 +557,6 @@ namespace Android.Support.Design.Widget
     public class BottomSheetBehavior : CoordinatorLayout.Behavior
     {
         public const int StateCollapsed = 4;
-        public const int StateExpanded = 3;
         public const int StateHidden = 5;
         BottomSheetCallback _callback;
         Android.Views.View _sheet;
@@ -614,8 +586,6 @@ namespace Android.Support.Design.Widget
     public class Snackbar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2;
-        public const int LengthShort = -1;
-        public const int LengthLong = 0;
         readonly SnackbarLayout _layout;
         readonly TextView _text;
         Snackbar(Android.Views.View anchor, string text)
@@ -627,7 +597,6 @@ namespace Android.Support.Design.Widget
         public static Snackbar Make(Android.Views.View view, string text, int duration) => new Snackbar(view, text);
         public Android.Views.View View => _layout;
         public Snackbar SetText(string text) { _text.Text = text; return this; }
-        public bool IsShown => Showing.Contains(this);
         public void Show() { if (!Showing.Contains(this)) Showing.Add(this); }
         public void Dismiss() => Showing.Remove(this);
         internal static readonly List<Snackbar> Showing = new List<Snackbar>();
@@ -645,7 +614,6 @@ namespace Android.Support.Design.Widget
         public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
 
-        public int TabCount => _tabs.Count;
         public int SelectedTabPosition => _selected?.Position ?? -1;
         public event EventHandler<TabSelectedEventArgs> TabSelected;
         public event EventHandler<TabUnselectedEventArgs> TabUnselected;
@@ -705,7 +673,6 @@ namespace Android.Support.Design.Widget
             internal Tab(TabLayout parent) { _parent = parent; }
             public string Text { get; private set; }
             public int Position => _parent._tabs.IndexOf(this);
-            public bool IsSelected => _parent._selected == this;
             public Tab SetText(string text) { Text = text; return this; }
             public void Select() => _parent.SelectTab(this);
         }

@@ -37,9 +37,7 @@ namespace Android.Views
         public bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool Focusable { get; set; }
-        public bool FocusableInTouchMode { get; set; }
         public bool Selected { get; set; }
-        public bool Activated { get; set; }
         public bool HasFocus { get; internal set; }
         public float Alpha { get; set; } = 1f;
         public Java.Lang.Object Tag { get; set; }
@@ -49,7 +47,6 @@ namespace Android.Views
         public virtual int Width => LayoutParameters != null && LayoutParameters.Width > 0 ? LayoutParameters.Width : Context.Resources.DisplayMetrics.WidthPixels;
         public virtual int Height => LayoutParameters != null && LayoutParameters.Height > 0 ? LayoutParameters.Height : 144;
         public int MeasuredHeight => Height;
-        public int MeasuredWidth => Width;
         public Android.OS.IBinder WindowToken => new Android.OS.Binder();
         public ViewTreeObserver ViewTreeObserver => _observer ?? (_observer = new ViewTreeObserver());
         public View RootView => Parent is View p ? p.RootView : this;
@@ -99,11 +96,7 @@ namespace Android.Views
         public bool RequestFocus() { foreach (var v in RootView.Walk()) v.HasFocus = false; HasFocus = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
         public void ClearFocus() { if (HasFocus) { HasFocus = false; FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); } }
         public void SetBackgroundColor(Color color) { Background = new ColorDrawable(color); }
-        public void SetBackgroundResource(int resId) { }
-        public void SetPadding(int left, int top, int right, int bottom) { }
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) { }
-        public void Invalidate() { }
-        public void RequestLayout() { }
         public virtual void Draw(Canvas canvas) { OnDraw(canvas); }
         protected virtual void OnDraw(Canvas canvas) { }
         public void PostInvalidate() { }
@@ -187,18 +180,12 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
             public int Height { get; set; }
         }
 
-        public class MarginLayoutParams : LayoutParams
-        {
-            public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public void SetMargins(int left, int top, int right, int bottom) { }
-        }
     }
 
     /// <summary>The root of a window's views.</summary>
@@ -210,7 +197,6 @@ namespace Android.Views
     public class ViewTreeObserver : Java.Lang.Object
     {
         public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => StandIn.Device.Post(listener.OnGlobalLayout);
-        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) { }
         public interface IOnGlobalLayoutListener : Android.Runtime.IJavaObject { void OnGlobalLayout(); }
     }
 
@@ -222,7 +208,6 @@ namespace Android.Views
         internal ViewPropertyAnimator(View view) { _view = view; StandIn.Device.Post(End); }
         public ViewPropertyAnimator SetDuration(long duration) => this;
         public ViewPropertyAnimator Alpha(float value) { _view.Alpha = value; return this; }
-        public ViewPropertyAnimator TranslationY(float value) => this;
         public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener listener) { _listener = listener; return this; }
         public void Start() { }
         void End()
@@ -397,9 +382,6 @@ namespace Android.Views
         public bool RequestFeature(WindowFeatures feature) => true;
         public void SetLayout(int width, int height) { }
         public void SetSoftInputMode(SoftInput mode) { }
-        public void SetBackgroundDrawable(Drawable drawable) { }
-        public void SetBackgroundDrawableResource(int resId) { }
-        public void SetGravity(int gravity) { }
     }
 
     public class WindowManagerLayoutParams : ViewGroup.LayoutParams
@@ -423,7 +405,6 @@ namespace Android.Views.InputMethods
     public class InputMethodManager : Java.Lang.Object
     {
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => true;
-        public bool ShowSoftInput(View view, ShowFlags flags) => true;
         public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
     }
 }

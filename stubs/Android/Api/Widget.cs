@@ -55,11 +55,8 @@ namespace Android.Widget
         public void SetTextColor(Color color) { CurrentTextColor = color; }
         public void SetTextColor(Android.Content.Res.ColorStateList colors) { CurrentTextColor = colors.DefaultColor; }
         public void SetHintTextColor(Color color) { }
-        public void SetTypeface(Typeface typeface, TypefaceStyle style) { Typeface = typeface; }
-        public void SetTextSize(Android.Util.ComplexUnitType unit, float size) { TextSize = size; }
         public void SetError(string error, Drawable icon) { Error = error; }
         public void AddTextChangedListener(ITextWatcher watcher) => _watchers.Add(watcher);
-        public void RemoveTextChangedListener(ITextWatcher watcher) => _watchers.Remove(watcher);
 
         internal override void ApplyXml(XElement e)
         {
@@ -79,7 +76,6 @@ namespace Android.Widget
     {
         public EditText(Context context) : base(context) { Focusable = true; Background = new Drawable(); }
         public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { Focusable = true; Background = new Drawable(); }
-        public void SetSelection(int index) { }
         internal override string Describe() => "[" + (Text.Length > 0 ? (InputType.HasFlag(Android.Text.InputTypes.TextVariationPassword) ? new string('*', Text.Length) : Text) : "_" + Hint + "_") + "]" + (Error != null ? " ! " + Error : null);
     }
 
@@ -134,7 +130,6 @@ namespace Android.Widget
         public void SetImageDrawable(Drawable drawable) { Drawable = drawable; }
         public void SetColorFilter(Color color) { }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
-        public void SetScaleType(ScaleType scaleType) { }
         internal override string Describe() => Drawable is BitmapDrawable b ? "<image " + b.Bitmap.Width + "x" + b.Bitmap.Height + ">" : null;
 
         public enum ScaleType { CenterCrop, FitCenter, FitXy }
@@ -163,7 +158,6 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
-        public new class LayoutParams : ViewGroup.MarginLayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
     }
 
     public class LinearLayout : ViewGroup
@@ -171,7 +165,7 @@ namespace Android.Widget
         public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
         public Orientation Orientation { get; set; }
-        public new class LayoutParams : ViewGroup.MarginLayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
+        public new class LayoutParams : ViewGroup.LayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
     }
 
     public enum Orientation { Horizontal = 0, Vertical = 1 }
@@ -180,19 +174,6 @@ namespace Android.Widget
     {
         public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
-        public new class LayoutParams : ViewGroup.MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public void AddRule(LayoutRules verb) { }
-        }
-    }
-
-    public enum LayoutRules { CenterInParent = 13, AlignParentBottom = 12 }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class HorizontalScrollView : FrameLayout
@@ -210,8 +191,6 @@ namespace Android.Widget
         public Android.Views.Animations.Animation InAnimation { get; set; }
         public Android.Views.Animations.Animation OutAnimation { get; set; }
         public int DisplayedChild { get => _displayed; set { _displayed = Math.Max(0, Math.Min(value, ChildCount - 1)); Update(); } }
-        public void ShowNext() => DisplayedChild = (_displayed + 1) % Math.Max(1, ChildCount);
-        public void ShowPrevious() => DisplayedChild = (_displayed - 1 + ChildCount) % Math.Max(1, ChildCount);
         public override void AddView(View child, int index) { base.AddView(child, index); Update(); }
         void Update() { for (int i = 0; i < ChildCount; i++) GetChildAt(i).Visibility = i == _displayed ? ViewStates.Visible : ViewStates.Gone; }
     }
@@ -223,8 +202,6 @@ namespace Android.Widget
         public int Year { get; internal set; }
         public int Month { get; internal set; }
         public int DayOfMonth { get; internal set; }
-        public long MaxDate { get; set; }
-        public long MinDate { get; set; }
         public void UpdateDate(int year, int month, int dayOfMonth) { Year = year; Month = month; DayOfMonth = dayOfMonth; }
     }
 
@@ -248,12 +225,6 @@ namespace Android.Widget
         public void NotifyDataSetChanged() => Changed?.Invoke();
     }
 
-    public abstract class BaseAdapter<T> : BaseAdapter
-    {
-        public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => null;
-    }
-
     public class ArrayAdapter : BaseAdapter
     {
         readonly Context _context;
@@ -272,12 +243,6 @@ namespace Android.Widget
             view.Text = _items[position]?.ToString();
             return view;
         }
-    }
-
-    public class ArrayAdapter<T> : ArrayAdapter
-    {
-        public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, objects.ToList()) { }
-        public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, objects) { }
     }
 
     public abstract class AdapterView : ViewGroup
