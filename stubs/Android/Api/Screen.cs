@@ -44,7 +44,7 @@ namespace StandIn
             string Arg(int i) => p.Length > i ? p[i] : throw new CommandException("missing argument");
             int Number(int i) => int.TryParse(Arg(i), out var n) ? n : throw new CommandException("not a number: " + p[i]);
             var activity = Tasks.Top;
-            var dialog = Dialog.Showing.LastOrDefault();
+            var dialog = OnScreen().LastOrDefault();
             switch (p[0])
             {
                 case "tap":
@@ -200,15 +200,18 @@ namespace StandIn
                 var view = root.Walk().FirstOrDefault(v => v.Id == id && v.IsShownOnScreen());
                 if (view != null) return view;
             }
-            if (Dialog.Showing.Count > 0) return null;
+            if (OnScreen().Any()) return null;
             return (Tasks.Top?.OptionsMenu as Menu)?.Items.Where(i => i.Expanded && i.IsVisible && i.ActionView != null)
                 .SelectMany(i => i.ActionView.Walk()).FirstOrDefault(v => v.Id == id && v.Visibility == ViewStates.Visible);
         }
 
+        /// <summary>The showing dialogs of the top activity's window.</summary>
+        static List<Dialog> OnScreen() => Dialog.Showing.Where(d => d.Owner == Tasks.Top).ToList();
+
         /// <summary>What the user can touch: the top dialog (it is modal), else the activity's window.</summary>
         static IEnumerable<View> Roots()
         {
-            var dialog = Dialog.Showing.LastOrDefault();
+            var dialog = OnScreen().LastOrDefault();
             if (dialog != null) { yield return dialog.Window.DecorView; yield break; }
             var top = Tasks.Top;
             if (top != null) yield return top.Window.DecorView;
@@ -254,7 +257,7 @@ namespace StandIn
                         sb.AppendLine("menu: " + string.Join("  ", menu.Select(i => Resources.NameOfId(i.ItemId) + "=" + i.Title + (i.Expanded ? " (open)" : ""))));
                     foreach (var item in menu.Where(i => i.Expanded && i.ActionView != null)) Print(item.ActionView, sb, "  ");
                 }
-                foreach (var d in Dialog.Showing.ToList())
+                foreach (var d in OnScreen())
                 {
                     sb.AppendLine("-- dialog" + (string.IsNullOrEmpty(d.TitleText) ? "" : ": " + d.TitleText) + " --");
                     if (!string.IsNullOrEmpty(d.MessageText)) sb.AppendLine(d.MessageText.Trim());
