@@ -212,7 +212,7 @@ namespace MELBETRA.Tests
         }
 
         [Fact]
-        public void AddAnAttachmentPickedOrPhotographed()
+        public void AddAnAttachmentPickedPhotographedOrFilmed()
         {
             using (var app = Open())
             {
@@ -249,6 +249,19 @@ namespace MELBETRA.Tests
                 app.Do("button positive");
                 screen = app.WaitFor("Upload Success", "agreementAttachmentName: Odometer");
                 Assert.Equal(2, Count(screen, "agreementAttachmentThumbnail: <image"));
+                app.Do("button positive");
+
+                string clip = Path.Combine(app.DataFolder, "clip.mp4");
+                File.WriteAllBytes(clip, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
+                app.Do("file " + clip);
+                app.Do("tap cr_attachments_fab");
+                app.Do("choose 1");
+                app.Do("button positive");
+                app.WaitFor("-- dialog: Attachment Description --");
+                app.Do("type agreementdocuments_attachments_description_edittext Engine noise");
+                app.Do("button positive");
+                app.WaitFor("Upload Success", "agreementAttachmentName: Engine noise");
+                Assert.EndsWith(".mp4", app.Seed.Attachments.Last().File);
             }
         }
 

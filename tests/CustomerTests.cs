@@ -68,7 +68,9 @@ namespace MELBETRA.Tests
         [Fact]
         public void CustomerMenuShowsThePpmDetailsWithTheDelayedStartAndTheHistoryTabs()
         {
-            using (var app = new AppSession())
+            // A service contract on the same car, listed first, is not the customer's agreement here.
+            using (var app = new AppSession(seed: s => s.Agreements.Insert(0, new SeedAgreement
+                { Number = "WF100999", Customer = s.Agreement("MP200119").Customer, Dealer = s.Agreement("MP200119").Dealer, Product = 1, Vin = s.Agreement("MP200119").Vin })))
             {
                 var a = app.Seed.Agreement("MP200119");
                 var product = app.Seed.Product(a);
@@ -102,6 +104,8 @@ namespace MELBETRA.Tests
                 var a = app.Seed.Agreement("DC200102");
                 app.LoginAsCustomer(a.Number);
                 Assert.Contains("-- dialog: Prepaid Maintenance Card Unregistered --", app.WaitFor("Would you like to register your maintenance card now?"));
+                Assert.Contains("? a dialog is showing", app.Do("menu customerMenu_locator"));
+                Assert.Contains("? no view customerMenu_locator", app.Do("tap customerMenu_locator"));
                 var card = Step(app, "button positive", "== My Maintenance Card ==", "customerProductdetailsenterButton: (ENTER CARD NUMBER)");
                 AssertCardFace(app, a, card);
                 Assert.Contains("customerProductdetailsscanButton: (SCAN CARD)", card);
@@ -118,7 +122,7 @@ namespace MELBETRA.Tests
                 Assert.DoesNotContain("-- dialog", app.Do("button negative"));
                 Step(app, "menu customerMenu_maintenanceCard", "customerProductdetailsenterButton");
                 Assert.Contains("-- dialog: Registration --", app.Do("tap customerProductdetailsenterButton"));
-                app.Do("type cardNumberTextInputEditText 7009");
+                Assert.Contains("[positive: REGISTER (disabled)]", app.Do("type cardNumberTextInputEditText 7009"));
                 Assert.Contains("-- dialog: Registration --", app.Do("button positive"));
                 app.Do("type confirmCardNumberTextInputEditText 7008");
                 var mismatch = app.Do("button positive");
@@ -308,6 +312,7 @@ namespace MELBETRA.Tests
                 CallAndDirections(app, "dealershipLocatorItem", app.Seed.Dealerships.First(d => d.Name == near[0]));
 
                 Step(app, "type search_src_text Springfield", $"marker {near.Count}: Springfield @");
+                Assert.Contains($"? no marker {near.Count + 1}", app.Do($"item dealershipLocator_mapView {near.Count + 1}"));
                 var searched = app.Do($"item dealershipLocator_mapView {near.Count}");
                 Assert.Contains("== Dealership Locator ==", searched);
                 Assert.DoesNotContain("dealershipLocation_nameTextView", searched);

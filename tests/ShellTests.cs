@@ -178,7 +178,7 @@ namespace MELBETRA.Tests
         }
 
         [Fact]
-        public void CustomerLoginRefusesWrongDetailsThenOpensTheMenuAndLogsInByItselfNextTime()
+        public void CustomerLoginRefusesWrongDetailsThenOpensTheMenuAndLogsInByItselfNextTimeUntilLoggedOut()
         {
             using (var app = new AppSession())
             {
@@ -191,6 +191,11 @@ namespace MELBETRA.Tests
                 app.Boot();
                 app.WaitFor("== Olivia Nguyen ==", "MP200100");
                 Assert.Contains("customer_DoneButton", app.Do("back"));
+                app.Boot();
+                Assert.Contains("customer_DoneButton", app.WaitFor("== Olivia Nguyen ==") + app.Do("menu customerMenu_logout"));
+                app.Boot();
+                Assert.Contains("customer_DoneButton", app.Do("screen"));
+                Assert.Null(SharedPreferencesManager.LoadCustomerLoginCredentials(Device.Application));
             }
         }
 
@@ -274,8 +279,7 @@ namespace MELBETRA.Tests
             {
                 LoginAsCustomer(app);
                 app.Do("tap onboarding_DoneButton");
-                app.Do("menu customerMenu_logout");
-                app.LoginAsClient(saveLogin: true);
+                SharedPreferencesManager.SaveClientLoginCredentials(Device.Application, "dcole", "orange42");
                 app.Boot();
                 app.WaitFor("== Home ==");
                 app.Do("tap toolbar");

@@ -61,6 +61,7 @@ namespace MELBETRA.DROID
 					break;
 				case Resource.Id.customerMenu_logout:
 					User.Instance.Logout();
+					SharedPreferencesManager.DeleteCustomerLoginCredentials(this);
 					Intent intent = new Intent(this, typeof(MainActivity));
 					intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 					StartActivity(intent);

@@ -103,15 +103,16 @@ namespace MELBETRA.Server
             };
         }
 
-        /// <summary>The agreement whose VIN ends with the last eight given and whose customer has the name and ZIP.</summary>
+        /// <summary>The agreement whose VIN ends with the last eight given and whose customer has the name and ZIP;
+        /// of several, the one with pre-paid maintenance services.</summary>
         SeedAgreement Match(string lastEightVin, string fullName, string zip)
         {
             lastEightVin = lastEightVin.Trim().ToUpperInvariant();
-            return lastEightVin.Length != 8 ? null : s.Agreements.FirstOrDefault(a =>
+            return lastEightVin.Length != 8 ? null : s.Agreements.Where(a =>
             {
                 var c = s.Customers.First(c => c.ID == a.Customer);
                 return a.Vin.EndsWith(lastEightVin) && c.FullName.Equals(fullName.Trim(), StringComparison.OrdinalIgnoreCase) && c.Zip == zip.Trim();
-            });
+            }).OrderBy(a => s.HasPPM(a) ? 0 : 1).FirstOrDefault();
         }
 
         /// <summary>A matching agreement (and phone, when one is given) logs the customer in.</summary>

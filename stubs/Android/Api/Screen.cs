@@ -51,7 +51,7 @@ namespace StandIn
                     {
                         var view = Find(Arg(1));
                         if (view != null) { Touch(view); return; }
-                        var item = MenuItemNamed(Arg(1)) ?? throw new CommandException("no view " + p[1]);
+                        var item = (dialog == null ? MenuItemNamed(Arg(1)) : null) ?? throw new CommandException("no view " + p[1]);
                         SelectMenuItem(item);
                         return;
                     }
@@ -89,12 +89,13 @@ namespace StandIn
                                 return;
                             case ListView list: if (n >= list.Adapter.Count) throw new CommandException("no row " + n); list.ClickItem(n); return;
                             case Android.Support.Design.Widget.NavigationView nav: nav.Select(nav.VisibleItems.ElementAt(n)); return;
-                            case Android.Gms.Maps.MapView map: map.Map.ClickInfoWindow(map.Map.Markers[n]); return;
+                            case Android.Gms.Maps.MapView map: if (n >= map.Map.Markers.Count) throw new CommandException("no marker " + n); map.Map.ClickInfoWindow(map.Map.Markers[n]); return;
                         }
                         throw new CommandException(p[1] + " is no list");
                     }
                 case "menu":
                     {
+                        if (dialog != null) throw new CommandException("a dialog is showing");
                         if (Arg(1) == "home") { (activity as Android.Support.V7.App.AppCompatActivity)?.NavigateUp(); return; }
                         SelectMenuItem(MenuItemNamed(p[1]) ?? throw new CommandException("no menu item " + p[1]));
                         return;
@@ -181,7 +182,7 @@ namespace StandIn
             {
                 var output = intent.Extras.Get(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri;
                 if (output?.LocalFile != null) { File.Copy(NextFile, output.LocalFile, true); result = Result.Ok; data = new Intent(); }
-                else if (intent.Action == Intent.ActionGetContent || intent.Action == Intent.ActionOpenDocument)
+                else if (intent.Action == Intent.ActionGetContent || intent.Action == Intent.ActionOpenDocument || intent.Action == Android.Provider.MediaStore.ActionVideoCapture)
                 {
                     result = Result.Ok;
                     data = new Intent().SetData(Android.Net.Uri.ForFile("content://device/document/" + Path.GetFileName(NextFile), NextFile));
@@ -262,7 +263,7 @@ namespace StandIn
                     sb.AppendLine("-- dialog" + (string.IsNullOrEmpty(d.TitleText) ? "" : ": " + d.TitleText) + " --");
                     if (!string.IsNullOrEmpty(d.MessageText)) sb.AppendLine(d.MessageText.Trim());
                     Print(d.Window.Content, sb, "");
-                    var buttons = d.Buttons.OrderBy(b => -b.which).Select(b => "[" + (b.which == -1 ? "positive" : b.which == -2 ? "negative" : "neutral") + ": " + b.button.Text + "]");
+                    var buttons = d.Buttons.OrderBy(b => -b.which).Select(b => "[" + (b.which == -1 ? "positive" : b.which == -2 ? "negative" : "neutral") + ": " + b.button.Text + (b.button.Enabled ? "" : " (disabled)") + "]");
                     if (buttons.Any()) sb.AppendLine(string.Join(" ", buttons));
                 }
                 foreach (var s in Android.Support.Design.Widget.Snackbar.Showing) sb.AppendLine("snackbar: " + s.Text);
