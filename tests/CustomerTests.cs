@@ -428,6 +428,8 @@ namespace MELBETRA.Tests
                 Assert.Contains("agreementOdometerTextView: " + a.Odometer.ToString("N0"), details);
                 Assert.DoesNotContain("agreementPlanTypeTextView", details);
                 Assert.DoesNotContain("disclaimer_TextView", details);
+                app.WaitFor("Prepaid Maintenance Card Unregistered");
+                app.Do("button negative");
                 app.Do("menu customerMenu_logout");
 
                 details = app.LoginAsCustomer("DC200118");
