@@ -89,6 +89,15 @@ namespace MELBETRA.Tests
             return WaitFor("agreementNumberTextView: " + agreementNumber);
         }
 
+        /// <summary>Runs the steps with the app pointed at a closed port, as when the network fails, then points it back at the server.</summary>
+        public void Offline(Action steps)
+        {
+            var root = Configuration.Settings.RootURL;
+            Configuration.Settings.RootURL = "http://127.0.0.1:" + FreePort();
+            try { steps(); }
+            finally { Configuration.Settings.RootURL = root; }
+        }
+
         /// <summary>Runs a device command and returns the screen after it.</summary>
         public string Do(string command)
         {

@@ -56,6 +56,15 @@ namespace MELBETRA.Tests
         }
 
         [Fact]
+        public void FiltersEqualOnlyFiltersOfTheirOwnKind()
+        {
+            Assert.True(new ClaimsDesktopFilter().Equals(new ClaimsDesktopFilter()));
+            Assert.False(new ClaimsDesktopFilter().Equals(new PPMDesktopFilter()));
+            Assert.False(new PPMDesktopFilter().Equals("All Dealerships"));
+            Assert.False(new DashboardFilter().Equals(new ClaimsDesktopFilter()));
+        }
+
+        [Fact]
         public void UserAccessWithProfileIsReadFromItsNamespacedXml()
         {
             const string xml =

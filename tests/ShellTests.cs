@@ -1,6 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using MELBETRA.DROID;
 using MELBETRA.PortableLibrary;
 using MELBETRA.Server;
@@ -110,6 +115,58 @@ namespace MELBETRA.Tests
                 Assert.Contains("Claims Desktop", home);
                 Assert.Contains("PPM Desktop", home);
                 Assert.Contains("Dashboard", home);
+            }
+        }
+
+        /// <summary>Answers the one request that the call makes, on a loopback port, with an error, and returns its head and body.</summary>
+        static string Capture(Action call)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var root = Configuration.Settings.RootURL;
+            Configuration.Settings.RootURL = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            try
+            {
+                var running = Task.Run(call);
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    var buffer = new byte[4096];
+                    var request = "";
+                    while (!request.Contains("\r\n\r\n") || request.Length - request.IndexOf("\r\n\r\n") - 4 < ContentLength(request))
+                        request += Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                    stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+                    try { running.Wait(TimeSpan.FromSeconds(30)); } catch (AggregateException) { }
+                    return request;
+                }
+            }
+            finally { Configuration.Settings.RootURL = root; listener.Stop(); }
+        }
+
+        static int ContentLength(string request)
+        {
+            var length = Regex.Match(request, @"(?im)^content-length: *(\d+)");
+            return length.Success ? int.Parse(length.Groups[1].Value) : 0;
+        }
+
+        [Fact]
+        public void TheClientsPasswordGoesInTheRequestsBodyNotInItsUrl()
+        {
+            using (var app = new AppSession())
+            {
+                app.Do("tap client_LoginButton");
+                app.Do("type client_login_username_editText dcole");
+                app.Do("type client_login_password_editText orange42");
+                var login = Capture(() => app.Do("tap client_login_login_button")).Split("\r\n\r\n");
+                Assert.StartsWith("POST /WebServices/eBusiness/eBusinessService.asmx/AuthenticateMobileLogin HTTP", login[0]);
+                Assert.Contains("userName=dcole&password=orange42", login[1]);
+                Assert.Contains("-- dialog: Connection Error --", app.WaitFor("-- dialog"));
+
+                User.Instance.Login(new UserAccess { Profile = new Profile { UserName = "dcole", UserPassword = "orange42" } });
+                var facts = Capture(() => new DashboardBroker().GetContractQuickFacts()).Split("\r\n\r\n");
+                Assert.StartsWith("POST /WebServices/Dashboard/DashboardService.asmx/GetContractQuickFacts_Ver2 HTTP", facts[0]);
+                Assert.DoesNotContain("orange42", facts[0]);
+                Assert.EndsWith("UserName=dcole&Password=orange42", facts[1]);
             }
         }
 

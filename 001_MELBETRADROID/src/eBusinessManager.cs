@@ -16,8 +16,8 @@ namespace MELBETRA.DROID
 {
     /// <summary>
     /// The eBusiness web service. Each method is one call of
-    /// {RootURL}/WebServices/eBusiness/eBusinessService.asmx/{Method}, its query named after the
-    /// method's arguments; the XML answer is read with the portable library's classes, and bool,
+    /// {RootURL}/WebServices/eBusiness/eBusinessService.asmx/{Method}, its query (a login's, a posted
+    /// form) named after the method's arguments; the XML answer is read with the portable library's classes, and bool,
     /// int and string answers come as one element (&lt;boolean&gt;true&lt;/boolean&gt;). A call
     /// cancelled through its CancellationTokenSource ends as a Canceled task.
     /// </summary>
@@ -48,7 +48,7 @@ namespace MELBETRA.DROID
 
         public static Task<UserAccess> AuthenticateMobileLogin(string userName, string password, CancellationTokenSource cancellationTokenSource)
         {
-            return Get<UserAccess>("AuthenticateMobileLogin", cancellationTokenSource.Token,
+            return Post<UserAccess>("AuthenticateMobileLogin", cancellationTokenSource.Token,
                 "userName", userName, "password", password, "appVersion", AppVersion());
         }
 
@@ -208,6 +208,16 @@ namespace MELBETRA.DROID
         static async Task<T> Get<T>(string method, CancellationToken cancellationToken, params object[] query)
         {
             using (var response = await _httpClient.GetAsync(Url(method, query), cancellationToken))
+            {
+                return Read<T>(await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync(cancellationToken));
+            }
+        }
+
+        /// <summary>Posts the query as a form, so a password goes in the body and not in the URL.</summary>
+        static async Task<T> Post<T>(string method, CancellationToken cancellationToken, params object[] query)
+        {
+            string[] request = Url(method, query).Split(new[] { '?' }, 2);
+            using (var response = await _httpClient.PostAsync(request[0], new StringContent(request[1], Encoding.UTF8, "application/x-www-form-urlencoded"), cancellationToken))
             {
                 return Read<T>(await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync(cancellationToken));
             }

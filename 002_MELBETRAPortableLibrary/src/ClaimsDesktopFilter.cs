@@ -36,12 +36,12 @@ namespace MELBETRA.PortableLibrary
 		}
 
 		/// <summary>
-		/// Matches on both name and ID for group and dealership. A wrong argument type throws on
-		/// the cast.
+		/// Matches on both name and ID for group and dealership. An argument of another type is
+		/// not equal.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			ClaimsDesktopFilter input = (ClaimsDesktopFilter)obj;
+			ClaimsDesktopFilter input = obj as ClaimsDesktopFilter;
 
 			if (input == null)
 				return false;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Text;
@@ -15,6 +16,8 @@ namespace MELBETRA.PortableLibrary
         private string filter_Dealership;
 
         private readonly string WEB_SERVICE = string.Format("{0}/WebServices/Dashboard/DashboardService.asmx", Configuration.Settings.RootURL);
+
+        private static readonly HttpClient httpClient = new HttpClient();
 
         public DashboardBroker()
         {
@@ -58,7 +61,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(ContractQuickFacts));
-                response = (ContractQuickFacts)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                using (XmlReader reader = CreateReader(requestURL))
+                {
+                    response = (ContractQuickFacts)xmlSerializer.Deserialize(reader);
+                }
             }
             catch (Exception ex)
             {
@@ -90,7 +96,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(ContractQuickFacts));
-                    response = (ContractQuickFacts)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (ContractQuickFacts)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -122,7 +131,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(TopDealers.NewDataSet));
-                    response = (TopDealers.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (TopDealers.NewDataSet)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -154,7 +166,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(TopProductGroups.NewDataSet));
-                    response = (TopProductGroups.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (TopProductGroups.NewDataSet)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -186,7 +201,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(RollingTrend.NewDataSet));
-                    response = (RollingTrend.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (RollingTrend.NewDataSet)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -218,7 +236,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(TotalSpread.NewDataSet));
-                response = (TotalSpread.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                using (XmlReader reader = CreateReader(requestURL))
+                {
+                    response = (TotalSpread.NewDataSet)xmlSerializer.Deserialize(reader);
+                }
             }
             catch (Exception ex)
             {
@@ -252,7 +273,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(TopDealers.NewDataSet));
-                    response = (TopDealers.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (TopDealers.NewDataSet)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -286,7 +310,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(TopDealers.NewDataSet));
-                    response = (TopDealers.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (TopDealers.NewDataSet)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -320,7 +347,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(TopProductGroups.NewDataSet));
-                    response = (TopProductGroups.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (TopProductGroups.NewDataSet)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -354,7 +384,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(TopProductGroups.NewDataSet));
-                    response = (TopProductGroups.NewDataSet)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (TopProductGroups.NewDataSet)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -386,7 +419,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(ClaimQuickFacts));
-                    response = (ClaimQuickFacts)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (ClaimQuickFacts)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -418,7 +454,10 @@ namespace MELBETRA.PortableLibrary
             try
             {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(WarrantyForeverQuickFactsRev2));
-                    response = (WarrantyForeverQuickFactsRev2)xmlSerializer.Deserialize(XmlReader.Create(requestURL.ToString()));
+                    using (XmlReader reader = CreateReader(requestURL))
+                    {
+                        response = (WarrantyForeverQuickFactsRev2)xmlSerializer.Deserialize(reader);
+                    }
             }
             catch (Exception ex)
             {
@@ -439,9 +478,11 @@ namespace MELBETRA.PortableLibrary
 
             try
             {
-                XmlReader reader = XmlReader.Create(requestURL.ToString());
-                reader.MoveToContent();
-                response = reader.ReadInnerXml();
+                using (XmlReader reader = CreateReader(requestURL))
+                {
+                    reader.MoveToContent();
+                    response = reader.ReadInnerXml();
+                }
             }
             catch (Exception ex)
             {
@@ -449,6 +490,17 @@ namespace MELBETRA.PortableLibrary
             }
 
             return response;
+        }
+
+        /// <summary>
+        /// Posts the request's parameters as a form, so the user's credentials go in the body and not in the URL,
+        /// and reads the answer; disposing the reader closes the response.
+        /// </summary>
+        private static XmlReader CreateReader(StringBuilder requestURL)
+        {
+            string[] request = requestURL.ToString().Split(new[] { '?' }, 2);
+            HttpResponseMessage response = httpClient.PostAsync(request[0], new StringContent(request[1], Encoding.UTF8, "application/x-www-form-urlencoded")).GetAwaiter().GetResult();
+            return XmlReader.Create(response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync().GetAwaiter().GetResult(), new XmlReaderSettings { CloseInput = true });
         }
     }
 }

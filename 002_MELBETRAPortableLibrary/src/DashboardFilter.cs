@@ -49,11 +49,11 @@ namespace MELBETRA.PortableLibrary
 
 		/// <summary>
 		/// Compares ReportDate by day only. The same day at different times counts as equal. A
-		/// non-DashboardFilter argument throws InvalidCastException instead of returning false.
+		/// non-DashboardFilter argument is not equal.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			DashboardFilter input = (DashboardFilter)obj;
+			DashboardFilter input = obj as DashboardFilter;
 
 			if (input == null)
 				return false;

@@ -36,12 +36,12 @@ namespace MELBETRA.PortableLibrary
 		}
 
 		/// <summary>
-		/// Matches on both name and ID for group and dealership. A wrong argument type throws on
-		/// the cast.
+		/// Matches on both name and ID for group and dealership. An argument of another type is
+		/// not equal.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			PPMDesktopFilter input = (PPMDesktopFilter)obj;
+			PPMDesktopFilter input = obj as PPMDesktopFilter;
 
 			if (input == null)
 				return false;

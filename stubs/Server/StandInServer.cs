@@ -65,9 +65,9 @@ namespace MELBETRA.Server
                 lock (seed)
                     return Xml(call(args), EBusinessNamespace);
             });
-            app.MapGet("/WebServices/Dashboard/DashboardService.asmx/{method}", (HttpRequest request, string method) =>
+            app.MapMethods("/WebServices/Dashboard/DashboardService.asmx/{method}", new[] { "GET", "POST" }, async (HttpRequest request, string method) =>
             {
-                var args = new Args(request, null);
+                var args = new Args(request, request.HasFormContentType ? await request.ReadFormAsync() : null);
                 if (method == "Authenticate")
                     return Xml(dashboard.Authorized(args), DashboardNamespace);
                 if (!dashboard.Authorized(args))
