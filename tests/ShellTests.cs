@@ -235,6 +235,17 @@ namespace MELBETRA.Tests
         }
 
         [Fact]
+        public void CustomerDetailsThatFailToLoadSaySoAndStopLoading()
+        {
+            using (var app = new AppSession())
+            {
+                LoginAsCustomer(app);
+                app.Offline(() => app.Do("tap onboarding_DoneButton"));
+                Assert.Contains("agreementCustomerNameTextView: Olivia Nguyen", app.WaitFor("-- dialog: Connection Error --"));
+            }
+        }
+
+        [Fact]
         public void CustomerLoginRefusesWrongDetailsThenOpensTheMenuAndLogsInByItselfNextTimeUntilLoggedOut()
         {
             using (var app = new AppSession())

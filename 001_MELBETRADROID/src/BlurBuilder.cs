@@ -40,6 +40,11 @@ namespace MELBETRA.DROID
 			// The result stays in the allocation until it is copied back into the output bitmap.
 			tmpOut.CopyTo(outputBitmap);
 
+			tmpIn.Destroy();
+			tmpOut.Destroy();
+			theIntrinsic.Destroy();
+			rs.Destroy();
+
 			return outputBitmap;
 		}
 

@@ -184,6 +184,10 @@ namespace MELBETRA.DROID
             eBusinessManager.AuthenticateMobileLogin(usernameEditText.Text.Trim(), passwordEditText.Text.Trim(), _cancellationTokenSource).ContinueWith(arg =>
             {
                 _progressDialog.Hide();
+                if (arg.IsCanceled)
+                {
+                    return;
+                }
                 if (arg.Exception == null)
                 {
                     LoadUserAccess(arg.Result);

@@ -193,10 +193,18 @@ namespace MELBETRA.DROID
             FusedLocationManager.Instance.Disconnect();
         }
 
+        /// <summary>
+        /// The retained fragment outlives its view, so each view's map is destroyed with the view.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            _mapView.OnDestroy();
+        }
+
         public override void OnDestroy()
         {
             base.OnDestroy();
-            _mapView.OnDestroy();
 
             // Unsubscribing again is harmless because OnPause already did it; removing a handler
             // that is not attached does nothing.

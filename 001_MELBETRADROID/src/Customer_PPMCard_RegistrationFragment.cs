@@ -115,9 +115,10 @@ namespace MELBETRA.DROID
             switch (requestCode)
             {
                 case PERMISSION_CALL_PHONE_REQUEST_CODE:
-                    // Only one permission is requested with this code, so index 0 is its result.
-                    // On a grant, the call the user asked for earlier is placed.
-                    if (grantResults[0] == Android.Content.PM.Permission.Granted)
+                    // Only one permission is requested with this code, so index 0 is its result;
+                    // an interrupted request has none. On a grant, the call the user asked for
+                    // earlier is placed.
+                    if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                     {
                         Intent callIntent = new Intent(Intent.ActionCall);
                         callIntent.SetData(Android.Net.Uri.Parse("tel:" + _agreement.Contract.DealerPhone));

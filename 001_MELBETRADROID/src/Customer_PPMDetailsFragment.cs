@@ -37,10 +37,11 @@ namespace MELBETRA.DROID
 		private bool _isReloadingData;
 
 		private const int PPMCARD_REGISTRATION_RESULT_CODE = 0;
+		private const string AGREEMENT_XML_KEY = "AGREEMENT_XML";
 		
 		/// <summary>
-		/// The agreement is kept in a field rather than in fragment arguments, so a fragment
-		/// recreated by the system will have a null agreement.
+		/// The agreement is kept in a field and in the saved state, so a fragment recreated by the
+		/// system gets it back in OnCreate.
 		/// </summary>
 		public static Customer_PPMDetailsFragment NewInstance(Agreement agreement)
 		{
@@ -52,6 +53,18 @@ namespace MELBETRA.DROID
 		public override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
+			if (_agreement == null && savedInstanceState != null)
+			{
+				_agreement = (Agreement)new XmlSerializer(typeof(Agreement)).Deserialize(new StringReader(savedInstanceState.GetString(AGREEMENT_XML_KEY)));
+			}
+		}
+
+		public override void OnSaveInstanceState(Bundle outState)
+		{
+			base.OnSaveInstanceState(outState);
+			StringWriter xml = new StringWriter();
+			new XmlSerializer(typeof(Agreement)).Serialize(xml, _agreement);
+			outState.PutString(AGREEMENT_XML_KEY, xml.ToString());
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -87,8 +100,20 @@ namespace MELBETRA.DROID
 			{
 				_isReloadingData = true;
 				// The continuation runs on the UI thread's context, because LoadAgreement touches
-				// views and shows a dialog. arg.Result rethrows if the fetch faulted.
-				eBusinessManager.GetAgreement(_agreement).ContinueWith(arg => { LoadAgreement(arg.Result); }, TaskScheduler.FromCurrentSynchronizationContext());
+				// views and shows a dialog. A failed fetch keeps the agreement and tells the user.
+				eBusinessManager.GetAgreement(_agreement).ContinueWith(arg =>
+				{
+					if (arg.Exception == null)
+					{
+						LoadAgreement(arg.Result);
+					}
+					else
+					{
+						_isReloadingData = false;
+						_adapter.NotifyDataSetChanged();
+						ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+					}
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 		}
 
@@ -171,9 +196,7 @@ namespace MELBETRA.DROID
 					}
 				}
 			}
-			// Only positions 0 and 1 are marked changed. With the disclaimer row present the
-			// history row at position 2 is not refreshed here.
-			_adapter.NotifyItemRangeChanged(0, 2);
+			_adapter.NotifyDataSetChanged();
 		}
 
 		/// <summary>

@@ -25,9 +25,21 @@ namespace MELBETRA.DROID
             // Hides on scroll down and shows on scroll up, using only the scroll the list didn't
             // consume.
             if (dyUnconsumed > 0 && fab.Visibility == ViewStates.Visible)
-                fab.Hide();
+                fab.Hide(new HiddenListener());
             else if (dyUnconsumed < 0 && fab.Visibility != ViewStates.Visible)
                 fab.Show();
+        }
+
+        /// <summary>
+        /// Leaves the hidden button invisible rather than gone, since the coordinator sends no
+        /// nested scroll to a gone child and the button could not show again.
+        /// </summary>
+        class HiddenListener : FloatingActionButton.OnVisibilityChangedListener
+        {
+            public override void OnHidden(FloatingActionButton fab)
+            {
+                fab.Visibility = ViewStates.Invisible;
+            }
         }
 
         public override bool OnStartNestedScroll(CoordinatorLayout coordinatorLayout, Java.Lang.Object child, View directTargetChild, View target, int nestedScrollAxes)

@@ -484,6 +484,11 @@ namespace Android.Support.Design.Widget
         public FloatingActionButton(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
         public void Show() => Visibility = ViewStates.Visible;
         public void Hide() => Visibility = ViewStates.Gone;
+        public void Hide(OnVisibilityChangedListener listener) { Hide(); listener.OnHidden(this); }
+        public abstract class OnVisibilityChangedListener : Java.Lang.Object
+        {
+            public virtual void OnHidden(FloatingActionButton fab) { }
+        }
     }
 
     public class TextInputEditText : EditText
