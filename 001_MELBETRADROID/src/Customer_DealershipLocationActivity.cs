@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Widget;
 using MELBETRA.PortableLibrary;
 using Android.Content;
+using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace MELBETRA.DROID
 {

@@ -8,6 +8,7 @@ using Android.Views;
 using Android.Widget;
 using MELBETRA.PortableLibrary;
 using Android.App;
+using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace MELBETRA.DROID
 {
