@@ -36,6 +36,16 @@ namespace MELBETRA.Tests
 
         static string Money(decimal value) => OnDevice(() => value.ToString("C"));
 
+        const string ConnectionError = "-- dialog: Connection Error --";
+
+        /// <summary>Runs the steps while the server is held up, the device waiting briefly for idle meanwhile.</summary>
+        static void WhileServerWaits(AppSession app, Action steps)
+        {
+            Device.IdleWait = TimeSpan.FromSeconds(1);
+            try { lock (app.Seed) steps(); }
+            finally { Device.IdleWait = TimeSpan.FromSeconds(30); }
+        }
+
         [Fact]
         public void ListShowsAPageOfAgreementsLoadsTheNextOnScrollAndRefreshes()
         {
@@ -55,6 +65,13 @@ namespace MELBETRA.Tests
                 list = app.WaitFor("#20\n" + Loading, "refreshed_timestamp_textview: Updated");
                 Assert.Contains(Row(0, "Olivia Nguyen"), list);
                 Assert.DoesNotContain("#21", list);
+
+                // A failed refresh says so, and the list refreshes again.
+                app.Offline(() => Assert.DoesNotContain("(refreshing)", app.Do("refresh list_swiperefreshlayout")));
+                app.WaitFor(ConnectionError);
+                app.Do("button neutral");
+                app.Do("refresh list_swiperefreshlayout");
+                app.WaitFor("refreshed_timestamp_textview: Updated");
             }
         }
 
@@ -67,6 +84,18 @@ namespace MELBETRA.Tests
                 var filter = app.Do("tap floatingactionbutton_filter");
                 Assert.Contains("filterRowTitleTextView: Dealer Group\n  filterRowDetailTextView: All Dealer Groups", filter);
                 Assert.Contains("filterRowTitleTextView: Dealership\n  filterRowDetailTextView: All Dealerships", filter);
+
+                // A failed or cancelled list leaves the rows usable.
+                app.Offline(() => app.Do("item RecyclerView 0"));
+                app.WaitFor(ConnectionError);
+                app.Do("button neutral");
+                WhileServerWaits(app, () =>
+                {
+                    app.Do("item RecyclerView 0");
+                    app.WaitFor("Loading list...");
+                    app.Do("button positive");
+                });
+                Assert.DoesNotContain("-- dialog: Connection Error --", app.Do("screen"));
 
                 app.Do("item RecyclerView 0");
                 app.WaitFor("-- dialog: Select Dealer Group --", "Summit Dealer Network");
@@ -149,6 +178,12 @@ namespace MELBETRA.Tests
                 app.Do("tab ppmHistoryTabLayout 1");
                 app.WaitFor("noResultsRowTextView: No Redeemed Services");
 
+                // A failed load says so and shows the agreement as the list has it.
+                app.Do("back");
+                app.Offline(() => app.Do("item list_recyclerview 19"));
+                app.WaitFor(ConnectionError);
+                Assert.Contains("agreementPhoneTextView: (217)-555-1231", app.Do("button neutral"));
+
                 // A plan with no services left: the Available tab says so.
                 app.Seed.Products.First(p => p.ID == 4).Services.Clear();
                 app.Do("back");
@@ -196,6 +231,11 @@ namespace MELBETRA.Tests
                 Assert.StartsWith("== Agreement Notes ==", app.WaitFor(note));
                 app.Do("refresh RefreshLayout");
                 app.WaitFor(note);
+                app.Offline(() => app.Do("refresh RefreshLayout"));
+                app.WaitFor(ConnectionError);
+                app.Do("button neutral");
+                app.Do("refresh RefreshLayout");
+                app.WaitFor(note);
 
                 app.Do("back");
                 app.Do("back");
@@ -222,6 +262,10 @@ namespace MELBETRA.Tests
                 Assert.True(found.IndexOf("Matching Customers") < found.IndexOf("Matching VINs"));
                 Assert.Contains(Nested(1, "Olivia Nguyen") + "    agreementNumberTextView: MP200100", found);
                 Assert.Contains(Nested(1, "Quinn Ellis"), found);
+                WhileServerWaits(app, () => Assert.Contains("#0\n" + Loading, app.Do("type search_src_text MP20011")));
+                app.Offline(() => app.Do("type search_src_text MP20011"));
+                Assert.DoesNotContain(Loading, app.WaitFor(ConnectionError));
+                app.Do("button neutral");
                 app.Do("type search_src_text MP20011");
                 found = app.WaitFor("searchListHeaderTextView: Matching Agreement Numbers", Nested(3, "Bianca Rowe"));
                 Assert.Contains(Nested(1, "Zoe Hart"), found);
@@ -242,6 +286,9 @@ namespace MELBETRA.Tests
                 var more = app.WaitFor("== More Results ==", "searchResultTextView: Showing 20+ Card Numbers matching \"7001\"", "#21\n" + Loading);
                 Assert.Contains(Row(1, "Olivia Nguyen"), more);
                 Assert.Contains(Row(20, "Marcus Cobb"), more);
+                app.Offline(() => app.Do("scroll PPMDesktop_SearchResultsFragment_RecyclerView"));
+                app.WaitFor(ConnectionError);
+                app.Do("button neutral");
                 app.Do("scroll PPMDesktop_SearchResultsFragment_RecyclerView");
                 more = app.WaitFor(Row(21, "Nora Fenn", "MP200125"));
                 Assert.DoesNotContain("confirmationProgressBar", more);
@@ -286,6 +333,17 @@ namespace MELBETRA.Tests
                 app.WaitFor("agreementDealershipTextView: Summit Hyundai", "agreementPhoneTextView: (217)-555-1112");
                 app.Do("menu menu_ppmdesktop_viewnotes");
                 app.WaitFor("== Agreement Notes ==", "noteDescriptionTextView: Customer asked how to register the card.");
+                app.Do("back");
+
+                // The agreement chosen last is shown, though the one before still loads.
+                WhileServerWaits(app, () => { app.Do("item list_recyclerview 5"); app.Do("item list_recyclerview 19"); });
+                app.WaitFor("agreementNumberTextView: MP200119", "agreementDealershipTextView: Lakeside Ford");
+
+                // With no agreement to select, Notes does nothing.
+                app.Seed.Agreements.RemoveAll(app.Seed.HasPPM);
+                app.Do("refresh list_swiperefreshlayout");
+                app.WaitFor("noResultsRowTextView: No Agreements To Display");
+                Assert.StartsWith("== PPM Desktop ==", app.Do("menu menu_ppmdesktop_viewnotes"));
             }
         }
 

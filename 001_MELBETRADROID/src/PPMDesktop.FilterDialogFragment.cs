@@ -246,10 +246,10 @@ namespace MELBETRA.DROID
                 // dismissal triggers the cancellation below.
                 _progressDialog.SetButton("Cancel", (s1, e1) =>
                 { });
-                // Any dismissal cancels the token, including the Hide called after loading, so the
-                // token should not be reused after a list has been shown.
+                // A dismissal cancels the token and ends the load, so the rows take taps again.
                 _progressDialog.DismissEvent += (s2, e2) => {
                     _cancellationTokenSource.Cancel();
+                    _isLoadingData = false;
                 };
                 _progressDialog.Show();
 
@@ -263,15 +263,41 @@ namespace MELBETRA.DROID
                     case 0:
                         // Go and get the dealer group list information
                         eBusinessManager.GetDealerGroupList(_cancellationTokenSource)
-                            .ContinueWith(arg => LoadDealerGroupList(arg.Result),
-                                TaskScheduler.FromCurrentSynchronizationContext());
+                            .ContinueWith(arg =>
+                            {
+                                if (arg.IsCanceled)
+                                    return;
+                                if (arg.Exception == null)
+                                {
+                                    LoadDealerGroupList(arg.Result);
+                                }
+                                else
+                                {
+                                    _progressDialog.Hide();
+                                    _isLoadingData = false;
+                                    ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                                }
+                            }, TaskScheduler.FromCurrentSynchronizationContext());
                         break;
                         
                     case 1:
                         // Go and get the dealership list information
                         eBusinessManager.GetDealershipList(_ppmDesktopFilter.DealerGroup.ID, _cancellationTokenSource)
-                            .ContinueWith(arg => LoadDealershipList(arg.Result),
-                                TaskScheduler.FromCurrentSynchronizationContext());
+                            .ContinueWith(arg =>
+                            {
+                                if (arg.IsCanceled)
+                                    return;
+                                if (arg.Exception == null)
+                                {
+                                    LoadDealershipList(arg.Result);
+                                }
+                                else
+                                {
+                                    _progressDialog.Hide();
+                                    _isLoadingData = false;
+                                    ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                                }
+                            }, TaskScheduler.FromCurrentSynchronizationContext());
                         break;
                 }
             }

@@ -196,7 +196,7 @@ namespace MELBETRA.DROID
                 _loadData = savedInstanceState.ContainsKey(LOAD_DATA_KEY) ? savedInstanceState.GetBoolean(LOAD_DATA_KEY) : true;
                 _refreshedTimestamp = savedInstanceState.ContainsKey(REFRESHED_TIMESTAMP_DATA_KEY) ? savedInstanceState.GetString(REFRESHED_TIMESTAMP_DATA_KEY) : String.Empty;
                 // Restored state is shown as is with no loading placeholder; a load starts only if
-                // the saved flag asks for one.
+                // the saved flag asks for one, as after a save made mid-load.
                 _isReloadingData = false;
             }
             else
@@ -219,8 +219,8 @@ namespace MELBETRA.DROID
 
             if (_loadData)
             {
-                // Cleared before the fetch, so a state saved mid-load will not start another load
-                // on restore.
+                // Cleared before the fetch; a state saved mid-load still asks for a load on
+                // restore, through _isReloadingData.
                 _loadData = false;
                 RefreshData();
             }
@@ -244,7 +244,8 @@ namespace MELBETRA.DROID
             }
 
             outState.PutString(NOTE_LIST_DATA_KEY, noteListXml);
-            outState.PutBoolean(LOAD_DATA_KEY, _loadData);
+            // A load still running is started again on restore.
+            outState.PutBoolean(LOAD_DATA_KEY, _loadData || _isReloadingData);
             outState.PutString(REFRESHED_TIMESTAMP_DATA_KEY, _refreshedTimestamp);
 
             base.OnSaveInstanceState(outState);
@@ -357,9 +358,9 @@ namespace MELBETRA.DROID
 
             _refreshedTimestamp = String.Format("Updated\n{0}",
                 DateTime.Now.ToString("MMM dd, yyyy - h:mm:ss tt"));            _toolBarBottom.FindViewById<TextView>(Resource.Id.RefreshedTextView).Text = _refreshedTimestamp; 
-            // Covers every note plus one extra position for the placeholder row that may have been
-            // showing.
-            _adapter.NotifyItemRangeChanged(0, _noteList.Items.Count + 1);
+            // The notes replace the placeholder row or the notes shown before, whose count may
+            // differ.
+            _adapter.NotifyDataSetChanged();
         }
 
         private void RefreshData()
@@ -368,8 +369,22 @@ namespace MELBETRA.DROID
 
             // Load our agreement note history
             eBusinessManager.GetNoteHistory(_agreement)
-                .ContinueWith(arg => LoadNoteList(arg.Result),
-                    TaskScheduler.FromCurrentSynchronizationContext());
+                .ContinueWith(arg =>
+                {
+                    if (arg.Exception == null)
+                    {
+                        LoadNoteList(arg.Result);
+                    }
+                    else
+                    {
+                        // A failed request ends the load too, so the user can pull to try again.
+                        _isReloadingData = false;
+                        _swipeRefreshLayout.Refreshing = false;
+                        _adapter.NotifyDataSetChanged();
+                        if (!IsFinishing)
+                            ExceptionHandler.HandleException(this, arg.Exception.InnerException);
+                    }
+                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
     }
 }

@@ -22,6 +22,8 @@ using static Android.Support.Design.Widget.TabLayout;
 using Android.Support.V4.App;
 using System;
 using Android.Support.V4.View;
+using System.IO;
+using System.Xml.Serialization;
 
 namespace MELBETRA.DROID
 {
@@ -36,6 +38,7 @@ namespace MELBETRA.DROID
         bool _isReloadingData;
 
         const int PERMISSION_CALL_PHONE_REQUEST_CODE = 1;
+        const string AGREEMENT_XML_KEY = "AGREEMENT_XML";
 
         public static PPMDesktop_DetailsFragment NewInstance(Agreement agreement)
         {
@@ -48,6 +51,22 @@ namespace MELBETRA.DROID
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+
+            // A fragment recreated by the system comes back through the default constructor, so
+            // the agreement is read back from the state saved below.
+            if (savedInstanceState != null)
+                _agreement = (Agreement)new XmlSerializer(typeof(Agreement)).Deserialize(new StringReader(savedInstanceState.GetString(AGREEMENT_XML_KEY)));
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+
+            using (StringWriter stringWriter = new StringWriter())
+            {
+                new XmlSerializer(typeof(Agreement)).Serialize(stringWriter, _agreement);
+                outState.PutString(AGREEMENT_XML_KEY, stringWriter.ToString());
+            }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -99,16 +118,35 @@ namespace MELBETRA.DROID
         void RefreshData()
         {
             // This guard keeps overlapping requests from starting. A call made while a load is in
-            // progress is dropped, not queued.
+            // progress is not queued: that load starts again for an agreement chosen meanwhile.
             if (!_isReloadingData)
             {
                 _isReloadingData = true;
+                Agreement agreement = _agreement;
 
                 // The continuation runs on the UI thread's synchronization context, so
-                // LoadAgreement can touch the adapter. t.Result rethrows if the task faulted, and
-                // in that case _isReloadingData is never reset.
-                eBusinessManager.GetAgreement(_agreement)
-                                    .ContinueWith(t => LoadAgreement(t.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                // LoadAgreement can touch the adapter. A failed load shows what the agreement
+                // already holds.
+                eBusinessManager.GetAgreement(agreement)
+                                    .ContinueWith(t =>
+                                    {
+                                        _isReloadingData = false;
+                                        if (Activity == null)
+                                            return;
+                                        if (agreement != _agreement)
+                                        {
+                                            RefreshData();
+                                        }
+                                        else if (t.Exception == null)
+                                        {
+                                            LoadAgreement(t.Result);
+                                        }
+                                        else
+                                        {
+                                            _adapter.NotifyDataSetChanged();
+                                            ExceptionHandler.HandleException(Activity, t.Exception.InnerException);
+                                        }
+                                    }, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
@@ -131,10 +169,9 @@ namespace MELBETRA.DROID
 
             _agreement = agreement;
 
-            // This refreshes both rows, which matches ItemCount once _isReloadingData has been
-            // cleared above. Clearing the flag first makes the rebound rows take the summary and
-            // history types instead of the loading type.
-            _adapter.NotifyItemRangeChanged(0, 2);
+            // The single loading row becomes the summary and history rows. Clearing the flag first
+            // makes ItemCount and the rebound rows take the loaded state.
+            _adapter.NotifyDataSetChanged();
         }
 
         public class PPMDetailsListAdapter : RecyclerView.Adapter

@@ -180,6 +180,12 @@ namespace MELBETRA.DROID
                     break;
 
                 case Resource.Id.menu_ppmdesktop_viewnotes:
+                    // No agreement is selected before the list loads, or when it is empty.
+                    if ((_currentSelectedPosition < 0) || (_currentSelectedPosition > (_agreementList.Items.Count - 1)))
+                    {
+                        break;
+                    }
+
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(Agreement));
                     string xmlString;
                     using (StringWriter textWriter = new StringWriter())
@@ -221,15 +227,45 @@ namespace MELBETRA.DROID
             // With no filter, 0 is passed for both the dealer group and the dealership ID.
             if (User.Instance.PPMDesktopFilter != null)
             {
-                // Continuation runs on the UI thread so LoadAgreementList can touch views;
-                // arg.Result rethrows if the request failed.
+                // Continuation runs on the UI thread so LoadAgreementList can touch views; a failed
+                // request ends the load too, so a refresh or the next page can be asked for again.
                 eBusinessManager.GetAgreementsWithPrePaidMaintenance(_pageNumber, User.Instance.PPMDesktopFilter.DealerGroup.ID, User.Instance.PPMDesktopFilter.Dealership.ID)
-                    .ContinueWith(arg => LoadAgreementList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                    .ContinueWith(arg =>
+                    {
+                        if (arg.Exception == null)
+                        {
+                            LoadAgreementList(arg.Result);
+                        }
+                        else
+                        {
+                            _isLoadingData = false;
+                            _swipeRefreshLayout.Refreshing = false;
+                            if (Activity != null)
+                            {
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                            }
+                        }
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
             }
             else
             {
                 eBusinessManager.GetAgreementsWithPrePaidMaintenance(_pageNumber, 0, 0)
-                    .ContinueWith(arg => LoadAgreementList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                    .ContinueWith(arg =>
+                    {
+                        if (arg.Exception == null)
+                        {
+                            LoadAgreementList(arg.Result);
+                        }
+                        else
+                        {
+                            _isLoadingData = false;
+                            _swipeRefreshLayout.Refreshing = false;
+                            if (Activity != null)
+                            {
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                            }
+                        }
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
@@ -447,21 +483,14 @@ namespace MELBETRA.DROID
             // Page 1
             if (isPageOne)
             {
-                int _itemCount = _agreementList.Items.Count;
-
                 _agreementList.Items.Clear();
                 // Replaces the list reference with the page-one result, so the earlier Clear only
                 // empties the old list object.
                 _agreementList.Items = agreementList.Items;
 
-                if (_adapter.ItemCount > 0)
-                {
-                    _adapter.NotifyItemRangeRemoved(0, _itemCount); // Remove old items
-                }
-                // Position 0 was the full-height loading or no-results cell; rebinding it lets it
-                // become an item cell.
-                _adapter.NotifyItemChanged(0);
-                _adapter.NotifyItemRangeInserted(1, _agreementList.Items.Count);    // Insert new items
+                // The old rows, the loading row and the new rows all change, and the new count
+                // depends on whether the page came back full.
+                _adapter.NotifyDataSetChanged();
                 _recyclerView.ScrollToPosition(0);
 
                 // Dual Pane (select the first agreement by default)
@@ -493,10 +522,9 @@ namespace MELBETRA.DROID
             // Page > 1
             else
             {
-                int _itemCount = _agreementList.Items.Count;
                 _agreementList.Items.AddRange(agreementList.Items);
-                // New rows start at the old count, where the loading row used to be.
-                _adapter.NotifyItemRangeInserted(_itemCount, agreementList.Items.Count - 1);
+                // New rows start where the loading row was, which stays only after a full page.
+                _adapter.NotifyDataSetChanged();
             }
         }
 
@@ -641,11 +669,11 @@ namespace MELBETRA.DROID
 
                         if (_fragment._appBarLayout != null)
                         {
-                            vh.ItemView.LayoutParameters.Height = _fragment.View.Height - _fragment._toolBar.Height - _fragment._toolBarBottom.Height - _fragment._appBarLayout.Height;
+                            vh.ItemView.LayoutParameters.Height = _fragment.View.Height - (_fragment._toolBar?.Height ?? 0) - _fragment._toolBarBottom.Height - _fragment._appBarLayout.Height;
                         }
                         else
                         {
-                            vh.ItemView.LayoutParameters.Height = _fragment.View.Height - _fragment._toolBar.Height - _fragment._toolBarBottom.Height;
+                            vh.ItemView.LayoutParameters.Height = _fragment.View.Height - (_fragment._toolBar?.Height ?? 0) - _fragment._toolBarBottom.Height;
                         }
                     }
                     // Continue Scrolling (load more data in the background)
@@ -666,11 +694,11 @@ namespace MELBETRA.DROID
 
                     if (_fragment._appBarLayout != null)
                     {
-                        vh.ItemView.LayoutParameters.Height = _fragment.View.Height - _fragment._toolBar.Height - _fragment._toolBarBottom.Height - _fragment._appBarLayout.Height;
+                        vh.ItemView.LayoutParameters.Height = _fragment.View.Height - (_fragment._toolBar?.Height ?? 0) - _fragment._toolBarBottom.Height - _fragment._appBarLayout.Height;
                     }
                     else
                     {
-                        vh.ItemView.LayoutParameters.Height = _fragment.View.Height - _fragment._toolBar.Height - _fragment._toolBarBottom.Height;
+                        vh.ItemView.LayoutParameters.Height = _fragment.View.Height - (_fragment._toolBar?.Height ?? 0) - _fragment._toolBarBottom.Height;
                     }
                 }
             }

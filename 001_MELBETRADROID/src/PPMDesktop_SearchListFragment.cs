@@ -179,13 +179,31 @@ namespace MELBETRA.DROID
                 // Set before the search starts so the adapter shows the loading row until
                 // LoadSearchResultList clears it.
                 _isSearchingData = true;
+                _adapter.NotifyDataSetChanged();
                 _searchViewQuery = query.Trim();
 
                 _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                CancellationToken cancellationToken = _cancellationTokenSource.Token;
                 // The continuation is scheduled on the UI thread's context because
-                // LoadSearchResultList touches the adapter and views.
+                // LoadSearchResultList touches the adapter and views. A search replaced by a newer
+                // one leaves the list and the loading row to that search.
                 eBusinessManager.SearchAgreementsWithPrePaidMaintenance_ByValue(1, new SearchCriteria() { FieldName = "", FieldValue = query.Trim() }, _cancellationTokenSource)
-                    .ContinueWith((arg) => LoadSearchResultList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                    .ContinueWith((arg) =>
+                    {
+                        if (cancellationToken.IsCancellationRequested)
+                            return;
+                        if (arg.Exception == null)
+                        {
+                            LoadSearchResultList(arg.Result);
+                        }
+                        else
+                        {
+                            _isSearchingData = false;
+                            _adapter.NotifyDataSetChanged();
+                            if (Activity != null)
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                        }
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
 
             }));
             // Caps the search field at 70% of the toolbar; for example, a 1000 px toolbar gives a
@@ -246,10 +264,6 @@ namespace MELBETRA.DROID
         /// </summary>
         void LoadSearchResultList(SearchResultList searchResultList)
         {
-            // For example, results in Customers, VINs and Customers again give 2 rows, which
-            // matches the adapter's ItemCount.
-            int itemCountToNotify = searchResultList.Items.Select(x => x.SearchCriteria.FieldName).Distinct().Count();// Implented this way because notify won't show properly if the numbers if the count isn't the same as the number of items to show
-
             // Copy values
             _searchResultList.Items.Clear();
             _searchResultList.Items = searchResultList.Items;
@@ -257,12 +271,9 @@ namespace MELBETRA.DROID
             _isSearchingData = false;
             _noResults = _searchResultList.Items.Count == 0;            
 
-            // With no results the single placeholder row is refreshed, so it changes from loading
-            // to "no results".
-            if (itemCountToNotify > 0)
-                _adapter.NotifyItemRangeChanged(0, itemCountToNotify);
-            else
-                _adapter.NotifyItemRangeChanged(0, 1);
+            // The loading row becomes one row per distinct field name (results in Customers, VINs
+            // and Customers again give 2 rows), or the "no results" row.
+            _adapter.NotifyDataSetChanged();
         }
 
         bool HasCameraHardware(Context context)

@@ -114,14 +114,7 @@ namespace MELBETRA.DROID
 
         private void LoadSearchResultList(SearchResultList searchResultList)
         {
-            // Adapter positions are item index plus one because of the header row, so the first
-            // new row sits at the old count plus one.
-            int itemPosition = _searchResultList.Items.Count + 1;
-            // Only results with the same search field as the first stored item are kept; the count
-            // must match what is added so the insert notification lines up.
-            int itemCount = searchResultList.Items
-                .Where(x => x.SearchCriteria.FieldName == _searchResultList.Items[0].SearchCriteria.FieldName).Count();
-
+            // Only results with the same search field as the first stored item are kept.
             _searchResultList.Items.AddRange(
                 searchResultList.Items.Where(x => x.SearchCriteria.FieldName == _searchResultList.Items[0].SearchCriteria.FieldName).ToList()
                 );
@@ -131,8 +124,8 @@ namespace MELBETRA.DROID
             _isLoadingData = false;
             _pageNumber++;
 
-            // The range is shortened by one. With no matching results this passes -1.
-            _adapter.NotifyItemRangeInserted((itemPosition), itemCount - 1);
+            // The new rows go where the loading row was, which stays only after a full page.
+            _adapter.NotifyDataSetChanged();
         }
 
         private void RefreshData()
@@ -146,7 +139,20 @@ namespace MELBETRA.DROID
                 _searchResultList.Items[0].SearchCriteria,
                 new System.Threading.CancellationTokenSource())
                 .ContinueWith(
-                    (arg) => LoadSearchResultList(arg.Result),
+                    (arg) =>
+                    {
+                        // A failed fetch ends the load too, so scrolling asks for the page again.
+                        if (arg.Exception == null)
+                        {
+                            LoadSearchResultList(arg.Result);
+                        }
+                        else
+                        {
+                            _isLoadingData = false;
+                            if (Activity != null)
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                        }
+                    },
                     System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
 
         }

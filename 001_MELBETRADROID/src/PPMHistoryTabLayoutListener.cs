@@ -31,17 +31,9 @@ namespace MELBETRA.DROID
 
 		public void OnTabUnselected(TabLayout.Tab tab)
 		{
-			// Show the proper information
-			if (tab.Position == 0)
-			{
-				// Services
-				_adapter.NotifyItemRangeChanged(0, _agreement.PPMServices.Count + 1);
-			}
-			else
-			{
-				// Redemptions
-				_adapter.NotifyItemRangeChanged(0, _agreement.PPMRedemptions.Count + 1);
-			}
+			// Show the proper information: the newly selected list, whose row count may differ
+			// from the old one's
+			_adapter.NotifyDataSetChanged();
 		}
 	}
 }
