@@ -337,7 +337,7 @@ namespace MELBETRA.Tests
 
                 // The agreement chosen last is shown, though the one before still loads.
                 WhileServerWaits(app, () => { app.Do("item list_recyclerview 5"); app.Do("item list_recyclerview 19"); });
-                app.WaitFor("agreementNumberTextView: MP200119", "agreementDealershipTextView: Lakeside Ford");
+                app.WaitFor("agreementPhoneTextView: (217)-555-1231");
 
                 // With no agreement to select, Notes does nothing.
                 app.Seed.Agreements.RemoveAll(app.Seed.HasPPM);
