@@ -50,6 +50,12 @@ namespace MELBETRA.Tests
                 Assert.Contains("Yusuf Amini", screen);
                 Assert.DoesNotContain("(loading)", screen);
 
+                app.Offline(() =>
+                {
+                    app.Do("refresh ClaimsDesktopSwipeRefreshLayout");
+                    app.WaitFor("-- dialog: Connection Error --");
+                });
+                app.Do("button neutral");
                 lock (app.Seed) app.Seed.Claims.RemoveAll(c => c.Agreement == "WF100100");
                 app.Do("refresh ClaimsDesktopSwipeRefreshLayout");
                 screen = app.WaitUntil(s => !s.Contains("Updating..."), "the refreshed list");
@@ -78,6 +84,18 @@ namespace MELBETRA.Tests
             using (var app = Open(seed: s => s.Claims.RemoveAll(c => s.Agreement(c.Agreement).Dealer == 302)))
             {
                 app.Do("tap ClaimsDesktopFilterClaimsButton");
+                WhileServerWaits(app, () =>
+                {
+                    app.Do("item filterRecyclerView 0");
+                    app.WaitFor("Loading list...");
+                    app.Do("button positive");
+                });
+                app.Offline(() =>
+                {
+                    app.Do("item filterRecyclerView 0");
+                    app.WaitFor("-- dialog: Connection Error --");
+                });
+                Assert.DoesNotContain("Loading list...", app.Do("button neutral"));
                 var screen = app.Do("item filterRecyclerView 0");
                 Assert.Contains("-- dialog: Select Dealer Group --", screen);
                 Assert.Contains("All Dealer Groups", screen);
@@ -114,6 +132,13 @@ namespace MELBETRA.Tests
         {
             using (var app = Open())
             {
+                app.Offline(() =>
+                {
+                    app.Do("item ClaimsDesktopListRecyclerView 0");
+                    app.WaitFor("== Claim History ==", "-- dialog: Connection Error --");
+                });
+                app.Do("button neutral");
+                app.Do("back");
                 app.Do("item ClaimsDesktopListRecyclerView 0");
                 var screen = app.WaitFor("== Claim History ==", "claimNumberTextView");
                 Assert.Contains("agreementCustomerNameTextView: Alice Moreno", screen);
@@ -168,6 +193,12 @@ namespace MELBETRA.Tests
                 Assert.Contains("noteOpenedByTextView: Lee Park", screen);
                 Assert.Contains("noteTypeTextView: General", screen);
 
+                app.Offline(() =>
+                {
+                    app.Do("refresh SwipeRefreshLayout");
+                    app.WaitFor("-- dialog: Connection Error --");
+                });
+                app.Do("button neutral");
                 lock (app.Seed) app.Seed.Notes.Add(new SeedNote { Agreement = "WF100100", By = "Dana Cole", Type = "Claim", Text = "Claim <i>approved</i>." });
                 app.Do("refresh SwipeRefreshLayout");
                 app.WaitFor("Claim approved.");
@@ -208,6 +239,18 @@ namespace MELBETRA.Tests
                 screen = app.Do("screen");
                 Assert.DoesNotContain("Downloading...", screen);
                 Assert.DoesNotContain("opened outside", screen);
+
+                app.Offline(() =>
+                {
+                    app.Do("refresh agreementdocuments_attachments_swiperefreshlayout");
+                    app.WaitFor("-- dialog: Connection Error --");
+                    app.Do("button neutral");
+                    app.Do("tap agreementAttachmentDownloadImageView");
+                    app.WaitFor("-- dialog: Connection Error --");
+                });
+                Assert.DoesNotContain("Downloading...", app.Do("button neutral"));
+                app.Do("refresh agreementdocuments_attachments_swiperefreshlayout");
+                app.WaitFor("attachments_refresh_timestamp: Updated");
             }
         }
 
@@ -221,6 +264,28 @@ namespace MELBETRA.Tests
                 app.WaitFor("claimNumberTextView");
                 app.Do("menu actionAttachments");
                 app.WaitFor("No Attachments To Display");
+
+                app.Do("file " + Path.Combine(app.DataFolder, "gone.png"));
+                app.Do("tap cr_attachments_fab");
+                app.Do("choose 2");
+                app.WaitFor("-- dialog: Attachment Description --");
+                app.Do("type agreementdocuments_attachments_description_edittext Gone");
+                app.Do("button positive");
+                app.WaitFor("-- dialog: Error --");
+                app.Do("button neutral");
+                app.Offline(() =>
+                {
+                    app.Do("file " + picture);
+                    app.Do("tap cr_attachments_fab");
+                    app.Do("choose 2");
+                    app.WaitFor("-- dialog: Attachment Description --");
+                    app.Do("type agreementdocuments_attachments_description_edittext Brake photo");
+                    app.Do("button positive");
+                    app.WaitFor("-- dialog: Upload Failed --", "-- dialog: Connection Error --");
+                });
+                app.Do("button neutral");
+                app.Do("button positive");
+                Assert.DoesNotContain(app.Seed.Attachments, a => a.Agreement == "TW100103");
 
                 app.Do("file " + picture);
                 var screen = app.Do("tap cr_attachments_fab");
@@ -285,7 +350,11 @@ namespace MELBETRA.Tests
             {
                 var screen = app.Do("menu ClaimsDesktopSearchMenu");
                 Assert.Contains("Search agreements by customer name, agreement number or VIN", screen);
-                app.Do("type search_src_text 1001");
+                WhileServerWaits(app, () =>
+                {
+                    app.Do("type search_src_text 1001");
+                    Assert.DoesNotContain("Search agreements by", app.WaitFor("confirmationProgressBar: (loading)"));
+                });
                 screen = app.WaitFor("Matching Agreement Numbers", "Matching VINs");
                 Assert.Equal(3, Count(Group(screen, "Matching Agreement Numbers"), Card));
                 Assert.Contains("(SHOW MORE)", Group(screen, "Matching Agreement Numbers"));
@@ -294,6 +363,12 @@ namespace MELBETRA.Tests
                 app.Do("tap searchListHeaderShowMoreButton");
                 screen = app.WaitFor("== More Results ==", "Showing 20+ Agreement Numbers matching \"1001\"", "(loading)");
                 Assert.Equal(20, Count(screen, Card));
+                app.Offline(() =>
+                {
+                    app.Do("scroll searchResults_list");
+                    app.WaitFor("-- dialog: Connection Error --");
+                });
+                app.Do("button neutral");
                 screen = app.Do("scroll searchResults_list");
                 Assert.Equal(24, Count(screen, Card));
                 Assert.DoesNotContain("(loading)", screen);
@@ -308,6 +383,12 @@ namespace MELBETRA.Tests
                 app.WaitFor("== Claim History ==", "agreementNumberTextView: WF100100");
 
                 app.Do("back");
+                app.Offline(() =>
+                {
+                    app.Do("type search_src_text zzz");
+                    app.WaitFor("-- dialog: Connection Error --");
+                });
+                app.Do("button neutral");
                 app.Do("type search_src_text zzz");
                 app.WaitFor("No Results Found");
             }
@@ -372,6 +453,29 @@ namespace MELBETRA.Tests
                 app.Do("back");
                 app.Do("menu ClaimsDesktopSingleActivitesMenu");
                 app.WaitFor("== Agreement Attachments ==", "No Attachments To Display");
+                app.Do("back");
+
+                // A row picked while the details of another still load wins.
+                WhileServerWaits(app, () =>
+                {
+                    app.Do("item ClaimsDesktopListRecyclerView 1");
+                    app.Do("item ClaimsDesktopListRecyclerView 5");
+                });
+                screen = app.WaitFor("agreementVinTextView: " + app.Seed.Agreement("PT100106").Vin, "claimNumberTextView");
+                Assert.DoesNotContain(app.Seed.Agreement("WF100102").Vin, screen);
+
+                // A filter that matches nothing leaves no agreement to select.
+                lock (app.Seed) app.Seed.Claims.RemoveAll(c => app.Seed.Agreement(c.Agreement).Dealer == 302);
+                app.Do("tap ClaimsDesktopFilterClaimsButton");
+                app.Do("item filterRecyclerView 0");
+                app.Do("choose 3");
+                app.Do("button positive");
+                app.Do("item filterRecyclerView 1");
+                app.Do("choose 2");
+                app.Do("button positive");
+                app.Do("tap applyFilterButton");
+                app.WaitFor("No Agreements To Display", "ToolBarBottomTimestampTextView: Updated");
+                Assert.Contains("== Claims Desktop ==", app.Do("menu ClaimsDesktopSingleNotesMenu"));
             }
         }
 

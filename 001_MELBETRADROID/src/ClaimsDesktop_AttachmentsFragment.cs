@@ -549,15 +549,25 @@ namespace MELBETRA.DROID
         private void RefreshData()
         {
             // Setting this flag also blocks pull-to-refresh in SwipeRefreshLayout_Refresh until
-            // LoadAttachmentList clears it.
+            // LoadAttachmentList, or a failed request, clears it.
             _isReloadingData = true;
 
             eBusinessManager.GetAttachmentHistory(_agreement)
                 .ContinueWith((arg) => 
                     {
-                        // arg.Result rethrows if the request faulted. In that case
-                        // LoadAttachmentList does not run, and the flag and spinner stay set.
-                        LoadAttachmentList(arg.Result);
+                        if (arg.Exception == null && !arg.IsCanceled)
+                        {
+                            LoadAttachmentList(arg.Result);
+                        }
+                        else
+                        {
+                            _isReloadingData = false;
+                            _swipeRefreshLayout.Refreshing = false;
+                            if (arg.Exception != null)
+                            {
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                            }
+                        }
                     }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
@@ -578,9 +588,8 @@ namespace MELBETRA.DROID
             // Change The UI Of The Timestamp
             _toolBarBottom.FindViewById<TextView>(Resource.Id.attachments_refresh_timestamp).Text = _refreshedTimestamp;
 
-            // Only positions 0 to Count-1 are flagged as changed. The adapter recomputes ItemCount
-            // when it lays out again.
-            _adapter.NotifyItemRangeChanged(0, _attachmentList.Items.Count);
+            // The row count may change with the new list, so every row is bound again.
+            _adapter.NotifyDataSetChanged();
         }
 
         private void LoadAttachment(Attachment attachment)
@@ -737,10 +746,19 @@ namespace MELBETRA.DROID
                         })
                         .ContinueWith (t => {
                             _progressDialog.Hide();
-                            ShowUpdatingProgressDialog("Uploading...");
 
-                            // Upload The Converted File To The Host
-                            UploadAttachment(attachmentData, attachmentDescription, attachmentExtension);
+                            // A file that could not be read is not uploaded; the error is shown instead.
+                            if (t.Exception == null)
+                            {
+                                ShowUpdatingProgressDialog("Uploading...");
+
+                                // Upload The Converted File To The Host
+                                UploadAttachment(attachmentData, attachmentDescription, attachmentExtension);
+                            }
+                            else
+                            {
+                                ExceptionHandler.HandleException(Activity, t.Exception.InnerException);
+                            }
                         }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else 
@@ -772,9 +790,9 @@ namespace MELBETRA.DROID
                         string title = string.Empty;
                         string errorMessage = string.Empty;
 
-                        // A positive result counts as success. Zero or a negative value counts as
-                        // failure.
-                        if (arg.Result > 0) 
+                        // A positive result counts as success. Zero, a negative value or an upload
+                        // that did not complete counts as failure.
+                        if (arg.Status == TaskStatus.RanToCompletion && arg.Result > 0) 
                         {
                             // Success
                             title = "Upload Success";
@@ -890,10 +908,18 @@ namespace MELBETRA.DROID
                 .ContinueWith((arg) => 
                     {
                         // A cancelled download does nothing, so the spinner is not hidden a second
-                        // time and no error is shown.
+                        // time and no error is shown. A failed one hides the spinner and shows the error.
                         if (!arg.IsCanceled) 
                         {
-                            LoadAttachment(arg.Result);
+                            if (arg.Exception == null)
+                            {
+                                LoadAttachment(arg.Result);
+                            }
+                            else
+                            {
+                                _progressDialog.Hide();
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                            }
                         }
                     }, TaskScheduler.FromCurrentSynchronizationContext());
         }

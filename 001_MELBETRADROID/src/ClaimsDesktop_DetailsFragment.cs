@@ -94,17 +94,34 @@ namespace MELBETRA.DROID
 
         void RefreshData()
         {
-            // Ignores a refresh while one is already running, so only one GetAgreement call is in
-            // flight at a time.
+            // Ignores a refresh while one is already running, unless UpdateAgreement asks for
+            // another agreement.
             if (!_isReloadingData)
             {
                 _isReloadingData = true;
+                var requested = _agreement;
 
                 // The continuation runs on the captured UI context because LoadAgreement touches
-                // the adapter. If the task fails, task.Result throws inside the continuation and
-                // _isReloadingData stays true.
+                // the adapter. A result for an agreement no longer shown is dropped; a failed load
+                // ends with the agreement as it was passed in, and the error is shown.
                 eBusinessManager.GetAgreement(_agreement).ContinueWith(task => {
-                    LoadAgreement(task.Result);
+                    if (requested != _agreement)
+                    {
+                        return;
+                    }
+                    if (task.Exception == null && !task.IsCanceled)
+                    {
+                        LoadAgreement(task.Result);
+                    }
+                    else
+                    {
+                        _isReloadingData = false;
+                        _adapter.NotifyDataSetChanged();
+                        if (task.Exception != null)
+                        {
+                            ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+                        }
+                    }
                 }, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
@@ -112,8 +129,9 @@ namespace MELBETRA.DROID
         public void UpdateAgreement(MELBETRA.PortableLibrary.Agreement agreement)
         {
             this._agreement = agreement;
-            // If a reload is already running, this call does not start a new one. The pending
-            // result then overwrites the agreement set here.
+            // A reload still running for the previous agreement is superseded: a new one starts,
+            // and the pending result is dropped.
+            this._isReloadingData = false;
             this.RefreshData();
 
             if(_adapter != null)
@@ -126,9 +144,9 @@ namespace MELBETRA.DROID
         {
             _isReloadingData = false;
             _agreement = agreement;
-            // Both rows are rebound from the new agreement, and _isReloadingData is cleared first
-            // so they bind as summary and history rather than as loading rows.
-            _adapter.NotifyItemRangeChanged(0, 2);
+            // The single loading row becomes the summary and history rows, and _isReloadingData is
+            // cleared first so they bind as summary and history rather than as loading rows.
+            _adapter.NotifyDataSetChanged();
         }
 
         /// <summary>
@@ -142,6 +160,7 @@ namespace MELBETRA.DROID
             const int VIEW_LOADING = 2;
 
             ClaimsDesktop_DetailsFragment _fragment;
+            readonly HashSet<RecyclerView.ViewHolder> _phoneClickHooked = new HashSet<RecyclerView.ViewHolder>();
 
             public ClaimDetailsListAdapter(ClaimsDesktop_DetailsFragment fragment)
             {
@@ -212,9 +231,10 @@ namespace MELBETRA.DROID
                     {
                         viewHolder.phoneNumberTextView.Text = agreement.Customer.PrimaryPhone;
                     }
-                    // A new handler is attached on every bind, and nothing shown removes the old
-                    // ones. A rebound holder can therefore stack several handlers on the same
-                    // view.
+                    // The click is hooked once per holder, so a rebound row opens one dialog, and
+                    // CALL reads the agreement shown at tap time.
+                    if (!_phoneClickHooked.Add(viewHolder))
+                        return;
                     viewHolder.phoneNumberTextView.Click += (d, e) =>
                     {
                         Android.Support.V7.App.AlertDialog.Builder alert = new Android.Support.V7.App.AlertDialog.Builder(context);
@@ -232,7 +252,7 @@ namespace MELBETRA.DROID
                             if (ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.CallPhone) == Permission.Granted)
                             {
                                 Intent intent = new Intent(Intent.ActionCall);
-                                intent.SetData(Android.Net.Uri.Parse("tel:" + agreement.Customer.PrimaryPhone));
+                                intent.SetData(Android.Net.Uri.Parse("tel:" + _fragment._agreement.Customer.PrimaryPhone));
                                 context.StartActivity(intent);
                             }
                             else

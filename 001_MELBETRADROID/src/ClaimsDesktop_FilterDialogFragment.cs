@@ -226,7 +226,7 @@ namespace MELBETRA.DROID
                 };
                 _progressDialog.Show();
                 // Set before the request starts so a second tap on a row while loading is ignored
-                // until a Load method clears it.
+                // until a Load method, or a cancelled or failed request, clears it.
                 _isLoadingData = true;
                 _cancellationTokenSource = new CancellationTokenSource();
 
@@ -236,13 +236,43 @@ namespace MELBETRA.DROID
                         // The list request gets the token source created just above; closing the
                         // progress dialog, including through its Cancel button, cancels that
                         // token. The continuation runs on the UI thread because it shows dialogs
-                        // and touches the adapter.
-                        eBusinessManager.GetDealerGroupList(_cancellationTokenSource).ContinueWith(arg => LoadDealerGroupList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                        // and touches the adapter; a cancelled or failed load frees the rows again.
+                        eBusinessManager.GetDealerGroupList(_cancellationTokenSource).ContinueWith(arg =>
+                        {
+                            if (arg.Exception == null && !arg.IsCanceled)
+                            {
+                                LoadDealerGroupList(arg.Result);
+                            }
+                            else
+                            {
+                                _progressDialog.Hide();
+                                _isLoadingData = false;
+                                if (arg.Exception != null)
+                                {
+                                    ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                                }
+                            }
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                         break;
                     case 1:
                         // The dealership list is requested for the currently selected dealer
                         // group's ID, so it follows whatever group was last confirmed with OK.
-                        eBusinessManager.GetDealershipList(_claimsDesktopFilter.DealerGroup.ID, _cancellationTokenSource).ContinueWith(arg => LoadDealershipList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                        eBusinessManager.GetDealershipList(_claimsDesktopFilter.DealerGroup.ID, _cancellationTokenSource).ContinueWith(arg =>
+                        {
+                            if (arg.Exception == null && !arg.IsCanceled)
+                            {
+                                LoadDealershipList(arg.Result);
+                            }
+                            else
+                            {
+                                _progressDialog.Hide();
+                                _isLoadingData = false;
+                                if (arg.Exception != null)
+                                {
+                                    ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                                }
+                            }
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                         break;
                 }
             }

@@ -174,6 +174,13 @@ namespace MELBETRA.DROID
 			{
 				case Resource.Id.ClaimsDesktopSingleActivitesMenu:
 				case Resource.Id.ClaimsDesktopSingleNotesMenu:
+					// With no agreement selected (a reset still loading, or no results) there is
+					// nothing to open.
+					if (_currentSelectedPosition < 0)
+					{
+						break;
+					}
+
 					// Serialize and send the selected Agreement to next screen START
 					XmlSerializer x = new XmlSerializer(typeof(Agreement));
 					string agreementXml;
@@ -221,7 +228,7 @@ namespace MELBETRA.DROID
             bool isReset = _pageNumber == 1;
 
 			// This flag blocks swipe, filter reset and paging while a request is in flight. It is
-			// cleared in LoadAgreementList.
+			// cleared in LoadAgreementList, or when the request fails.
 			_isLoadingData = true;
             if (isReset)
             {
@@ -234,14 +241,38 @@ namespace MELBETRA.DROID
 			{
 				eBusinessManager.GetAgreementsWithClaimActivity(_pageNumber, User.Instance.ClaimsDesktopFilter.DealerGroup.ID, User.Instance.ClaimsDesktopFilter.Dealership.ID).ContinueWith(arg =>
 	                {
-						LoadAgreementList(arg.Result);
+						if (arg.Exception == null && !arg.IsCanceled)
+						{
+							LoadAgreementList(arg.Result);
+						}
+						else
+						{
+							_isLoadingData = false;
+							_swipeRefreshLayout.Refreshing = false;
+							if (arg.Exception != null)
+							{
+								ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+							}
+						}
 	                }, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 			else
 			{
 				eBusinessManager.GetAgreementsWithClaimActivity(_pageNumber, 0, 0).ContinueWith(arg =>
 	                {
-						LoadAgreementList(arg.Result);
+						if (arg.Exception == null && !arg.IsCanceled)
+						{
+							LoadAgreementList(arg.Result);
+						}
+						else
+						{
+							_isLoadingData = false;
+							_swipeRefreshLayout.Refreshing = false;
+							if (arg.Exception != null)
+							{
+								ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+							}
+						}
 	                }, TaskScheduler.FromCurrentSynchronizationContext());
 			}
         }
@@ -357,7 +388,7 @@ namespace MELBETRA.DROID
 				_recyclerView.ScrollToPosition(0);
 
 
-				if (_isDualPane)
+				if (_isDualPane && _agreementList.Items.Count > 0)
 				{
 					if (_currentSelectedPosition < 0 || _currentSelectedPosition > _agreementList.Items.Count - 1)
 					{
@@ -369,8 +400,8 @@ namespace MELBETRA.DROID
 				}
 				else
 				{
-					// On phones there is no persistent selection, so no row stays highlighted
-					// after a reload.
+					// On phones, or with no agreements to select, there is no persistent
+					// selection, so no row stays highlighted after a reload.
 					_currentSelectedPosition = -1;
 				}
 
@@ -380,9 +411,10 @@ namespace MELBETRA.DROID
 			}
 			else
 			{
-				int preCount = _agreementList.Items.Count();
 				_agreementList.Items.AddRange(agreementList.Items);
-				_adapter.NotifyItemRangeInserted(preCount, agreementList.Items.Count() - 1);
+				// The spinner row stays after a full page and goes after a short one, so the row
+				// count changes by other than the page's size; every row is bound again.
+				_adapter.NotifyDataSetChanged();
 			}
 		}
 

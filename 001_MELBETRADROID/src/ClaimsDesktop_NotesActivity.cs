@@ -73,8 +73,8 @@ namespace MELBETRA.DROID
             SetAgreement();
             SetRecyclerView();
             SetSwipeRefreshLayout();
-            // The flag is cleared before starting the fetch so a save during the request records
-            // false and the restored activity does not fetch again.
+            // The flag is cleared before starting the fetch; a save while the fetch still runs
+            // records true, so the restored activity fetches again.
             if (_loadData)
             {
                 _loadData = false;
@@ -96,7 +96,7 @@ namespace MELBETRA.DROID
                 }
             }
             outState.PutString(NOTE_LIST_DATA_KEY, noteListXml);
-            outState.PutBoolean(LOAD_DATA_KEY, _loadData);
+            outState.PutBoolean(LOAD_DATA_KEY, _loadData || _isReloadingData);
             outState.PutString(REFRESHED_TIMESTAMP_DATA_KEY, _refreshedTimestamp);
             base.OnSaveInstanceState(outState);
         }
@@ -218,17 +218,32 @@ namespace MELBETRA.DROID
             // Example text: "Updated\nJan 05, 2024 - 3:07:09 PM".
             _refreshedTimestamp = string.Format("Updated\n{0}", System.DateTime.Now.ToString("MMM dd, yyyy - h:mm:ss tt"));
             _toolBarBottom.FindViewById<TextView>(Resource.Id.refreshedTimestampTextView).Text = _refreshedTimestamp;
-            // Notifies one row past the new count so the single loading or empty row that was
-            // shown before is covered too; with 3 notes the range is 0 to 3.
-            _adapter.NotifyItemRangeChanged(0, (_noteList.Items.Count + 1));
+            // The row count may change (the single loading or empty row, or the notes), so every
+            // row is bound again.
+            _adapter.NotifyDataSetChanged();
         }
 
         private void RefreshData()
         {
             _isReloadingData = true;
-            // The continuation reads arg.Result, so a faulted task rethrows inside it; the
+            // A failed request ends the load and shows the error, so a swipe can refresh again; the
             // scheduler keeps the UI updates on the creating thread.
-            eBusinessManager.GetNoteHistory(_agreement).ContinueWith(arg => { LoadNoteList(arg.Result); }, TaskScheduler.FromCurrentSynchronizationContext());
+            eBusinessManager.GetNoteHistory(_agreement).ContinueWith(arg =>
+            {
+                if (arg.Exception == null && !arg.IsCanceled)
+                {
+                    LoadNoteList(arg.Result);
+                }
+                else
+                {
+                    _isReloadingData = false;
+                    _swipeRefreshLayout.Refreshing = false;
+                    if (arg.Exception != null)
+                    {
+                        ExceptionHandler.HandleException(this, arg.Exception.InnerException);
+                    }
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         /// <summary>

@@ -608,6 +608,7 @@ namespace MELBETRA.DROID
                 // This is set before the request starts so the adapter switches to the loading
                 // row; LoadSearchResultList clears it again.
                 _isSearchingData = true;
+                _adapter.NotifyDataSetChanged();
                 _searchViewQuery = query.Trim();
                 _cancellationTokenSource = new CancellationTokenSource();
                 // The FieldName is left empty and the trimmed text is sent as FieldValue. The
@@ -615,7 +616,22 @@ namespace MELBETRA.DROID
                 // LoadSearchResultList changes fragment state and notifies the adapter.
                 eBusinessManager.SearchAgreementsWithClaimActivity_ByValue(1, new SearchCriteria() { FieldName = "", FieldValue = query.Trim() }, _cancellationTokenSource).ContinueWith((arg) =>
                 {
-                    LoadSearchResultList(arg.Result);
+                    // A search cancelled by a newer one leaves the list to that one; a failed one
+                    // ends the search and shows the error.
+                    if (arg.IsCanceled)
+                    {
+                        return;
+                    }
+                    if (arg.Exception == null)
+                    {
+                        LoadSearchResultList(arg.Result);
+                    }
+                    else
+                    {
+                        _isSearchingData = false;
+                        _adapter.NotifyDataSetChanged();
+                        ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                    }
                 }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
             }));
 
@@ -680,9 +696,6 @@ namespace MELBETRA.DROID
 
         private void LoadSearchResultList(SearchResultList searchResultList)
         {
-            // The group count is taken from the incoming list before the fragment's list is
-            // replaced.
-            var itemCount = searchResultList.Items.Select(x => x.SearchCriteria.FieldName).Distinct().Count();
             _searchResultList.Items.Clear();
             _searchResultList.Items = searchResultList.Items;
 
@@ -691,16 +704,9 @@ namespace MELBETRA.DROID
             // nothing; both show a single row.
             _noResults = _searchResultList.Items.Count == 0;
 
-            // This notifies a change for one row per group, or for the single placeholder row when
-            // no groups came back.
-            if (itemCount > 0)
-            {
-                _adapter.NotifyItemRangeChanged(0, itemCount);
-            }
-            else
-            {
-                _adapter.NotifyItemRangeChanged(0, 1);
-            }
+            // The rows go from the single loading row to one row per group, or to the single
+            // no-results row, so every row is bound again.
+            _adapter.NotifyDataSetChanged();
         }
 
         private bool HasCameraHardware(Context context)

@@ -214,16 +214,15 @@ namespace MELBETRA.DROID
 
 		private void LoadSearchResultList(SearchResultList searchResultList)
 		{
-			int postionBegin = _searchResultList.Items.Count + 1;
-			int count = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == _searchResultList.Items[0].SearchCriteria.FieldName).Count();
-
 			_searchResultList.Items.AddRange(searchResultList.Items.Where(x => x.SearchCriteria.FieldName == _searchResultList.Items[0].SearchCriteria.FieldName).ToList());
 
 			// Notify the adapter to start drawing the ui
 			_isLoadingData = false;
 			_pageNumber++;
 
-			_adapter.NotifyItemRangeInserted(postionBegin, count - 1);
+			// The loading row stays after a full page and goes after a short one, so the row count
+			// changes by other than the page's size; every row is bound again.
+			_adapter.NotifyDataSetChanged();
 		}
 
 		private void RefreshData()
@@ -231,7 +230,18 @@ namespace MELBETRA.DROID
 			_isLoadingData = true;
 			eBusinessManager.SearchAgreementsWithClaimActivity_ByValue(_pageNumber, _searchResultList.Items[0].SearchCriteria, new CancellationTokenSource()).ContinueWith(arg =>
 			{
-				LoadSearchResultList(arg.Result);
+				if (arg.Exception == null && !arg.IsCanceled)
+				{
+					LoadSearchResultList(arg.Result);
+				}
+				else
+				{
+					_isLoadingData = false;
+					if (arg.Exception != null)
+					{
+						ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+					}
+				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
