@@ -79,6 +79,14 @@ namespace MELBETRA.Tests
             }
         }
 
+        /// <summary>Runs the steps while the server holds its answers back, each step waiting a second at most for idle.</summary>
+        static void WhileServerWaits(AppSession app, Action steps)
+        {
+            StandIn.Device.IdleWait = TimeSpan.FromSeconds(1);
+            try { lock (app.Seed) steps(); }
+            finally { StandIn.Device.IdleWait = TimeSpan.FromSeconds(30); }
+        }
+
         [Fact]
         public void OpensFromHomeOrTheDrawerWithTheTabsTheUserMayUse()
         {
@@ -396,7 +404,42 @@ namespace MELBETRA.Tests
         }
 
         [Fact]
-        public async Task CancelOnTheLoadingListLeavesTheFilterUsable()
+        public void ATabChosenWhileTheOtherLoadsIsLoadedInstead()
+        {
+            using (var app = Dashboard())
+            {
+                var seed = app.Seed;
+                var stores = Top(seed, a => seed.Dealership(a.Dealer).Name, "YTD");
+                WhileServerWaits(app, () => { app.Do("item dashboardListRecyclerView 4"); app.Do("tab tabLayout 1"); });
+                Assert.Contains("PRODUCTS]\n" + Listed(Top(seed, a => seed.Product(a).Group, "YTD")) + "\nrefreshedTextView: Updated:", Flat(app.WaitFor("refreshedTextView: Updated:")));
+                WhileServerWaits(app, () => { app.Do("menu viewChart"); app.Do("tab contractdetailschartfragment_tabLayout 0"); });
+                Assert.Contains("headerTitleTextView: Top 5 Stores YTD\nchart (legend)\nPieSeries: " + string.Join(", ", stores.Take(5).Select(t => t.Split('=')[0] + " (" + t.Split('=')[1] + ")=" + t.Split('=')[1])),
+                    Flat(app.WaitFor("general_toolBarBottom_title_textView: Updated:")));
+            }
+        }
+
+        [Fact]
+        public void ANetworkFailureShowsAnErrorAndAPullLoadsAgain()
+        {
+            using (var app = Dashboard())
+            {
+                void FailsThenLoads(string command, string loaded)
+                {
+                    app.Offline(() => app.Do(command));
+                    var screen = app.WaitFor("-- dialog: Connection Error --");
+                    while (screen.Contains("-- dialog: Connection Error --")) screen = app.Do("button neutral");
+                    Assert.Contains(loaded, app.Do("refresh swipeRefreshLayout"));
+                }
+                FailsThenLoads("tab tabLayout 3", "13-MONTH ROLLING TREND");
+                app.Do("tab tabLayout 0");
+                FailsThenLoads("item dashboardListRecyclerView 5", "refreshedTextView: Updated:");
+                FailsThenLoads("item recyclerView 0", "toolbarlayout_titletextview: Updated:");
+                FailsThenLoads("item dashboardListRecyclerView 5", "toolbarlayout_titletextview: Updated:");
+            }
+        }
+
+        [Fact]
+        public async Task CancelOrAFailureOnTheLoadingListLeavesTheFilterUsable()
         {
             using (var app = Dashboard())
             using (var sent = new SemaphoreSlim(0))
@@ -425,6 +468,15 @@ namespace MELBETRA.Tests
                     lock (subscriptions) subscriptions.ForEach(s => s.Dispose());
                 }
                 Assert.DoesNotContain("Loading list...", app.Do("screen"));
+                app.Offline(() =>
+                {
+                    foreach (var row in new[] { 0, 1 })
+                    {
+                        app.Do("item recyclerView " + row);
+                        app.WaitFor("-- dialog: Connection Error --");
+                        Assert.DoesNotContain("Loading list...", app.Do("button neutral"));
+                    }
+                });
                 app.Do("item recyclerView 0");
                 Assert.Contains("Prairie Motor Company", app.WaitFor("-- dialog: Select Dealer Group --"));
             }

@@ -105,25 +105,38 @@ namespace MELBETRA.DROID
             }
 
             // The fetch runs off the UI thread. The continuation is bound to the synchronization
-            // context captured here, so it runs on the UI thread, where touching views and the
-            // adapter is allowed. That holds only while RefreshData is called from the UI thread.
+            // context captured here, so it runs on the UI thread, where touching views, the
+            // adapter and the data it reads is allowed. That holds only while RefreshData is
+            // called from the UI thread.
             Task.Factory.StartNew(() =>
             {
-                _claimQuickFacts = new PortableLibrary.DashboardBroker().GetClaimsQuickFacts();
+                return new PortableLibrary.DashboardBroker().GetClaimsQuickFacts();
             })
             .ContinueWith((task) =>
             {
                 // The flag is cleared before the adapter is notified. ItemCount and
                 // GetItemViewType then see the final state, either data or no results.
                 _isReloadingData = false;
+                if (!IsAdded)
+                {
+                    return;
+                }
                 _swipeRefreshLayout.Refreshing = false;
                 if (UserVisibleHint == true)
                 {
                     ((Dashboard_ViewPagerFragment)Activity.FragmentManager.FindFragmentByTag("DASHBOARD")).UpdateToolBarBottom(false);
                 }
-                // Both rows are rebound, not just their data. Each rebind builds a new nested
-                // adapter from the current _claimQuickFacts.
-                _adapter.NotifyItemRangeChanged(0, 2);
+                if (task.Exception == null)
+                {
+                    _claimQuickFacts = task.Result;
+                }
+                else
+                {
+                    ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+                }
+                // The row count can change between one and two, so the whole list is rebound.
+                // Each rebind builds a new nested adapter from the current _claimQuickFacts.
+                _adapter.NotifyDataSetChanged();
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 

@@ -159,26 +159,30 @@ namespace MELBETRA.DROID
                     }
                 }).ContinueWith(task =>
                 {
+                    _isReloadingData = false;
+                    if (!IsAdded)
+                    {
+                        return;
+                    }
+                    _swipeRefreshLayout.Refreshing = false;
+                    // A failed fetch keeps the rows and the page number, so the same page is
+                    // fetched again on the next pull or scroll.
+                    if (task.Exception != null)
+                    {
+                        ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+                        return;
+                    }
                     // Read before the increment: this tells whether the result just loaded was
                     // page 1.
                     bool isFirstPage = _pageNumber == 1;
-                    int prevTableCount = _tableData.Count;
-                    int currTableCount = newTableData.Count;
-                    _isReloadingData = false;
                     _pageNumber++;
-                    _swipeRefreshLayout.Refreshing = false;
                     if (isFirstPage)
                     {
                         _tableData.Clear();
                         _tableData.AddRange(newTableData);
-                        if (_adapter.ItemCount > 0)
-                        {
-                            // Removes the old rows first, then inserts the new page after position
-                            // 0.
-                            _adapter.NotifyItemRangeRemoved(0, prevTableCount);
-                        }
-                        _adapter.NotifyItemChanged(0);
-                        _adapter.NotifyItemRangeInserted(1, _tableData.Count);
+                        // The old rows, the loading row and the new page can differ in number, so
+                        // the whole list is rebound.
+                        _adapter.NotifyDataSetChanged();
 
                         if (User.Instance.DashboardFilter != null && !User.Instance.DashboardFilter.KeepUpdated)
                         {
@@ -193,9 +197,9 @@ namespace MELBETRA.DROID
                     else
                     {
                         _tableData.AddRange(newTableData);
-                        // For an appended page, the inserted range starts at the old row count,
-                        // where the loading row used to be.
-                        _adapter.NotifyItemRangeInserted(prevTableCount, currTableCount - 1);
+                        // An appended page replaces the loading row at the old row count, and a
+                        // short page ends the list without one, so the whole list is rebound.
+                        _adapter.NotifyDataSetChanged();
                     }
                 }, TaskScheduler.FromCurrentSynchronizationContext());
             }

@@ -128,11 +128,20 @@ namespace MELBETRA.DROID
                 }).ContinueWith(task =>
                 {
                     _isReloadingData = false;
+                    if (!IsAdded)
+                    {
+                        return;
+                    }
                     _swipeRefreshLayout.Refreshing = false;
-                    // A filter with KeepUpdated off shows the filter's fixed report date.
-                    // Otherwise the label shows the local time of this load, for example
+                    // A failed load tells the user and leaves the label as it was. A filter with
+                    // KeepUpdated off shows the filter's fixed report date. Otherwise the label
+                    // shows the local time of this load, for example
                     // "Updated:\nMar 05, 2018 - 2:07:09 PM".
-                    if (User.Instance.DashboardFilter != null && !User.Instance.DashboardFilter.KeepUpdated)
+                    if (task.Exception != null)
+                    {
+                        ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+                    }
+                    else if (User.Instance.DashboardFilter != null && !User.Instance.DashboardFilter.KeepUpdated)
                     {
                         _refreshedTimestamp = $"Updated Through:\n{User.Instance.DashboardFilter.ReportDate.ToString("MMM dd, yyyy")}";
                     }

@@ -169,30 +169,49 @@ namespace MELBETRA.DROID
         void RefreshData()
         {
             _isReloadingData = true;
+            var tab = selectedTab;
             Task.Factory
                 .StartNew(() =>
                 {
-                    if (selectedTab == LOAD_STORES)
+                    if (tab == LOAD_STORES)
                     {
                         // The list is replaced, not changed in place, so an adapter built earlier
                         // still holds the old list until it is rebound.
                         _tableData = GetTopDealers();
                     }
-                    else if (selectedTab == LOAD_PRODUCT_GROUPS)
+                    else if (tab == LOAD_PRODUCT_GROUPS)
                     {
                         _tableData = GetTopProductGroups();
                     }
                 })
                 .ContinueWith(task =>
                 {
-                    // Runs even if the fetch threw, so the spinner always stops. Any exception
-                    // from the load is not observed here.
+                    // Runs even if the fetch threw, so the spinner always stops.
                     _isReloadingData = false;
+                    if (!IsAdded)
+                    {
+                        return;
+                    }
                     _swipeRefreshLayout.Refreshing = false;
 
-                    // With a fixed report date, that date is shown. Otherwise the time of this
-                    // refresh is shown, for example "Updated:\nMar 05, 2024 - 3:07:09 PM".
-                    if (User.Instance.DashboardFilter != null && !User.Instance.DashboardFilter.KeepUpdated)
+                    // The rows of a tab the user left during the load are dropped, and the chosen
+                    // tab is loaded.
+                    if (tab != selectedTab)
+                    {
+                        _tableData.Clear();
+                        RefreshData();
+                        _adapter.NotifyDataSetChanged();
+                        return;
+                    }
+
+                    // A failed load tells the user and leaves the label as it was. With a fixed
+                    // report date, that date is shown. Otherwise the time of this refresh is
+                    // shown, for example "Updated:\nMar 05, 2024 - 3:07:09 PM".
+                    if (task.Exception != null)
+                    {
+                        ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+                    }
+                    else if (User.Instance.DashboardFilter != null && !User.Instance.DashboardFilter.KeepUpdated)
                     {
                         _refreshedTimestamp = "Updated Through:\n" + User.Instance.DashboardFilter.ReportDate.ToString("MMM dd, yyyy");
                     }
@@ -288,7 +307,7 @@ namespace MELBETRA.DROID
             }
 
             // The tab is recorded even during a load, but no new load starts. The running load
-            // finishes with whichever set of data it was fetching.
+            // drops its data when it ends and loads this tab.
             if (currentTab != string.Empty && selectedTab != currentTab)
             {
                 selectedTab = currentTab;

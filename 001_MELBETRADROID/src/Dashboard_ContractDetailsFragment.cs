@@ -223,8 +223,8 @@ namespace MELBETRA.DROID
 				selectedTab = selected;
 				SetTitle();
 
-				// During a running fetch, only the title and tab change here. The fetch already in
-				// flight still fills the list.
+				// During a running fetch, only the title and tab change here. When the fetch in
+				// flight ends, its rows are dropped and the chosen tab is loaded.
 				if (!_isReloadingData)
 				{
 					_pageNumber = 1;
@@ -254,48 +254,62 @@ namespace MELBETRA.DROID
 			_isReloadingData = true;
 
 			List<Dictionary<string, string>> newTableData = new List<Dictionary<string, string>>();
+			var tab = selectedTab;
 
 			// Fetches run off the UI thread. The continuation is posted back to the captured
 			// synchronization context because it touches views and the adapter.
 			Task.Factory.StartNew(() =>
 			{
-				// The tab is read when the task runs. A tab change before then decides which list
-				// is fetched.
-				if (selectedTab == LOAD_STORES)
+				// The tab is read when the fetch starts. A tab change during the fetch is loaded
+				// once it ends.
+				if (tab == LOAD_STORES)
 				{
 					newTableData = GetTopDealers();
 				}
-				else if (selectedTab == LOAD_PRODUCT_GROUPS)
+				else if (tab == LOAD_PRODUCT_GROUPS)
 				{
 					newTableData = GetTopProductGroups();
 				}
 			}).ContinueWith((task) =>
 			{
+				_isReloadingData = false;
+				if (!IsAdded)
+				{
+					return;
+				}
+				_swipeRefreshLayout.Refreshing = false;
+
+				// The rows of a tab the user has left are dropped, and the chosen tab is loaded
+				// from its first page.
+				if (tab != selectedTab)
+				{
+					_pageNumber = 1;
+					_tableData.Clear();
+					RefreshData();
+					_adapter.NotifyDataSetChanged();
+					return;
+				}
+				// A failed fetch keeps the rows and the page number, so the same page is fetched
+				// again on the next pull or scroll.
+				if (task.Exception != null)
+				{
+					ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+					return;
+				}
+
 				// This is read before _pageNumber is incremented below, so it reflects the page
 				// that was just fetched.
 				var isNewData = _pageNumber == 1;
 
-				// Row count before new rows are merged. It is the insert start for appended pages
-				// and the remove count for a reload.
-				var loadingRow = _tableData.Count;
-				var totalCount = newTableData.Count;
-
-				_isReloadingData = false;
 				_pageNumber++;
-				_swipeRefreshLayout.Refreshing = false;
 
 				if (isNewData)
 				{
 					_tableData.Clear();
 					_tableData.AddRange(newTableData);
-					// With no previous rows, ItemCount is already at least 1 (the loading or
-					// no-results row), so that row is refreshed through NotifyItemChanged(0).
-					if (_adapter.ItemCount > 0)
-					{
-						_adapter.NotifyItemRangeRemoved(0, loadingRow);
-					}
-					_adapter.NotifyItemChanged(0);
-					_adapter.NotifyItemRangeInserted(1, _tableData.Count);
+					// The old rows, the loading row and the new page can differ in number, so the
+					// whole list is rebound.
+					_adapter.NotifyDataSetChanged();
 
 					// A fixed report date shows as "Updated Through"; otherwise the time of this
 					// fetch is shown.
@@ -313,7 +327,9 @@ namespace MELBETRA.DROID
 				else
 				{
 					_tableData.AddRange(newTableData);
-					_adapter.NotifyItemRangeInserted(loadingRow, totalCount - 1);
+					// An appended page replaces the loading row, and a short or empty page ends the
+					// list without one, so the whole list is rebound.
+					_adapter.NotifyDataSetChanged();
 				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}

@@ -97,19 +97,26 @@ namespace MELBETRA.DROID
             }
 
             // The fetch runs off the UI thread; the continuation is posted back to the calling
-            // thread's context so it can touch views and the adapter.
+            // thread's context so it can touch views, the adapter and the data it reads.
             Task.Factory.StartNew(() => {
-                _contractQuickFacts = new DashboardBroker().GetContractQuickFacts();
+                return new DashboardBroker().GetContractQuickFacts();
             }).ContinueWith((task) => {
                 // Clearing the flag before notifying matters: the adapter picks the loading row
                 // only while this is true, so it must be false by the time the row rebinds.
                 _isReloadingData = false;
+                if (!IsAdded)
+                    return;
                 _swipeRefreshLayout.Refreshing = false;
 
                 if (UserVisibleHint)
                 {
                     ((Dashboard_ViewPagerFragment)Activity.FragmentManager.FindFragmentByTag("DASHBOARD")).UpdateToolBarBottom(false);
                 }
+
+                if (task.Exception == null)
+                    _contractQuickFacts = task.Result;
+                else
+                    ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
 
                 // The outer list always holds exactly one row, so changing row 0 is enough to swap
                 // loading, results or 'No Results'.

@@ -230,10 +230,24 @@ namespace MELBETRA.DROID
                         _cancellationTokenSource = new CancellationTokenSource();
                         ShowProgressDialog();
                         // Only one list load runs at a time: _isLoadingData is set before the
-                        // request and cleared in the load callback (or on Cancel), so taps on any row are ignored
+                        // request and cleared in the load callback (or on Cancel or a failure), so taps on any row are ignored
                         // until the list dialog appears. The continuation runs on the UI thread so
                         // the dialog can be built there.
-                        eBusinessManager.GetDealerGroupList(_cancellationTokenSource).ContinueWith(arg => LoadDealerGroupList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                        eBusinessManager.GetDealerGroupList(_cancellationTokenSource).ContinueWith(arg =>
+                        {
+                            if (arg.IsCanceled)
+                                return;
+                            if (arg.Exception == null)
+                            {
+                                LoadDealerGroupList(arg.Result);
+                            }
+                            else
+                            {
+                                _progressDialog.Hide();
+                                _isLoadingData = false;
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                            }
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                         break;
 
                     case 1:
@@ -242,7 +256,21 @@ namespace MELBETRA.DROID
                         ShowProgressDialog();
                         // The dealership list is fetched for the currently selected dealer group.
                         // When "All Dealer Groups" is chosen, ID 0 is passed.
-                        eBusinessManager.GetDealershipList(_dashboardFilter.DealerGroup.ID, _cancellationTokenSource).ContinueWith(arg => LoadDealershipList(arg.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                        eBusinessManager.GetDealershipList(_dashboardFilter.DealerGroup.ID, _cancellationTokenSource).ContinueWith(arg =>
+                        {
+                            if (arg.IsCanceled)
+                                return;
+                            if (arg.Exception == null)
+                            {
+                                LoadDealershipList(arg.Result);
+                            }
+                            else
+                            {
+                                _progressDialog.Hide();
+                                _isLoadingData = false;
+                                ExceptionHandler.HandleException(Activity, arg.Exception.InnerException);
+                            }
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                         break;
 
                     case 2:

@@ -111,12 +111,13 @@ namespace MELBETRA.DROID
         #region Methods
 
         /// <summary>
-        /// Sets the loading flag before starting so ItemCount and GetItemViewType switch to the
-        /// loading row at once.
+        /// Sets the loading flag and rebinds the list before starting so ItemCount and
+        /// GetItemViewType switch to the loading row at once.
         /// </summary>
         private void RefreshData()
         {
             _isReloadingData = true;
+            _adapter.NotifyDataSetChanged();
 
             // The bottom toolbar is only updated while this tab is the one the user sees.
             if (UserVisibleHint)
@@ -131,14 +132,19 @@ namespace MELBETRA.DROID
             }).ContinueWith(task =>
             {
                 _isReloadingData = false;
+                if (!IsAdded)
+                    return;
                 _swipeRefreshLayout.Refreshing = false;
 
                 if (UserVisibleHint)
                     ((Dashboard_ViewPagerFragment)Activity.FragmentManager.FindFragmentByTag("DASHBOARD")).UpdateToolBarBottom(false);
 
-                // Only positions 0 and 1 are refreshed; the count can change between one row
-                // (loading or no results) and two cards.
-                _adapter.NotifyItemRangeChanged(0, 2);
+                if (task.Exception != null)
+                    ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+
+                // The count can change between one row (loading or no results) and two cards, so
+                // the whole list is rebound.
+                _adapter.NotifyDataSetChanged();
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
@@ -228,8 +234,8 @@ namespace MELBETRA.DROID
             }
 
             /// <summary>
-            /// Reads the loaded data sets directly, so it expects both to be non-null once loading
-            /// is finished.
+            /// Reads the loaded data sets directly; one still null after a failed load counts as no
+            /// table.
             /// </summary>
             public override int ItemCount
             {
@@ -243,10 +249,10 @@ namespace MELBETRA.DROID
                     if (isReloadingData == true)
                         // Loading
                         return 1;
-                    else if (rollingTrend.Table1 != null && totalSpread.Table1 != null)
+                    else if (rollingTrend?.Table1 != null && totalSpread?.Table1 != null)
                         // Rolling Trend AND Total Spread
                         return 2;
-                    else if (rollingTrend.Table1 != null || totalSpread.Table1 != null)
+                    else if (rollingTrend?.Table1 != null || totalSpread?.Table1 != null)
                         // Rolling Trend OR Total Spread
                         return 1;
                     else // No Results 
@@ -263,11 +269,11 @@ namespace MELBETRA.DROID
                 if (isReloadingData == true)
                     // Loading
                     return VIEW_LOADING;
-                else if (position == 0 && rollingTrend.Table1 != null)
+                else if (position == 0 && rollingTrend?.Table1 != null)
                     // Rolling Trend
                     return VIEW_ROLLING_TREND;
-                else if (position == 1 && totalSpread.Table1 != null)
-                    // Total Spread
+                else if (totalSpread?.Table1 != null)
+                    // Total Spread: position 1, or position 0 when there is no rolling trend
                     return VIEW_TOTAL_SPREAD;
                 else
                     // No Results 

@@ -121,19 +121,21 @@ namespace MELBETRA.DROID
 
             Task.Factory.StartNew(() =>
             {
-                // The broker call runs on a pool thread. The field is only swapped once the call
-                // returns, so the adapter keeps showing the previous facts until new ones arrive.
-                // If the call throws, the field keeps its old value, which is null on a first load
-                // and so leads to the no-results card.
-                _warrantyForeverQuickFacts = new DashboardBroker().GetWarrantyForeverQuickFactsRev2();
+                // The broker call runs on a pool thread. The field is only swapped in the
+                // continuation, so the adapter keeps showing the previous facts until new ones
+                // arrive. If the call throws, the field keeps its old value, which is null on a
+                // first load and so leads to the no-results card.
+                return new DashboardBroker().GetWarrantyForeverQuickFactsRev2();
             })
             .ContinueWith(task =>
             {
                 // This runs on the UI thread, because the continuation uses the scheduler captured
                 // when RefreshData was called. That makes it safe to touch the swipe layout, the
-                // toolbar and the adapter here. It runs whether the fetch succeeded or threw, so
-                // the loading flag and spinner are always cleared.
+                // toolbar, the facts and the adapter here. It runs whether the fetch succeeded or
+                // threw, so the loading flag and spinner are always cleared.
                 _isReloadingData = false;
+                if (!IsAdded)
+                    return;
                 _swipeRefreshLayout.Refreshing = false;
 
                 if (UserVisibleHint == true)
@@ -141,12 +143,14 @@ namespace MELBETRA.DROID
                     ((Dashboard_ViewPagerFragment)Activity.FragmentManager.FindFragmentByTag("DASHBOARD")).UpdateToolBarBottom(false);
                 }
 
-                // Only positions 0–4 are re-bound here, and the range count is never changed with
-                // an item insert or remove. When the first load moves the list from one
-                // placeholder row to five cards, four of the positions are new to the
-                // RecyclerView. They only show if it lays the list out again on its own. Any
-                // change to the card count has to keep this range and ItemCount in step.
-                _adapter.NotifyItemRangeChanged(0, 5);
+                if (task.Exception == null)
+                    _warrantyForeverQuickFacts = task.Result;
+                else
+                    ExceptionHandler.HandleException(Activity, task.Exception.InnerException);
+
+                // The first load moves the list from one placeholder row to five cards, so the
+                // whole list is rebound.
+                _adapter.NotifyDataSetChanged();
             },
             TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -292,8 +296,7 @@ namespace MELBETRA.DROID
                     var warrantyForeverQuickFacts = _fragment._warrantyForeverQuickFacts;
                     var isLoading = _fragment._isReloadingData;
 
-                    // Five matches the five cards of GetItemViewType and the range passed to
-                    // NotifyItemRangeChanged.
+                    // Five matches the five cards of GetItemViewType.
                     if (warrantyForeverQuickFacts != null) return 5;
                     else if (isLoading == true) return 1;
                     else return 1;
