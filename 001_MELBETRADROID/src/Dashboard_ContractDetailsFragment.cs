@@ -41,7 +41,7 @@ namespace MELBETRA.DROID
 
 		List<Dictionary<string, string>> _tableData;
 		/// <summary>
-		/// Next page to request, starting at 1. It is raised only after a fetch completes, so
+		/// Next page to request, starting at 1. It is raised only after a fetch succeeds, so
 		/// (_pageNumber - 1) * MAX_CELL_COUNT is the row count if every loaded page was full.
 		/// </summary>
 		int _pageNumber;
