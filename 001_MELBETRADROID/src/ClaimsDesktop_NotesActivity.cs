@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 using MELBETRA.PortableLibrary;
+using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace MELBETRA.DROID
 {

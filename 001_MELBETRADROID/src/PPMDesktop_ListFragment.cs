@@ -15,6 +15,7 @@ using Android.Support.V4.Widget;
 using Android.Support.V7.Widget;
 using Android.Support.Design.Widget;
 using MELBETRA.PortableLibrary;
+using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace MELBETRA.DROID
 {

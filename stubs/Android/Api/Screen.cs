@@ -165,7 +165,7 @@ namespace StandIn
         static void Touch(View view)
         {
             for (var v = view; v != null; v = v.Parent as View)
-                if (v.Clickable || v is Toolbar) { v.PerformClick(); return; }
+                if (v.Clickable || v is Android.Support.V7.Widget.Toolbar) { v.PerformClick(); return; }
         }
 
         internal static void CameraStarted()

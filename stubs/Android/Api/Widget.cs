@@ -15,6 +15,13 @@ namespace Android.Widget
     public enum ChoiceMode { None = 0, Single = 1, Multiple = 2 }
     public enum ToastLength { Short = 0, Long = 1 }
 
+    /// <summary>The platform's own toolbar, which the app does not use: it is here, as on the platform, so that a bare Toolbar
+    /// under both widget namespaces is ambiguous.</summary>
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+    }
+
     public class TextView : View
     {
         string _text = string.Empty;
