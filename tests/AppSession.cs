@@ -98,6 +98,14 @@ namespace MELBETRA.Tests
             finally { Configuration.Settings.RootURL = root; }
         }
 
+        /// <summary>Runs the steps while the server holds its answers back, the device waiting briefly for idle meanwhile.</summary>
+        public void WhileServerWaits(Action steps)
+        {
+            Device.IdleWait = TimeSpan.FromSeconds(1);
+            try { lock (Seed) steps(); }
+            finally { Device.IdleWait = TimeSpan.FromSeconds(30); }
+        }
+
         /// <summary>Runs a device command and returns the screen after it.</summary>
         public string Do(string command)
         {

@@ -27,13 +27,6 @@ namespace MELBETRA.Tests
         static string Group(string screen, string title) =>
             screen.Split("searchListHeaderTextView: ").FirstOrDefault(s => s.StartsWith(title)) ?? "";
 
-        /// <summary>Runs the steps while the server is held up, the device waiting briefly for idle meanwhile.</summary>
-        static void WhileServerWaits(AppSession app, Action steps)
-        {
-            Device.IdleWait = TimeSpan.FromSeconds(1);
-            try { lock (app.Seed) steps(); }
-            finally { Device.IdleWait = TimeSpan.FromSeconds(30); }
-        }
 
         [Fact]
         public void ListShowsAgreementCardsPagesAndRefreshes()
@@ -84,7 +77,7 @@ namespace MELBETRA.Tests
             using (var app = Open(seed: s => s.Claims.RemoveAll(c => s.Agreement(c.Agreement).Dealer == 302)))
             {
                 app.Do("tap ClaimsDesktopFilterClaimsButton");
-                WhileServerWaits(app, () =>
+                app.WhileServerWaits(() =>
                 {
                     app.Do("item filterRecyclerView 0");
                     app.WaitFor("Loading list...");
@@ -230,7 +223,7 @@ namespace MELBETRA.Tests
                 app.Do("button positive");
                 app.WaitFor("android.intent.action.CHOOSER", "files/estimate.pdf application/pdf");
 
-                WhileServerWaits(app, () =>
+                app.WhileServerWaits(() =>
                 {
                     app.Do("tap agreementAttachmentDownloadImageView");
                     app.WaitFor("Downloading...");
@@ -296,7 +289,7 @@ namespace MELBETRA.Tests
                 screen = app.Do("button positive");
                 Assert.Contains("agreementdocuments_attachments_description_edittext: [__] ! Invalid Description", screen);
                 app.Do("type agreementdocuments_attachments_description_edittext Brake photo");
-                WhileServerWaits(app, () =>
+                app.WhileServerWaits(() =>
                 {
                     app.Do("button positive");
                     app.WaitFor("Uploading... (100/100)");
@@ -350,7 +343,7 @@ namespace MELBETRA.Tests
             {
                 var screen = app.Do("menu ClaimsDesktopSearchMenu");
                 Assert.Contains("Search agreements by customer name, agreement number or VIN", screen);
-                WhileServerWaits(app, () =>
+                app.WhileServerWaits(() =>
                 {
                     app.Do("type search_src_text 1001");
                     Assert.DoesNotContain("Search agreements by", app.WaitFor("confirmationProgressBar: (loading)"));
@@ -456,7 +449,7 @@ namespace MELBETRA.Tests
                 app.Do("back");
 
                 // A row picked while the details of another still load wins.
-                WhileServerWaits(app, () =>
+                app.WhileServerWaits(() =>
                 {
                     app.Do("item ClaimsDesktopListRecyclerView 1");
                     app.Do("item ClaimsDesktopListRecyclerView 5");

@@ -79,13 +79,6 @@ namespace MELBETRA.Tests
             }
         }
 
-        /// <summary>Runs the steps while the server holds its answers back, each step waiting a second at most for idle.</summary>
-        static void WhileServerWaits(AppSession app, Action steps)
-        {
-            StandIn.Device.IdleWait = TimeSpan.FromSeconds(1);
-            try { lock (app.Seed) steps(); }
-            finally { StandIn.Device.IdleWait = TimeSpan.FromSeconds(30); }
-        }
 
         [Fact]
         public void OpensFromHomeOrTheDrawerWithTheTabsTheUserMayUse()
@@ -409,9 +402,9 @@ namespace MELBETRA.Tests
             using (var app = Dashboard())
             {
                 var seed = app.Seed;
-                WhileServerWaits(app, () => { app.Do("item dashboardListRecyclerView 4"); app.Do("tab tabLayout 1"); });
+                app.WhileServerWaits(() => { app.Do("item dashboardListRecyclerView 4"); app.Do("tab tabLayout 1"); });
                 Assert.Contains("PRODUCTS]\n" + Listed(Top(seed, a => seed.Product(a).Group, "YTD")) + "\nrefreshedTextView: Updated:", Flat(app.WaitFor("refreshedTextView: Updated:")));
-                WhileServerWaits(app, () => { app.Do("menu viewChart"); app.Do("tab contractdetailschartfragment_tabLayout 0"); });
+                app.WhileServerWaits(() => { app.Do("menu viewChart"); app.Do("tab contractdetailschartfragment_tabLayout 0"); });
                 Assert.Contains("Top 5 Stores YTD\nchart (legend)\nPieSeries: " + Top(seed, a => seed.Dealership(a.Dealer).Name, "YTD")[0].Split('=')[0] + " (",
                     Flat(app.WaitFor("general_toolBarBottom_title_textView: Updated:")));
             }

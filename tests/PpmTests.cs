@@ -38,13 +38,6 @@ namespace MELBETRA.Tests
 
         const string ConnectionError = "-- dialog: Connection Error --";
 
-        /// <summary>Runs the steps while the server is held up, the device waiting briefly for idle meanwhile.</summary>
-        static void WhileServerWaits(AppSession app, Action steps)
-        {
-            Device.IdleWait = TimeSpan.FromSeconds(1);
-            try { lock (app.Seed) steps(); }
-            finally { Device.IdleWait = TimeSpan.FromSeconds(30); }
-        }
 
         [Fact]
         public void ListShowsAPageOfAgreementsLoadsTheNextOnScrollAndRefreshes()
@@ -89,7 +82,7 @@ namespace MELBETRA.Tests
                 app.Offline(() => app.Do("item RecyclerView 0"));
                 app.WaitFor(ConnectionError);
                 app.Do("button neutral");
-                WhileServerWaits(app, () =>
+                app.WhileServerWaits(() =>
                 {
                     app.Do("item RecyclerView 0");
                     app.WaitFor("Loading list...");
@@ -262,7 +255,7 @@ namespace MELBETRA.Tests
                 Assert.True(found.IndexOf("Matching Customers") < found.IndexOf("Matching VINs"));
                 Assert.Contains(Nested(1, "Olivia Nguyen") + "    agreementNumberTextView: MP200100", found);
                 Assert.Contains(Nested(1, "Quinn Ellis"), found);
-                WhileServerWaits(app, () => Assert.Contains("#0\n" + Loading, app.Do("type search_src_text MP20011")));
+                app.WhileServerWaits(() => Assert.Contains("#0\n" + Loading, app.Do("type search_src_text MP20011")));
                 app.Offline(() => app.Do("type search_src_text MP20011"));
                 Assert.DoesNotContain(Loading, app.WaitFor(ConnectionError));
                 app.Do("button neutral");
@@ -336,7 +329,7 @@ namespace MELBETRA.Tests
                 app.Do("back");
 
                 // The agreement chosen last is shown, though the one before still loads.
-                WhileServerWaits(app, () => { app.Do("item list_recyclerview 5"); app.Do("item list_recyclerview 19"); });
+                app.WhileServerWaits(() => { app.Do("item list_recyclerview 5"); app.Do("item list_recyclerview 19"); });
                 app.WaitFor("agreementPhoneTextView: (217)-555-1231");
 
                 // With no agreement to select, Notes does nothing.
