@@ -960,7 +960,7 @@ namespace MELBETRA.DROID
                                     {
                                         StartCameraImageIntent ();
                                     } 
-                                    else if ((int) Build.VERSION.SdkInt >= (int) BuildVersionCodes.M) 
+                                    else if (Build.VERSION.SdkInt >= BuildVersionCodes.M) 
                                     {
                                         // Runtime Permissions Are Only Requested From API Level 23
                                         RequestPermissions (new string[] { Android.Manifest.Permission.Camera, Android.Manifest.Permission.WriteExternalStorage }, PERMISSION_CAMERA_IMAGE_REQUEST_CODE);
@@ -985,7 +985,7 @@ namespace MELBETRA.DROID
                                     {
                                         StartCameraVideoIntent ();
                                     } 
-                                    else if ((int) Build.VERSION.SdkInt >= (int) BuildVersionCodes.M) 
+                                    else if (Build.VERSION.SdkInt >= BuildVersionCodes.M) 
                                     {
                                         // Runtime Permissions Are Only Requested From API Level 23
                                         RequestPermissions (new string[] { Android.Manifest.Permission.Camera, Android.Manifest.Permission.WriteExternalStorage }, PERMISSION_CAMERA_VIDEO_REQUEST_CODE);

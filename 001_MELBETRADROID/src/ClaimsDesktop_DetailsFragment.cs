@@ -260,7 +260,7 @@ namespace MELBETRA.DROID
                                 // Runtime permission requests exist only from API 23. On earlier
                                 // versions the else branch does nothing when the permission check
                                 // fails.
-                                if (((int)Build.VERSION.SdkInt) >= 23)
+                                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                                 {
                                     this._fragment.RequestPermissions(new String[] { Android.Manifest.Permission.CallPhone }, PERMISSION_CALL_PHONE_REQUEST_CODE);                                    
                                 }                                

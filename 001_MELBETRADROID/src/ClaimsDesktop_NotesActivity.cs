@@ -305,7 +305,7 @@ namespace MELBETRA.DROID
                     noteVh.noteTypeTextView.Text = noteList.Items[position].NoteType;
                     // API 24 deprecates the one-argument FromHtml, so the mode overload is used
                     // there and the old call below it.
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.N)
                     {
                         // ToString drops the HTML styling and shows plain text.
                         noteVh.noteDescriptionTextView.Text = Html.FromHtml(noteList.Items[position].Text, FromHtmlOptions.ModeLegacy).ToString();
