@@ -658,12 +658,12 @@ namespace MELBETRA.DROID
         /// </summary>
         private bool IsPortraitMode()
         {
-            int orientation = (int)Resources.Configuration.Orientation;
-            if (orientation == (int)Android.Content.Res.Orientation.Landscape) 
+            var orientation = Resources.Configuration.Orientation;
+            if (orientation == Android.Content.Res.Orientation.Landscape) 
             {
                 return false;
             } 
-            else if (orientation == (int)Android.Content.Res.Orientation.Portrait) 
+            else if (orientation == Android.Content.Res.Orientation.Portrait) 
             {
                 return true;
             }
