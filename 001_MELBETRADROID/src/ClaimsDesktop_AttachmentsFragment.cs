@@ -945,7 +945,7 @@ namespace MELBETRA.DROID
 
             AlertDialog.Builder builder = new AlertDialog.Builder(Activity);
             builder.SetTitle ("Add Attachment");
-            builder.SetAdapter (listAdapter, (EventHandler<DialogClickEventArgs>)((s, args) =>
+            builder.SetAdapter (listAdapter, (s, args) =>
                 {
                     switch (args.Which) 
                     {
@@ -1025,7 +1025,7 @@ namespace MELBETRA.DROID
                             }
                             break;
                     }
-                }));
+                });
             builder.Show();
         }
     }
