@@ -149,7 +149,7 @@ namespace MELBETRA.DROID
 			if (Activity.CurrentFocus != null)
 			{
 				InputMethodManager imm = (InputMethodManager)Activity.GetSystemService(Context.InputMethodService);
-				imm.HideSoftInputFromWindow(Activity.CurrentFocus.WindowToken, 0);
+				imm.HideSoftInputFromWindow(Activity.CurrentFocus.WindowToken, HideSoftInputFlags.None);
 			}
 		}
 
