@@ -490,14 +490,14 @@ namespace MELBETRA.DROID
         private void SetAgreement()
         {
             // Get The Agreement XML
-            string _agreementString = Activity.Intent.GetStringExtra("AGREEMENT_XML");
-            XmlSerializer _agreementSerializer = new XmlSerializer(typeof(Agreement));
+            string agreementString = Activity.Intent.GetStringExtra("AGREEMENT_XML");
+            XmlSerializer agreementSerializer = new XmlSerializer(typeof(Agreement));
 
             // Missing or malformed agreement XML falls back to an empty Agreement instead of
             // crashing the screen.
             try
             {
-                _agreement = (Agreement)_agreementSerializer.Deserialize(new System.IO.StringReader(_agreementString));
+                _agreement = (Agreement)agreementSerializer.Deserialize(new System.IO.StringReader(agreementString));
             }
             catch (Exception e)
             {
@@ -509,11 +509,11 @@ namespace MELBETRA.DROID
         {
             // Portrait uses two columns. Landscape, and any orientation that is not portrait, uses
             // three.
-            int _spanCount = IsPortraitMode() ? 2 : 3;
+            int spanCount = IsPortraitMode() ? 2 : 3;
 
             _recyclerView = view.FindViewById<RecyclerView>(Resource.Id.cr_attachments_recyclerview);
-            _layoutManager = new GridLayoutManager(Activity, _spanCount, GridLayoutManager.Vertical, false);
-            ((GridLayoutManager)_layoutManager).SetSpanSizeLookup(new SpanLookUp(_attachmentList, _spanCount));
+            _layoutManager = new GridLayoutManager(Activity, spanCount, GridLayoutManager.Vertical, false);
+            ((GridLayoutManager)_layoutManager).SetSpanSizeLookup(new SpanLookUp(_attachmentList, spanCount));
 
             _adapter = new AttachmentsListAdapter(this);
             _adapter.DownloadItemClick += OnDownloadClick;
@@ -525,17 +525,17 @@ namespace MELBETRA.DROID
 
         private void SetAddAttachmentFAB(View view) 
         {
-            FloatingActionButton _addAttachmentFAB = (FloatingActionButton) view.FindViewById(Resource.Id.cr_attachments_fab);
+            FloatingActionButton addAttachmentFAB = (FloatingActionButton) view.FindViewById(Resource.Id.cr_attachments_fab);
 
             // Users without upload rights still see the space taken by the button. It is made
             // invisible, not removed from the layout.
             if (!User.Instance.AttachmentUploadAccess) 
             {
-                _addAttachmentFAB.Visibility = ViewStates.Invisible;
+                addAttachmentFAB.Visibility = ViewStates.Invisible;
             } 
             else 
             {
-                _addAttachmentFAB.Click += AddAttachmentFAB_Click;
+                addAttachmentFAB.Click += AddAttachmentFAB_Click;
             }
         }
 
@@ -846,7 +846,7 @@ namespace MELBETRA.DROID
         private void StartCameraImageIntent()
         {
             // Start Camera Intent
-            Intent _cameraIntent = new Intent(MediaStore.ActionImageCapture);
+            Intent cameraIntent = new Intent(MediaStore.ActionImageCapture);
 
             ContentValues values = new ContentValues();
             values.Put(MediaStore.Images.Media.InterfaceConsts.Title, "New Picture");
@@ -854,9 +854,9 @@ namespace MELBETRA.DROID
             // A MediaStore entry is created ahead of time, so the camera writes its photo to a
             // known URI that OnActivityResult can fall back to.
             _tempFileUri = Activity.ContentResolver.Insert(MediaStore.Images.Media.ExternalContentUri, values);
-            _cameraIntent.PutExtra (MediaStore.ExtraOutput, _tempFileUri);
+            cameraIntent.PutExtra (MediaStore.ExtraOutput, _tempFileUri);
 
-            StartActivityForResult(_cameraIntent, PERMISSION_CAMERA_IMAGE_REQUEST_CODE);
+            StartActivityForResult(cameraIntent, PERMISSION_CAMERA_IMAGE_REQUEST_CODE);
         }
 
         /// <summary>
@@ -866,9 +866,9 @@ namespace MELBETRA.DROID
         private void StartCameraVideoIntent()
         {
             // Start Camera Intent
-            Intent _cameraIntent = new Intent(MediaStore.ActionVideoCapture);
+            Intent cameraIntent = new Intent(MediaStore.ActionVideoCapture);
 
-            StartActivityForResult(_cameraIntent, PERMISSION_CAMERA_VIDEO_REQUEST_CODE);
+            StartActivityForResult(cameraIntent, PERMISSION_CAMERA_VIDEO_REQUEST_CODE);
         }
 
         private void ReportUploadProgress(long uploaded, long size)

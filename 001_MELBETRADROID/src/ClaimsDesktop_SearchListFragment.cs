@@ -639,23 +639,23 @@ namespace MELBETRA.DROID
             // toolbar gives a maximum of 700 px.
             _searchView.MaxWidth = (int)(_toolBar.Width * 0.7);
 
-            var _searchViewLayout = _searchView.FindViewById<LinearLayout>(Resource.Id.search_bar);
+            var searchViewLayout = _searchView.FindViewById<LinearLayout>(Resource.Id.search_bar);
 
             //use rounded corners and set the color to the button color
             GradientDrawable radiusDrawable = new GradientDrawable();
             radiusDrawable.SetCornerRadius(7);
             radiusDrawable.SetColor(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorButton)));
-            _searchViewLayout.Background = radiusDrawable;
+            searchViewLayout.Background = radiusDrawable;
 
-            var _searchViewIcon = _searchView.FindViewById<ImageView>(Resource.Id.search_button);
-            _searchViewIcon.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorTextBright)));
+            var searchViewIcon = _searchView.FindViewById<ImageView>(Resource.Id.search_button);
+            searchViewIcon.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorTextBright)));
 
-            var _searchViewText = (Android.Support.V7.Widget.SearchView.SearchAutoComplete)_searchView.FindViewById(Resource.Id.search_src_text);
-            _searchViewText.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorTextBright)));
-            _searchViewText.SetHintTextColor(Android.Graphics.Color.LightGray);
+            var searchViewText = (Android.Support.V7.Widget.SearchView.SearchAutoComplete)_searchView.FindViewById(Resource.Id.search_src_text);
+            searchViewText.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorTextBright)));
+            searchViewText.SetHintTextColor(Android.Graphics.Color.LightGray);
 
-            var _searchViewClose = _searchView.FindViewById<ImageView>(Resource.Id.search_close_btn);
-            _searchViewClose.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorTextBright)));
+            var searchViewClose = _searchView.FindViewById<ImageView>(Resource.Id.search_close_btn);
+            searchViewClose.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorTextBright)));
 
             // When the view is set up again after a search, the last trimmed query is put back
             // without submitting it. With no query yet, the field takes focus and the soft
