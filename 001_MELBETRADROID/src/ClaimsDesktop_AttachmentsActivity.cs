@@ -54,16 +54,16 @@ namespace MELBETRA.DROID
 
         private void SetFragment()
         {
-            var transaction = FragmentManager;
+            var fragmentManager = FragmentManager;
             // After rotation the retained fragment is still attached under this tag; adding only
             // when absent keeps exactly one instance.
-            _attachmentsFragment = (ClaimsDesktop_AttachmentsFragment)transaction.FindFragmentByTag(FRAGMENT_TAG);
+            _attachmentsFragment = (ClaimsDesktop_AttachmentsFragment)fragmentManager.FindFragmentByTag(FRAGMENT_TAG);
 
             if (_attachmentsFragment == null)
             {
                 _attachmentsFragment = new ClaimsDesktop_AttachmentsFragment();
                 _attachmentsFragment.RetainInstance = true;
-                transaction.BeginTransaction().Add(Resource.Id.FragmentContainer, _attachmentsFragment, FRAGMENT_TAG).Commit();
+                fragmentManager.BeginTransaction().Add(Resource.Id.FragmentContainer, _attachmentsFragment, FRAGMENT_TAG).Commit();
             }
         }
     }

@@ -26,16 +26,16 @@ namespace MELBETRA.DROID
 
         private void SetFragment()
         {
-            var transaction = FragmentManager;
+            var fragmentManager = FragmentManager;
             // Reuse the retained fragment found by tag after recreation so only one copy is ever
             // added.
-            _searchListFragment = (ClaimsDesktop_SearchListFragment)transaction.FindFragmentByTag(FRAGMENT_TAG);
+            _searchListFragment = (ClaimsDesktop_SearchListFragment)fragmentManager.FindFragmentByTag(FRAGMENT_TAG);
 
             if (_searchListFragment == null)
             {
                 _searchListFragment = new ClaimsDesktop_SearchListFragment();
                 _searchListFragment.RetainInstance = true;
-                transaction.BeginTransaction().Add(Resource.Id.FragmentContainer, _searchListFragment, FRAGMENT_TAG).Commit();
+                fragmentManager.BeginTransaction().Add(Resource.Id.FragmentContainer, _searchListFragment, FRAGMENT_TAG).Commit();
             }
         }
     }

@@ -52,16 +52,16 @@ namespace MELBETRA.DROID
 
         private void SetFragment()
         {
-            var transaction = FragmentManager;
+            var fragmentManager = FragmentManager;
             // A retained fragment survives recreation under this tag; adding it only when absent
             // avoids duplicates stacked in the container.
-            _searchResultsFragment = (ClaimsDesktop_SearchResultsFragment)transaction.FindFragmentByTag(FRAGMENT_TAG);
+            _searchResultsFragment = (ClaimsDesktop_SearchResultsFragment)fragmentManager.FindFragmentByTag(FRAGMENT_TAG);
 
             if (_searchResultsFragment == null)
             {
                 _searchResultsFragment = new ClaimsDesktop_SearchResultsFragment();
                 _searchResultsFragment.RetainInstance = true;
-                transaction.BeginTransaction().Add(Resource.Id.FragmentContainer, _searchResultsFragment, FRAGMENT_TAG).Commit();
+                fragmentManager.BeginTransaction().Add(Resource.Id.FragmentContainer, _searchResultsFragment, FRAGMENT_TAG).Commit();
             }
         }
     }
