@@ -788,7 +788,7 @@ namespace MELBETRA.DROID
                         _progressDialog.Hide();
 
                         string title = string.Empty;
-                        string errorMessage = string.Empty;
+                        string message = string.Empty;
 
                         // A positive result counts as success. Zero, a negative value or an upload
                         // that did not complete counts as failure.
@@ -796,16 +796,16 @@ namespace MELBETRA.DROID
                         {
                             // Success
                             title = "Upload Success";
-                            errorMessage = Resources.GetString(Resource.String.global_upload_success_message);
+                            message = Resources.GetString(Resource.String.global_upload_success_message);
                         } 
                         else 
                         {
                             // Error
                             title = "Upload Failed";
-                            errorMessage = Resources.GetString(Resource.String.global_upload_failed_message);
+                            message = Resources.GetString(Resource.String.global_upload_failed_message);
                         }
 
-                        AlertDialog dialog = new AlertDialog.Builder(Activity).SetTitle(title).SetMessage(errorMessage).
+                        AlertDialog dialog = new AlertDialog.Builder(Activity).SetTitle(title).SetMessage(message).
                                 SetPositiveButton ("OK", (EventHandler<DialogClickEventArgs>)null).Create();
                         dialog.Show();
 
