@@ -195,20 +195,20 @@ namespace MELBETRA.DROID
 
             public override int GetItemViewType(int position)
             {
-                var searchViewQuery = _fragment._isSearchingData;
+                var isSearching = _fragment._isSearchingData;
                 var searchResultList = _fragment._searchResultList;
                 var noResults = _fragment._noResults;
 
                 // Each distinct FieldName in the results becomes one row holding a nested list;
                 // while a search is running, or when there are no results, the list shows a single
                 // placeholder row instead.
-                if (!searchViewQuery && searchResultList.Items.Count > 0)
+                if (!isSearching && searchResultList.Items.Count > 0)
                 {
-                    var phoneCategory = searchResultList.Items.Select(x => x.SearchCriteria.FieldName).Distinct().ToList();
+                    var fieldNames = searchResultList.Items.Select(x => x.SearchCriteria.FieldName).Distinct().ToList();
                     // Row order follows the order in which each FieldName first appears in Items,
                     // so position 0 is whichever group the first result belongs to. Any FieldName
                     // other than the three known ones is shown with the customer layout.
-                    switch (phoneCategory[position])
+                    switch (fieldNames[position])
                     {
                         case "Customers":
                             return VIEW_CUSTOMER_LIST;
@@ -222,7 +222,7 @@ namespace MELBETRA.DROID
                 }
                 else
                 {
-                    if (searchViewQuery)
+                    if (isSearching)
                     {
                         return VIEW_LOADING;
                     }
@@ -244,11 +244,11 @@ namespace MELBETRA.DROID
             {
                 get
                 {
-                    var searchViewQuery = _fragment._isSearchingData;
+                    var isSearching = _fragment._isSearchingData;
                     var searchResultList = _fragment._searchResultList;
                     var noResults = _fragment._noResults;
 
-                    if (!searchViewQuery && searchResultList.Items.Count > 0)
+                    if (!isSearching && searchResultList.Items.Count > 0)
                     {
                         // This must agree with GetItemViewType: one row per distinct FieldName,
                         // for example 2 when results contain only "Customers" and "VINs" entries.
@@ -258,7 +258,7 @@ namespace MELBETRA.DROID
                     {
                         // The loading, no-results and empty-search states all take exactly one
                         // row, which GetItemViewType picks from the same flags.
-                        if (searchViewQuery)
+                        if (isSearching)
                         {
                             return 1;
                         }
