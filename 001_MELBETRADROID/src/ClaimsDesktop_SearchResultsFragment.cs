@@ -63,11 +63,11 @@ namespace MELBETRA.DROID
 
 			_scrollListener = new RecyclerViewOnScrollListener(Activity, () =>
 			{
-				int totalItemCount = _recyclerView.ChildCount;
-				int adapaterItemCount = _recyclerView.GetAdapter().ItemCount;
+				int visibleItemCount = _recyclerView.ChildCount;
+				int itemCount = _recyclerView.GetAdapter().ItemCount;
 				int firstVisibleItem = ((LinearLayoutManager)_layoutManager).FindFirstVisibleItemPosition();
 
-				if (totalItemCount + firstVisibleItem >= adapaterItemCount)
+				if (visibleItemCount + firstVisibleItem >= itemCount)
 				{
 					if (_searchResultList.Items.Count == (_pageNumber - 1) * MAX_CELL_COUNT && _isLoadingData == false)
 					{
@@ -134,12 +134,12 @@ namespace MELBETRA.DROID
 			public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
 			{
 				var searchResultList = _fragment._searchResultList;
-				int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+				int maxCellCount = _fragment.MAX_CELL_COUNT;
 
 				if (holder.GetType() == typeof(Search_ResultsHeaderViewHolder))
 				{
 					var headerHolder = holder as Search_ResultsHeaderViewHolder;
-					string totalString = searchResultList.Items.Count >= MAX_CELL_COUNT ? "20+" : searchResultList.Items.Count.ToString();
+					string totalString = searchResultList.Items.Count >= maxCellCount ? "20+" : searchResultList.Items.Count.ToString();
 
 					headerHolder.ItemView.SetBackgroundColor(new Android.Graphics.Color(ContextCompat.GetColor(_fragment.Activity, Resource.Color.dark_teal_green)));
 					headerHolder.searchResultsTextView.Text = string.Format("Showing {0} {1} matching \"{2}\"", totalString, searchResultList.Items[0].SearchCriteria.FieldName, searchResultList.Items[0].SearchCriteria.FieldValue);
@@ -166,7 +166,7 @@ namespace MELBETRA.DROID
 			{
 				var searchResultList = _fragment._searchResultList;
 				int pageNumber = _fragment._pageNumber;
-				int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+				int maxCellCount = _fragment.MAX_CELL_COUNT;
 
 				//First Item Header (VIEW_HEADER)
 				//if position is 0, we are at index 0, Header will be shown at index[0]
@@ -175,7 +175,7 @@ namespace MELBETRA.DROID
 					return VIEW_HEADER;
 				}
 				//Last Item (VIEW_LOADING)
-				else if (position == searchResultList.Items.Count + 1 && (pageNumber == 1 || (pageNumber > 1 && searchResultList.Items.Count == ((pageNumber - 1) * MAX_CELL_COUNT))))
+				else if (position == searchResultList.Items.Count + 1 && (pageNumber == 1 || (pageNumber > 1 && searchResultList.Items.Count == ((pageNumber - 1) * maxCellCount))))
 				{
 					return VIEW_LOADING;
 				}
@@ -192,9 +192,9 @@ namespace MELBETRA.DROID
 				{
 					var searchResultList = _fragment._searchResultList;
 					int pageNumber = _fragment._pageNumber;
-					int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+					int maxCellCount = _fragment.MAX_CELL_COUNT;
 
-					if (searchResultList.Items.Count < (pageNumber - 1) * MAX_CELL_COUNT)
+					if (searchResultList.Items.Count < (pageNumber - 1) * maxCellCount)
 					{
 						return searchResultList.Items.Count + 1; // add header
 					}
