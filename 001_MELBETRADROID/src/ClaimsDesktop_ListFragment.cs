@@ -182,7 +182,7 @@ namespace MELBETRA.DROID
 					}
 
 					// Serialize and send the selected Agreement to next screen START
-					XmlSerializer x = new XmlSerializer(typeof(Agreement));
+					XmlSerializer serializer = new XmlSerializer(typeof(Agreement));
 					string agreementXml;
 					using (StringWriter sw = new StringWriter())
 					{
@@ -190,7 +190,7 @@ namespace MELBETRA.DROID
 						{
 							// _currentSelectedPosition must be a valid index here. That holds in
 							// dual pane, where it is clamped to 0 or more whenever items exist.
-							x.Serialize(xw, _agreementList.Items[_currentSelectedPosition]);
+							serializer.Serialize(xw, _agreementList.Items[_currentSelectedPosition]);
 							agreementXml = sw.ToString();
 						}
 					}
@@ -339,13 +339,13 @@ namespace MELBETRA.DROID
                 Intent intent = new Intent();
 
                 // Serialize and send the selected Agreement to next screen START
-                XmlSerializer x = new XmlSerializer(typeof(Agreement));
+                XmlSerializer serializer = new XmlSerializer(typeof(Agreement));
                 string agreementXml;
                 using (StringWriter sw = new StringWriter())
                 {
                     using (XmlWriter xw = XmlWriter.Create(sw))
                     {
-                        x.Serialize(xw, _agreementList.Items[position]);
+                        serializer.Serialize(xw, _agreementList.Items[position]);
                         agreementXml = sw.ToString();
                     }
                 }
