@@ -114,18 +114,18 @@ namespace MELBETRA.DROID
 
 				if (viewType == VIEW_HEADER)
 				{
-					View view1 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.search_results_header_list_item, parent, false);
-					viewHolder = new Search_ResultsHeaderViewHolder(view1);
+					View headerView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.search_results_header_list_item, parent, false);
+					viewHolder = new Search_ResultsHeaderViewHolder(headerView);
 				}
 				else if (viewType == VIEW_LOADING)
 				{
-					View view2 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.general_loading_list_item, parent, false);
-					viewHolder = new General_LoadingViewHolder(view2);
+					View loadingView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.general_loading_list_item, parent, false);
+					viewHolder = new General_LoadingViewHolder(loadingView);
 				}
 				else
 				{
-					View view3 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.claims_desktop_claim_list_item, parent, false);
-					viewHolder = new Claim_AgreementViewHolder(view3, OnItemClick);
+					View agreementView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.claims_desktop_claim_list_item, parent, false);
+					viewHolder = new Claim_AgreementViewHolder(agreementView, OnItemClick);
 				}
 
 				return viewHolder;
