@@ -37,9 +37,7 @@ namespace MELBETRA.DROID
         {
             // The agreement is held only in a field, not in arguments. A fragment that the system
             // recreates from saved state would have a null _agreement.
-            var frag = new ClaimsDesktop_DetailsFragment {_agreement = agreement};
-
-            return frag;
+            return new ClaimsDesktop_DetailsFragment {_agreement = agreement};
         }
 
         public override void OnCreate(Bundle savedInstanceState)

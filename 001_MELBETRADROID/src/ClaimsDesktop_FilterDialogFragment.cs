@@ -31,10 +31,8 @@ namespace MELBETRA.DROID
 
             public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
             {
-                RecyclerView.ViewHolder vh;
                 var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Filter_ItemLayout, parent, false);
-                vh = new Filter_ItemClickableViewHolder(view, OnClick);
-                return vh;
+                return new Filter_ItemClickableViewHolder(view, OnClick);
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

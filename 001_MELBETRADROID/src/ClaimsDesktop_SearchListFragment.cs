@@ -491,8 +491,7 @@ namespace MELBETRA.DROID
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.claimsdesktop_search_searchlist, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.claimsdesktop_search_searchlist, container, false);
         }
 
         public override void OnViewCreated(View view, Android.OS.Bundle savedInstanceState)
