@@ -81,9 +81,9 @@ namespace MELBETRA.DROID
             {
                 LoadDealership();
                 // The distance needs the device's location.
-                if ((int)ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != (int)Permission.Granted || (int)ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessCoarseLocation) != (int)Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessCoarseLocation) != Permission.Granted)
                 {
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         RequestPermissions(new string[] { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessCoarseLocation }, PERMISSION_LOCATION_REQUEST_CODE);
                     }
@@ -251,7 +251,7 @@ namespace MELBETRA.DROID
                 {
                     ShowCallDealershipAlertDialog();
                 }
-                else if ((int)Build.VERSION.SdkInt >= 23)
+                else if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     RequestPermissions(new string[] { Android.Manifest.Permission.CallPhone }, PERMISSION_CALL_PHONE_REQUEST_CODE);
                 }

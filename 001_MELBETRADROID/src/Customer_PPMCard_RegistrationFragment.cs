@@ -536,7 +536,7 @@ namespace MELBETRA.DROID
                                         // Before API 23, permissions are granted at install, so
                                         // there is nothing to request at runtime. If the
                                         // permission is absent there, the tap does nothing.
-                                        if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
+                                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
                                         {
                                             _fragment.RequestPermissions(new string[] { Manifest.Permission.CallPhone }, PERMISSION_CALL_PHONE_REQUEST_CODE);
                                         }
