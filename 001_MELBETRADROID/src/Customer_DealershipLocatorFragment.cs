@@ -63,9 +63,7 @@ namespace MELBETRA.DROID
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.Customer_DealershipLocatorFragment, container, false);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.Customer_DealershipLocatorFragment, container, false);
         }
 
         public override void OnAttach(Context context)

@@ -71,8 +71,7 @@ namespace MELBETRA.DROID
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.Customer_PPMCard_Registration, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.Customer_PPMCard_Registration, container, false);
         }
 
         public override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -644,10 +643,8 @@ namespace MELBETRA.DROID
 
             public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
             {
-                Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder;
                 View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Customer_PPMCard_BackDetailViewHolder, parent, false);
-                viewHolder = new General_DetailClickableViewHolder(view, OnClick);
-                return viewHolder;
+                return new General_DetailClickableViewHolder(view, OnClick);
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -69,8 +69,7 @@ namespace MELBETRA.DROID
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			View view = inflater.Inflate(Resource.Layout.General_GenericRecyclerViewLayout, container, false);
-			return view;
+			return inflater.Inflate(Resource.Layout.General_GenericRecyclerViewLayout, container, false);
 		}
 
 		public override void OnViewCreated(View view, Bundle savedInstanceState)
