@@ -337,7 +337,7 @@ namespace MELBETRA.DROID
                                 markerOptions.SetPosition(new LatLng(location.Latitude, location.Longitude));
                                 markerOptions.SetTitle(_searchView.Query);
                                 markerOptions.SetIcon(BitmapDescriptorFactory.DefaultMarker(BitmapDescriptorFactory.HueAzure));
-                                Marker marker = _googleMap.AddMarker(markerOptions);
+                                _googleMap.AddMarker(markerOptions);
                             }
 
                             // The camera moves only when asked to, or on the first load. On later
@@ -423,7 +423,7 @@ namespace MELBETRA.DROID
                                 searchLocationMarkerOptions.SetPosition(new LatLng(_currentLocation.Latitude, _currentLocation.Longitude));
                                 searchLocationMarkerOptions.SetTitle(_searchView.Query);
                                 searchLocationMarkerOptions.SetIcon(BitmapDescriptorFactory.DefaultMarker(BitmapDescriptorFactory.HueAzure));
-                                Marker searchLocationMarker = _googleMap.AddMarker(searchLocationMarkerOptions);
+                                _googleMap.AddMarker(searchLocationMarkerOptions);
                             }
 
                             LatLngBounds.Builder builder = new LatLngBounds.Builder();
