@@ -129,14 +129,14 @@ namespace MELBETRA.DROID
 
         private void SetAgreement()
         {
-            string _agreement_xml = Activity.Intent.GetStringExtra("AGREEMENT_XML");
+            string agreementXml = Activity.Intent.GetStringExtra("AGREEMENT_XML");
             XmlSerializer serializer = new XmlSerializer(typeof(Agreement));
             try
             {
                 // DTDs are refused and there is no resolver, so the XML passed in through the
                 // intent cannot pull in external entities.
                 XmlReaderSettings readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-                _agreement = (Agreement)serializer.Deserialize(XmlReader.Create(new StringReader(_agreement_xml), readerSettings));
+                _agreement = (Agreement)serializer.Deserialize(XmlReader.Create(new StringReader(agreementXml), readerSettings));
             }
             catch (Exception)
             {
@@ -350,18 +350,18 @@ namespace MELBETRA.DROID
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
-                Agreement _agreement = _fragment._agreement;
-                MaintenanceCard _maintenanceCard = _fragment._maintenanceCard;
+                Agreement agreement = _fragment._agreement;
+                MaintenanceCard maintenanceCard = _fragment._maintenanceCard;
                 if (holder.GetType() == typeof(Customer_PPMCard_PassViewHolder))
                 {
                     Customer_PPMCard_PassViewHolder viewHolder = holder as Customer_PPMCard_PassViewHolder;
                     // A 10-digit number is split 3-3-4, so 5551234567 is shown as (555)-123-4567.
                     // Any other length is shown unchanged.
-                    viewHolder.dealershipNumberTextView.Text = _agreement.Contract.DealerPhone.Length == 10 ? string.Format("({0})-{1}-{2}", _agreement.Contract.DealerPhone.Substring(0, 3), _agreement.Contract.DealerPhone.Substring(3, 3), _agreement.Contract.DealerPhone.Substring(6, 4)) : _agreement.Contract.DealerPhone;
-                    viewHolder.makeTextView.Text = _agreement.Contract.VehicleMake;
-                    viewHolder.modelTextView.Text = _agreement.Contract.VehicleModel;
-                    viewHolder.yearTextView.Text = _agreement.Contract.VehicleYear;
-                    viewHolder.barcodeTextView.Text = _agreement.Contract.SRPCardNumber;
+                    viewHolder.dealershipNumberTextView.Text = agreement.Contract.DealerPhone.Length == 10 ? string.Format("({0})-{1}-{2}", agreement.Contract.DealerPhone.Substring(0, 3), agreement.Contract.DealerPhone.Substring(3, 3), agreement.Contract.DealerPhone.Substring(6, 4)) : agreement.Contract.DealerPhone;
+                    viewHolder.makeTextView.Text = agreement.Contract.VehicleMake;
+                    viewHolder.modelTextView.Text = agreement.Contract.VehicleModel;
+                    viewHolder.yearTextView.Text = agreement.Contract.VehicleYear;
+                    viewHolder.barcodeTextView.Text = agreement.Contract.SRPCardNumber;
                     viewHolder.ppmCardViewFlipper.InAnimation = AnimationUtils.LoadAnimation(_fragment.Activity, Resource.Animation.card_flip_right_in);
                     viewHolder.ppmCardViewFlipper.OutAnimation = AnimationUtils.LoadAnimation(_fragment.Activity, Resource.Animation.card_flip_right_out);
                     viewHolder.closeBackButton.Click += (sender, e) => { viewHolder.ppmCardViewFlipper.DisplayedChild = 0; };
@@ -375,7 +375,7 @@ namespace MELBETRA.DROID
 
                     SfBarcode barcode = new SfBarcode(_fragment.Activity)
                     {
-                        Text = _agreement.Contract.SRPCardNumber,
+                        Text = agreement.Contract.SRPCardNumber,
                         Symbology = BarcodeSymbolType.QRBarcode,
                         TextSize = 0
                     };
@@ -386,13 +386,13 @@ namespace MELBETRA.DROID
                     viewHolder.barcodeFrameLayout.AddView(barcode);
 
                     // Before the download finishes, the card keeps its layout defaults.
-                    if (_maintenanceCard != null)
+                    if (maintenanceCard != null)
                     {
                         // The strip image arrives as Base64 and is decoded into bitmap bytes. The
                         // primary colour is used as an ARGB int for the card background.
-                        viewHolder.stripImageView.SetImageBitmap(BitmapFactory.DecodeByteArray(Convert.FromBase64String(_maintenanceCard.Data.HighResolution), 0, Convert.FromBase64String(_maintenanceCard.Data.HighResolution).Length));
-                        viewHolder.ppmCardInnerLinearLayout.SetBackgroundColor(new Color(_maintenanceCard.Color.Primary));
-                        viewHolder.ppmCardBackInnerLinearLayout.SetBackgroundColor(new Color(_maintenanceCard.Color.Primary));
+                        viewHolder.stripImageView.SetImageBitmap(BitmapFactory.DecodeByteArray(Convert.FromBase64String(maintenanceCard.Data.HighResolution), 0, Convert.FromBase64String(maintenanceCard.Data.HighResolution).Length));
+                        viewHolder.ppmCardInnerLinearLayout.SetBackgroundColor(new Color(maintenanceCard.Color.Primary));
+                        viewHolder.ppmCardBackInnerLinearLayout.SetBackgroundColor(new Color(maintenanceCard.Color.Primary));
                     }
                     // The pass view shows the bottom toolbar, which holds the Android Pay button.
                     // The registration view hides it.
@@ -412,26 +412,26 @@ namespace MELBETRA.DROID
                 else if (holder.GetType() == typeof(Customer_PPMCard_RegistrationViewHolder))
                 {
                     Customer_PPMCard_RegistrationViewHolder viewHolder = holder as Customer_PPMCard_RegistrationViewHolder;
-                    viewHolder.dealershipNumberTextView.Text = _agreement.Contract.DealerPhone.Length == 10 ? string.Format("({0})-{1}-{2}", _agreement.Contract.DealerPhone.Substring(0, 3), _agreement.Contract.DealerPhone.Substring(3, 3), _agreement.Contract.DealerPhone.Substring(6, 4)) : _agreement.Contract.DealerPhone;
-                    viewHolder.makeTextView.Text = _agreement.Contract.VehicleMake;
-                    viewHolder.modelTextView.Text = _agreement.Contract.VehicleModel;
-                    viewHolder.yearTextView.Text = _agreement.Contract.VehicleYear;
-                    viewHolder.barcodeTextView.Text = _agreement.Contract.SRPCardNumber;
+                    viewHolder.dealershipNumberTextView.Text = agreement.Contract.DealerPhone.Length == 10 ? string.Format("({0})-{1}-{2}", agreement.Contract.DealerPhone.Substring(0, 3), agreement.Contract.DealerPhone.Substring(3, 3), agreement.Contract.DealerPhone.Substring(6, 4)) : agreement.Contract.DealerPhone;
+                    viewHolder.makeTextView.Text = agreement.Contract.VehicleMake;
+                    viewHolder.modelTextView.Text = agreement.Contract.VehicleModel;
+                    viewHolder.yearTextView.Text = agreement.Contract.VehicleYear;
+                    viewHolder.barcodeTextView.Text = agreement.Contract.SRPCardNumber;
                     viewHolder.scanCardNumberButton.Click += ScanCardNumberButton_Click;
                     viewHolder.enterCardNumberButton.Click += EnterCardNumberButton_Click;
 
                     SfBarcode barcode = new SfBarcode(_fragment.Activity)
                     {
-                        Text = _agreement.Contract.SRPCardNumber,
+                        Text = agreement.Contract.SRPCardNumber,
                         Symbology = BarcodeSymbolType.QRBarcode,
                         TextSize = 0
                     };
                     viewHolder.barcodeFrameLayout.AddView(barcode);
 
-                    if (_maintenanceCard != null)
+                    if (maintenanceCard != null)
                     {
-                        viewHolder.stripImageView.SetImageBitmap(BitmapFactory.DecodeByteArray(Convert.FromBase64String(_maintenanceCard.Data.HighResolution), 0, Convert.FromBase64String(_maintenanceCard.Data.HighResolution).Length));
-                        viewHolder.ppmCardInnerLinearLayout.SetBackgroundColor(new Color(_maintenanceCard.Color.Primary));
+                        viewHolder.stripImageView.SetImageBitmap(BitmapFactory.DecodeByteArray(Convert.FromBase64String(maintenanceCard.Data.HighResolution), 0, Convert.FromBase64String(maintenanceCard.Data.HighResolution).Length));
+                        viewHolder.ppmCardInnerLinearLayout.SetBackgroundColor(new Color(maintenanceCard.Color.Primary));
                     }
                     // A width of 0 means the card has not been laid out yet, so there is nothing
                     // to blur. In that case the blur waits for a layout pass.
@@ -489,16 +489,16 @@ namespace MELBETRA.DROID
             /// </summary>
             public override int GetItemViewType(int position)
             {
-                bool _isLoading = _fragment._isLoading;
-                bool _isRegistered = _fragment._isRegistered;
+                bool isLoading = _fragment._isLoading;
+                bool isRegistered = _fragment._isRegistered;
 
-                if (_isLoading)
+                if (isLoading)
                 {
                     return VIEW_LOADING;
                 }
                 else
                 {
-                    return _isRegistered ? VIEW_PASS : VIEW_REGISTRATION;
+                    return isRegistered ? VIEW_PASS : VIEW_REGISTRATION;
                 }
             }
 
@@ -650,12 +650,12 @@ namespace MELBETRA.DROID
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
                 General_DetailClickableViewHolder viewHolder = holder as General_DetailClickableViewHolder;
-                Agreement _agreement = _fragment._agreement;
+                Agreement agreement = _fragment._agreement;
                 switch (position)
                 {
                     case 0://Card Number
                         viewHolder.titleTextView.Text = "Card Number";
-                        viewHolder.detailTextView.Text = _agreement.Contract.SRPCardNumber;
+                        viewHolder.detailTextView.Text = agreement.Contract.SRPCardNumber;
                         break;
                     case 1://Contact Support
                         viewHolder.titleTextView.Text = "Contact Support";
@@ -664,7 +664,7 @@ namespace MELBETRA.DROID
                         break;
                     case 2://Dealership Number
                         viewHolder.titleTextView.Text = "Dealership Number";
-                        viewHolder.detailTextView.Text = _agreement.Contract.DealerPhone.Length == 10 ? string.Format("({0})-{1}-{2}", _agreement.Contract.DealerPhone.Substring(0, 3), _agreement.Contract.DealerPhone.Substring(3, 3), _agreement.Contract.DealerPhone.Substring(6, 4)) : _agreement.Contract.DealerPhone;
+                        viewHolder.detailTextView.Text = agreement.Contract.DealerPhone.Length == 10 ? string.Format("({0})-{1}-{2}", agreement.Contract.DealerPhone.Substring(0, 3), agreement.Contract.DealerPhone.Substring(3, 3), agreement.Contract.DealerPhone.Substring(6, 4)) : agreement.Contract.DealerPhone;
                         viewHolder.detailTextView.SetTextColor(ContextCompat.GetColorStateList(_fragment.Activity, Resource.Color.white_color));
                         break;
                 }
