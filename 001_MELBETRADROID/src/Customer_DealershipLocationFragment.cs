@@ -276,8 +276,8 @@ namespace MELBETRA.DROID
         {
             if (_dealership != null)
             {
-                string fd = string.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", _dealership.Latitude, _dealership.Longitude);
-                Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(fd));
+                string directionsUrl = string.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", _dealership.Latitude, _dealership.Longitude);
+                Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(directionsUrl));
                 Activity.StartActivity(intent);
             }
         }

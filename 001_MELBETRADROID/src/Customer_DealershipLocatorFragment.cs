@@ -921,8 +921,8 @@ namespace MELBETRA.DROID
             void DirectionsToDealership(int position)
             {
                 Dealership dealership = _dealershipList.Items[position];
-                string fd = string.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", dealership.Latitude, dealership.Longitude);
-                Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(fd));
+                string directionsUrl = string.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", dealership.Latitude, dealership.Longitude);
+                Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(directionsUrl));
                 _fragment.Activity.StartActivity(intent);
             }
 
