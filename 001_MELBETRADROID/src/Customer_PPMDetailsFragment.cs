@@ -172,9 +172,9 @@ namespace MELBETRA.DROID
 							string xml;
 							using (StringWriter sw = new StringWriter())
 							{
-								using (XmlWriter sww = System.Xml.XmlWriter.Create(sw))
+								using (XmlWriter xw = System.Xml.XmlWriter.Create(sw))
 								{
-									xs.Serialize(sww, _agreement);
+									xs.Serialize(xw, _agreement);
 									// The buffer is read inside the writer's using block, before
 									// the writer is disposed and flushes its last output.
 									xml = sw.ToString();
@@ -219,33 +219,33 @@ namespace MELBETRA.DROID
 
 			public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
 			{
-				RecyclerView.ViewHolder view;
+				RecyclerView.ViewHolder holder;
 
 				if (viewType == VIEW_LOADING)
 				{
-					View v = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.General_LoadingLayout, parent, false);
+					View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.General_LoadingLayout, parent, false);
 					// The loading row takes the full height of the list so the spinner fills the
 					// screen.
-					v.LayoutParameters.Height = parent.Height;
-					v.SetBackgroundColor(new Color(ContextCompat.GetColor(_fragment.Activity, Resource.Color.appWhiteBackgroundColor)));
-					view = new General_LoadingViewHolder(v);
+					view.LayoutParameters.Height = parent.Height;
+					view.SetBackgroundColor(new Color(ContextCompat.GetColor(_fragment.Activity, Resource.Color.appWhiteBackgroundColor)));
+					holder = new General_LoadingViewHolder(view);
 				}
 				else if (viewType == VIEW_AGREEMENT_SUMMARY)
 				{
-					View v = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Customer_AgreementSummaryItemCardLayout, parent, false);
-					view = new Customer_AgreementSummaryViewHolder(v);
+					View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Customer_AgreementSummaryItemCardLayout, parent, false);
+					holder = new Customer_AgreementSummaryViewHolder(view);
 				}
 				else if (viewType == VIEW_MANUFACTURER_WRAP_DELAYED_START_DISCLAIMER)
 				{
-					View v = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Customer_ManufacturerWrapDelayedStartItemCardLayout, parent, false);
-					view = new Customer_ManufacturerWrapDelayedStartViewHolder(v);
+					View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Customer_ManufacturerWrapDelayedStartItemCardLayout, parent, false);
+					holder = new Customer_ManufacturerWrapDelayedStartViewHolder(view);
 				}
 				else
 				{
-					View v = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.PPM_HistoryItemCardLayout, parent, false);
-					view = new PPM_HistoryListViewHolder(v);
+					View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.PPM_HistoryItemCardLayout, parent, false);
+					holder = new PPM_HistoryListViewHolder(view);
 				}
-				return view;
+				return holder;
 			}
 
 			public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -338,11 +338,11 @@ namespace MELBETRA.DROID
 				bool isReloadingData = _fragment._isReloadingData;
 				Agreement agreement = _fragment._agreement;
 
-				int view = VIEW_AGREEMENT_SUMMARY;
+				int viewType = VIEW_AGREEMENT_SUMMARY;
 
 				if (isReloadingData)
 				{
-					view = VIEW_LOADING;
+					viewType = VIEW_LOADING;
 				}
 				else
 				{
@@ -352,31 +352,31 @@ namespace MELBETRA.DROID
 					{
 						if (position == 0)
 						{
-							view = VIEW_AGREEMENT_SUMMARY;
+							viewType = VIEW_AGREEMENT_SUMMARY;
 						}
 						else if (position == 1)
 						{
-							view = VIEW_MANUFACTURER_WRAP_DELAYED_START_DISCLAIMER;
+							viewType = VIEW_MANUFACTURER_WRAP_DELAYED_START_DISCLAIMER;
 						}
 						else
 						{
-							view = VIEW_PPM_HISTORY;
+							viewType = VIEW_PPM_HISTORY;
 						}
 					}
 					else
 					{
 						if (position == 0)
 						{
-							view = VIEW_AGREEMENT_SUMMARY;
+							viewType = VIEW_AGREEMENT_SUMMARY;
 						}
 						else
 						{
-							view = VIEW_PPM_HISTORY;
+							viewType = VIEW_PPM_HISTORY;
 						}
 					}
 				}
 
-				return view;
+				return viewType;
 			}
 
 			public override int ItemCount
