@@ -120,7 +120,7 @@ namespace MELBETRA.DROID
         {
         }
 
-        public void OnConnectionFailed(ConnectionResult bundle)
+        public void OnConnectionFailed(ConnectionResult result)
         {
 
         }
@@ -139,7 +139,7 @@ namespace MELBETRA.DROID
         }
         #endregion
 
-        public void OnConnectionSuspended(int i)
+        public void OnConnectionSuspended(int cause)
         {
         }
     }
