@@ -653,16 +653,16 @@ namespace MELBETRA.DROID
                 Agreement agreement = _fragment._agreement;
                 switch (position)
                 {
-                    case 0://Card Number
+                    case VIEW_CARD_NUMBER://Card Number
                         viewHolder.titleTextView.Text = "Card Number";
                         viewHolder.detailTextView.Text = agreement.Contract.SRPCardNumber;
                         break;
-                    case 1://Contact Support
+                    case VIEW_CONTACT_SUPPORT://Contact Support
                         viewHolder.titleTextView.Text = "Contact Support";
                         viewHolder.detailTextView.Text = "https://www.melbetra.com/contact-us/";
                         viewHolder.detailTextView.SetTextColor(ContextCompat.GetColorStateList(_fragment.Activity, Resource.Color.white_color));
                         break;
-                    case 2://Dealership Number
+                    case VIEW_DEALERSHIP_NUMBER://Dealership Number
                         viewHolder.titleTextView.Text = "Dealership Number";
                         viewHolder.detailTextView.Text = agreement.Contract.DealerPhone.Length == 10 ? string.Format("({0})-{1}-{2}", agreement.Contract.DealerPhone.Substring(0, 3), agreement.Contract.DealerPhone.Substring(3, 3), agreement.Contract.DealerPhone.Substring(6, 4)) : agreement.Contract.DealerPhone;
                         viewHolder.detailTextView.SetTextColor(ContextCompat.GetColorStateList(_fragment.Activity, Resource.Color.white_color));
