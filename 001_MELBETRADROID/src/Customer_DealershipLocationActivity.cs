@@ -57,7 +57,7 @@ namespace MELBETRA.DROID
 				Title = "My Dealership";
 				// SetToolbar must run first, since this line uses _bottomToolBar.
 				_bottomToolBar.Visibility = ViewStates.Gone;
-				string extras = Intent.GetStringExtra("AGREEMENT_XML");
+				string agreementXml = Intent.GetStringExtra("AGREEMENT_XML");
 				XmlSerializer xs = new XmlSerializer(typeof(Agreement));
 				Agreement agreement = new Agreement();
 				try
@@ -65,7 +65,7 @@ namespace MELBETRA.DROID
 					// DTD processing and external resolution are turned off, so the XML from the
 					// intent cannot pull in outside content.
 					XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-					using (XmlReader reader = XmlReader.Create(new StringReader(extras), settings))
+					using (XmlReader reader = XmlReader.Create(new StringReader(agreementXml), settings))
 					{
 						agreement = (Agreement)xs.Deserialize(reader);
 					}
