@@ -63,9 +63,7 @@ namespace MELBETRA.DROID
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.Customer_DealershipLocatorFragment, container, false);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.Customer_DealershipLocatorFragment, container, false);
         }
 
         public override void OnAttach(Context context)
@@ -339,7 +337,7 @@ namespace MELBETRA.DROID
                                 markerOptions.SetPosition(new LatLng(location.Latitude, location.Longitude));
                                 markerOptions.SetTitle(_searchView.Query);
                                 markerOptions.SetIcon(BitmapDescriptorFactory.DefaultMarker(BitmapDescriptorFactory.HueAzure));
-                                Marker marker = _googleMap.AddMarker(markerOptions);
+                                _googleMap.AddMarker(markerOptions);
                             }
 
                             // The camera moves only when asked to, or on the first load. On later
@@ -425,7 +423,7 @@ namespace MELBETRA.DROID
                                 searchLocationMarkerOptions.SetPosition(new LatLng(_currentLocation.Latitude, _currentLocation.Longitude));
                                 searchLocationMarkerOptions.SetTitle(_searchView.Query);
                                 searchLocationMarkerOptions.SetIcon(BitmapDescriptorFactory.DefaultMarker(BitmapDescriptorFactory.HueAzure));
-                                Marker searchLocationMarker = _googleMap.AddMarker(searchLocationMarkerOptions);
+                                _googleMap.AddMarker(searchLocationMarkerOptions);
                             }
 
                             LatLngBounds.Builder builder = new LatLngBounds.Builder();
@@ -630,9 +628,9 @@ namespace MELBETRA.DROID
         {
             // Both fine and coarse location must be granted. Below API 23 permissions are granted
             // at install time, so nothing is asked at runtime.
-            if ((int)ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != (int)Permission.Granted || (int)ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessCoarseLocation) != (int)Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessCoarseLocation) != Permission.Granted)
             {
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     RequestPermissions(new string[] { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessCoarseLocation }, PERMISSION_LOCATION_REQUEST_CODE);
                 }
@@ -684,9 +682,9 @@ namespace MELBETRA.DROID
             {
                 RefreshData(FusedLocationManager.Instance.LastKnownLocation, true);
 
-                if ((int)ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != (int)Permission.Granted || (int)ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessCoarseLocation) != (int)Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessCoarseLocation) != Permission.Granted)
                 {
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         RequestPermissions(new string[] { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessCoarseLocation }, PERMISSION_LOCATION_REQUEST_CODE);
                     }
@@ -913,7 +911,7 @@ namespace MELBETRA.DROID
                 }
                 else
                 {
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         _fragment.RequestPermissions(new string[] { Android.Manifest.Permission.CallPhone }, PERMISSION_CALL_PHONE_REQUEST_CODE);
                     }
@@ -923,8 +921,8 @@ namespace MELBETRA.DROID
             void DirectionsToDealership(int position)
             {
                 Dealership dealership = _dealershipList.Items[position];
-                string fd = string.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", dealership.Latitude, dealership.Longitude);
-                Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(fd));
+                string directionsUrl = string.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", dealership.Latitude, dealership.Longitude);
+                Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(directionsUrl));
                 _fragment.Activity.StartActivity(intent);
             }
 
