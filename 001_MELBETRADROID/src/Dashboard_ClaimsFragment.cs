@@ -456,7 +456,7 @@ namespace MELBETRA.DROID
                 series.DataMarker.ShowLabel = true;
                 // Labels are white and sit at the bottom of each bar, so they are drawn over the
                 // bar colour.
-                series.DataMarker.LabelStyle.TextColor = (int)Color.White;
+                series.DataMarker.LabelStyle.TextColor = Color.White;
                 series.DataMarkerPosition = DataMarkerPosition.Bottom;
                 series.Color = ContextCompat.GetColor(_context, Resource.Color.colorBarChartColumnSeries);
                 switch (_itemType)

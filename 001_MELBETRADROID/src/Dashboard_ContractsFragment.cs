@@ -428,7 +428,7 @@ namespace MELBETRA.DROID
                 columnSeries.DataSource = observableArrayList;
                 columnSeries.Color = ContextCompat.GetColor(_context, Resource.Color.color_blm_primaryAccent);
                 columnSeries.DataMarker.ShowLabel = true;
-                columnSeries.DataMarker.LabelStyle.TextColor = (int)Color.White;
+                columnSeries.DataMarker.LabelStyle.TextColor = Color.White;
                 columnSeries.DataMarkerPosition = DataMarkerPosition.Bottom;
                 columnSeries.DataMarker.LabelStyle.LabelFormat = "#,###,###";
 
