@@ -364,16 +364,16 @@ namespace MELBETRA.DROID
 
 			if (_selectedValue > 0)
 			{
-				var topProductGroups = new DashboardBroker().GetTopDealers(_pageNumber, selectedDetails);
+				var topDealers = new DashboardBroker().GetTopDealers(_pageNumber, selectedDetails);
 
-				if (topProductGroups.Table1 != null)
+				if (topDealers.Table1 != null)
 				{
-					for (var i = 0; i < topProductGroups.Table1.Length; i++)
+					for (var i = 0; i < topDealers.Table1.Length; i++)
 					{
 						tableData.Add(new Dictionary<string, string>
 						{
-							{ "label", topProductGroups.Table1[i].StoreName},
-							{ "value", topProductGroups.Table1[i].SubTotal.ToString()}
+							{ "label", topDealers.Table1[i].StoreName},
+							{ "value", topDealers.Table1[i].SubTotal.ToString()}
 						});
 					}
 				}
