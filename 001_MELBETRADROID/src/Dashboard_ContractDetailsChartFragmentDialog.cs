@@ -387,8 +387,8 @@ namespace MELBETRA.DROID
                     RecyclerView.LayoutManager layoutManager = new LinearLayoutManager(_context);
                     vh.recyclerView.SetLayoutManager(layoutManager);
 
-                    var stuff = new TopFiveChartListAdapter(_context, _fragment._tableData, _fragment.selectedTab, _fragment.selectedDetails);
-                    vh.recyclerView.SetAdapter(stuff);
+                    var topFiveAdapter = new TopFiveChartListAdapter(_context, _fragment._tableData, _fragment.selectedTab, _fragment.selectedDetails);
+                    vh.recyclerView.SetAdapter(topFiveAdapter);
                 }
             }
 
