@@ -450,14 +450,14 @@ namespace MELBETRA.DROID
                 chart.PrimaryAxis = primaryAxis;
 
                 //Initializing Secondary Axis
-                NumericalAxis secondaryAxis1 = new NumericalAxis();
+                NumericalAxis secondaryAxis = new NumericalAxis();
                 // The value axis starts at 0 so the bar heights stay in proportion to the counts.
-                secondaryAxis1.Minimum = 0;
+                secondaryAxis.Minimum = 0;
                 // With the "#,###,###" format, zero shows as an empty label and 1234567 shows as
                 // "1,234,567".
-                secondaryAxis1.LabelStyle.LabelFormat = "#,###,###";
-                secondaryAxis1.RangePadding = NumericalPadding.Auto;
-                chart.SecondaryAxis = secondaryAxis1;
+                secondaryAxis.LabelStyle.LabelFormat = "#,###,###";
+                secondaryAxis.RangePadding = NumericalPadding.Auto;
+                chart.SecondaryAxis = secondaryAxis;
 
                 //Data
                 ObservableArrayList data = new ObservableArrayList();
@@ -466,14 +466,14 @@ namespace MELBETRA.DROID
                 data.Add(new ChartDataPoint("YTD", contractQuickFacts.ContractCountYTD));
 
                 //Initializing Column series
-                ColumnSeries series0 = new ColumnSeries();
-                series0.DataSource = data;
-                series0.Color = ContextCompat.GetColor(_context, Resource.Color.colorAccent);
-                series0.DataMarker.ShowLabel = true;
-                series0.DataMarker.LabelStyle.TextColor = Android.Graphics.Color.White;
-                series0.DataMarkerPosition = DataMarkerPosition.Bottom;
-                series0.DataMarker.LabelStyle.LabelFormat = "#,###,###";
-                chart.Series.Add(series0);
+                ColumnSeries columnSeries = new ColumnSeries();
+                columnSeries.DataSource = data;
+                columnSeries.Color = ContextCompat.GetColor(_context, Resource.Color.colorAccent);
+                columnSeries.DataMarker.ShowLabel = true;
+                columnSeries.DataMarker.LabelStyle.TextColor = Android.Graphics.Color.White;
+                columnSeries.DataMarkerPosition = DataMarkerPosition.Bottom;
+                columnSeries.DataMarker.LabelStyle.LabelFormat = "#,###,###";
+                chart.Series.Add(columnSeries);
                 chart.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 return chart;
             }
