@@ -251,7 +251,7 @@ namespace MELBETRA.DROID
                 // would be left unbound. Placeholder holders need no binding.
                 if (holder.GetType() == typeof(Dashboard_WarrantyForeverQuickFactsListViewHolder))
                 {
-                    var itemView = holder as Dashboard_WarrantyForeverQuickFactsListViewHolder;
+                    var quickFactsHolder = holder as Dashboard_WarrantyForeverQuickFactsListViewHolder;
 
                     string itemType = string.Empty;
                     // The position maps to the string key that the inner adapter switches on.
@@ -283,9 +283,9 @@ namespace MELBETRA.DROID
                     // A fresh layout manager and inner adapter are built on each bind. This means
                     // a recycled card always shows the facts object that is current at bind time.
                     var itemLayoutManager = new LinearLayoutManager(_context);
-                    itemView.recyclerView.SetLayoutManager(itemLayoutManager);
+                    quickFactsHolder.recyclerView.SetLayoutManager(itemLayoutManager);
                     var itemsAdapter = new WarrantyForeverQuickFactsListAdapter(_context, _fragment._warrantyForeverQuickFacts, itemType);
-                    itemView.recyclerView.SetAdapter(itemsAdapter);
+                    quickFactsHolder.recyclerView.SetAdapter(itemsAdapter);
                 }
             }
 
