@@ -225,8 +225,8 @@ namespace MELBETRA.DROID
                     switch (viewType)
                     {
                         case VIEW_PRODUCT_GROUP:
-                            View contractsListView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Dashboard_Item, parent, false);
-                            return new Dashboard_ItemViewHolder(contractsListView);
+                            View productGroupView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Dashboard_Item, parent, false);
+                            return new Dashboard_ItemViewHolder(productGroupView);
                         case VIEW_NO_RESULTS:
                             View noResultsView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.General_NoResults, parent, false);
                             return new General_NoResultsViewHolder(noResultsView);
