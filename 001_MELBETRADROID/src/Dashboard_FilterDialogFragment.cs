@@ -420,12 +420,9 @@ namespace MELBETRA.DROID
 
             public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
             {
-                RecyclerView.ViewHolder viewHolder;
                 var itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.DashboardFilterDialogFragmentItem, parent, false);
 
-                viewHolder = new Filter_ItemClickableViewHolder(itemView, OnClick);
-
-                return viewHolder;
+                return new Filter_ItemClickableViewHolder(itemView, OnClick);
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -496,9 +493,7 @@ namespace MELBETRA.DROID
             public override Dialog OnCreateDialog(Bundle savedInstanceState)
             {
                 // Month - 1 converts to the picker's zero-based month.
-                DatePickerDialog dialog = new DatePickerDialog(Activity, this, currentDate.Year, currentDate.Month - 1, currentDate.Day);
-
-                return dialog;
+                return new DatePickerDialog(Activity, this, currentDate.Year, currentDate.Month - 1, currentDate.Day);
             }
 
             public void OnDateSet(Android.Widget.DatePicker view, int year, int monthOfYear, int dayOfMonth)
