@@ -287,7 +287,7 @@ namespace MELBETRA.DROID
                             {
                                 // Runtime permission requests exist only from API 23. Below that
                                 // level, nothing happens when the permission is not granted.
-                                if ((int)Build.VERSION.SdkInt >= 23)
+                                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                                 {
                                     // Because the request goes through the fragment, the result
                                     // comes back to this fragment's OnRequestPermissionsResult
