@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using MELBETRA.DROID;
 
 namespace MELBETRA.DROID
 {
