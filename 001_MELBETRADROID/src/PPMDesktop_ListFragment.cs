@@ -171,13 +171,13 @@ namespace MELBETRA.DROID
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            Intent _intent = new Intent();
+            Intent intent = new Intent();
 
             switch (item.ItemId)
             {
                 case Resource.Id.menu_ppmdesktop_search:
-                    _intent.SetClass(Activity, typeof(PPMDesktop_SearchListActivity));
-                    StartActivity(_intent);
+                    intent.SetClass(Activity, typeof(PPMDesktop_SearchListActivity));
+                    StartActivity(intent);
                     break;
 
                 case Resource.Id.menu_ppmdesktop_viewnotes:
@@ -200,9 +200,9 @@ namespace MELBETRA.DROID
                         }
                     }
 
-                    _intent.SetClass(Activity, typeof(PPMDesktop_NotesActivity));
-                    _intent.PutExtra("AGREEMENT_XML", xmlString);
-                    StartActivity(_intent);
+                    intent.SetClass(Activity, typeof(PPMDesktop_NotesActivity));
+                    intent.PutExtra("AGREEMENT_XML", xmlString);
+                    StartActivity(intent);
                     break;
             }
 
@@ -334,7 +334,7 @@ namespace MELBETRA.DROID
             // Phone
             else
             {
-                Intent _intent = new Intent();
+                Intent intent = new Intent();
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(Agreement));
                 string xmlString;
                 using (StringWriter textWriter = new StringWriter())
@@ -347,9 +347,9 @@ namespace MELBETRA.DROID
                     }
                 }
 
-                _intent.SetClass(Activity, typeof(PPMDesktop_DetailsActivity));
-                _intent.PutExtra("AGREEMENT_XML", xmlString);
-                StartActivity(_intent);
+                intent.SetClass(Activity, typeof(PPMDesktop_DetailsActivity));
+                intent.PutExtra("AGREEMENT_XML", xmlString);
+                StartActivity(intent);
             }
         }
 
@@ -374,7 +374,7 @@ namespace MELBETRA.DROID
             _recyclerView.SetAdapter(_adapter);
 
             // Scroll Listener for Load More Data
-            RecyclerViewOnScrollListener _scrollListener = new RecyclerViewOnScrollListener(Activity, () =>
+            RecyclerViewOnScrollListener scrollListener = new RecyclerViewOnScrollListener(Activity, () =>
             {
                 int visibleItemCount = _recyclerView.ChildCount;
                 int totalItemCount = _recyclerView.GetAdapter().ItemCount;
@@ -397,15 +397,15 @@ namespace MELBETRA.DROID
                 }
             });
 
-            _recyclerView.AddOnScrollListener(_scrollListener);
+            _recyclerView.AddOnScrollListener(scrollListener);
         }
 
         void SetFilterPPMFAB(View view)
         {
-            FloatingActionButton _filterFAB = view.FindViewById<FloatingActionButton>(Resource.Id.floatingactionbutton_filter);
+            FloatingActionButton filterFAB = view.FindViewById<FloatingActionButton>(Resource.Id.floatingactionbutton_filter);
             _clearFilterPPMFAB = view.FindViewById<FloatingActionButton>(Resource.Id.floatingactionbutton_clearfilter);
 
-            _filterFAB.Click += FilterPPMFAB_Click;
+            filterFAB.Click += FilterPPMFAB_Click;
             _clearFilterPPMFAB.Click += ClearFilterPPMFAB_Click;
 
             // No Filter -> Hide ClearFilter FAB
@@ -577,9 +577,9 @@ namespace MELBETRA.DROID
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
-                AgreementList _agreementList = _fragment._agreementList;
-                int _currentSelectedPosition = _fragment._currentSelectedPosition;
-                bool _isLoadingData = _fragment._isLoadingData;
+                AgreementList agreementList = _fragment._agreementList;
+                int currentSelectedPosition = _fragment._currentSelectedPosition;
+                bool isLoadingData = _fragment._isLoadingData;
 
                 // Chooses what to bind by holder class, not view type.
                 var viewType = holder.GetType();
@@ -588,7 +588,7 @@ namespace MELBETRA.DROID
                 if (viewType == typeof(PPM_AgreementViewHolder))
                 {
                     PPM_AgreementViewHolder vh = holder as PPM_AgreementViewHolder;
-                    Agreement agreement = _agreementList.Items[position];
+                    Agreement agreement = agreementList.Items[position];
 
                     // Populate data to the item cell
                     vh.customerNameTextView.Text = agreement.Customer.FullName.Trim();
@@ -623,18 +623,18 @@ namespace MELBETRA.DROID
                         }
                         else
                         {
-                            bool _hasRecentRedemption = false;
+                            bool hasRecentRedemption = false;
                             foreach (PPMRedemption redemption in agreement.PPMRedemptions)
                             {
                                 // Recent means redeemed within the last 90 days of now.
                                 if (redemption.DateRedeemed >= DateTime.Now.AddDays(-90))
                                 {
-                                    _hasRecentRedemption = true;
+                                    hasRecentRedemption = true;
                                     break;
                                 }
                             }
 
-                            if (_hasRecentRedemption)
+                            if (hasRecentRedemption)
                             {
                                 // Recently Redeemed -> Red Text
                                 vh.customerNameTextView.SetTextColor(ContextCompat.GetColorStateList(_fragment.Activity, Resource.Color.neonred));
@@ -645,7 +645,7 @@ namespace MELBETRA.DROID
                     }
 
                     // Default
-                    if (_currentSelectedPosition != position)
+                    if (currentSelectedPosition != position)
                     {
                         holder.ItemView.SetBackgroundColor(Android.Graphics.Color.White);
                     }
@@ -664,7 +664,7 @@ namespace MELBETRA.DROID
                     vh.progressBar.Indeterminate = true;
 
                     // First Load
-                    if ((_agreementList.Items.Count == 0) && _isLoadingData)
+                    if ((agreementList.Items.Count == 0) && isLoadingData)
                     {
                         vh.ItemView.SetBackgroundColor(new Color(ContextCompat.GetColor(_fragment.Activity, Resource.Color.lightGray)));
 
@@ -706,20 +706,20 @@ namespace MELBETRA.DROID
 
             public override int GetItemViewType(int position)
             {
-                AgreementList _agreementList = _fragment._agreementList;
-                int _pageNumber = _fragment._pageNumber;
-                bool _isLoadingData = _fragment._isLoadingData;
+                AgreementList agreementList = _fragment._agreementList;
+                int pageNumber = _fragment._pageNumber;
+                bool isLoadingData = _fragment._isLoadingData;
 
                 // Trailing row at index Items.Count is the loading cell while page 1 is pending or
                 // the last page came back full; otherwise it falls through to item or no-results.
-                // Example: after 2 full pages (_pageNumber 3, 40 items) position 40 shows loading.
-                if ((position == _agreementList.Items.Count) && ((_pageNumber == 1) || ((_pageNumber > 1) && (_agreementList.Items.Count == ((_pageNumber - 1) * MAX_CELL_COUNT)))))
+                // Example: after 2 full pages (pageNumber 3, 40 items) position 40 shows loading.
+                if ((position == agreementList.Items.Count) && ((pageNumber == 1) || ((pageNumber > 1) && (agreementList.Items.Count == ((pageNumber - 1) * MAX_CELL_COUNT)))))
                 {
                     return VIEW_LOADING;
                 }
                 else
                 {
-                    if (_agreementList.Items.Count > 0)
+                    if (agreementList.Items.Count > 0)
                     {
                         return VIEW_ITEM;
                     }
@@ -734,18 +734,18 @@ namespace MELBETRA.DROID
             {
                 get 
                 {
-                    AgreementList _agreementList = _fragment._agreementList;
-                    int _pageNumber = _fragment._pageNumber;
+                    AgreementList agreementList = _fragment._agreementList;
+                    int pageNumber = _fragment._pageNumber;
 
-                    // Count below (_pageNumber - 1) * MAX_CELL_COUNT means the last page came back
+                    // Count below (pageNumber - 1) * MAX_CELL_COUNT means the last page came back
                     // short, so there is no more data and no trailing loading row. Example:
-                    // _pageNumber 3, 35 items gives 35 rows; 40 items gives 41. An empty finished
+                    // pageNumber 3, 35 items gives 35 rows; 40 items gives 41. An empty finished
                     // list gives 1 row for the no-results cell.
-                    if (_agreementList.Items.Count < ((_pageNumber - 1) * MAX_CELL_COUNT))
+                    if (agreementList.Items.Count < ((pageNumber - 1) * MAX_CELL_COUNT))
                     {
-                        if (_agreementList.Items.Count > 0)
+                        if (agreementList.Items.Count > 0)
                         {
-                            return _agreementList.Items.Count;
+                            return agreementList.Items.Count;
                         }
                         else
                         {
@@ -754,7 +754,7 @@ namespace MELBETRA.DROID
                     }
                     else
                     {
-                        return _agreementList.Items.Count + 1;
+                        return agreementList.Items.Count + 1;
                     }
                 }
             }
