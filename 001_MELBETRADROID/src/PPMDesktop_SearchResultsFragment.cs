@@ -226,8 +226,8 @@ namespace MELBETRA.DROID
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
-                SearchResultList _searchResultList = _fragment._searchResultList;
-                int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+                SearchResultList searchResultList = _fragment._searchResultList;
+                int maxCellCount = _fragment.MAX_CELL_COUNT;
 
                 // Holder type is matched exactly, so a subclass of these holders would bind
                 // nothing.
@@ -236,13 +236,13 @@ namespace MELBETRA.DROID
                     var viewHolder = holder as Search_ResultsHeaderViewHolder;
 
                     // The header caps the shown count at "20+" once a full first page is loaded.
-                    string itemCount = (_searchResultList.Items.Count >= MAX_CELL_COUNT) ? "20+" : _searchResultList.Items.Count.ToString();
+                    string itemCount = (searchResultList.Items.Count >= maxCellCount) ? "20+" : searchResultList.Items.Count.ToString();
 
                     viewHolder.ItemView.SetBackgroundColor(new Android.Graphics.Color(ContextCompat.GetColor(_fragment.Activity, Resource.Color.fuelorange_ligher)));
 
                     // Reads item 0, so an empty result list fails here.
                     viewHolder.searchResultsTextView.Text =
-                        $"Showing {itemCount} {_searchResultList.Items[0].SearchCriteria.FieldName} matching \"{_searchResultList.Items[0].SearchCriteria.FieldValue}\"";
+                        $"Showing {itemCount} {searchResultList.Items[0].SearchCriteria.FieldName} matching \"{searchResultList.Items[0].SearchCriteria.FieldValue}\"";
 
                 }
                 else if (holder.GetType() == typeof(General_LoadingViewHolder))
@@ -257,7 +257,7 @@ namespace MELBETRA.DROID
                     var viewHolder = holder as PPM_AgreementViewHolder;
 
                     // Position 0 is the header, so row n shows item n - 1.
-                    var agreement = _searchResultList.Items[position - 1].Agreement;
+                    var agreement = searchResultList.Items[position - 1].Agreement;
 
                     viewHolder.ItemView.SetBackgroundColor(new Android.Graphics.Color(ContextCompat.GetColor(_fragment.Activity, Resource.Color.primarybluedark)));
 
@@ -329,18 +329,18 @@ namespace MELBETRA.DROID
             // Determine the types of view that will be used in the recyclerview
             public override int GetItemViewType(int position)
             {
-                SearchResultList _searchResultList = _fragment._searchResultList;
-                int _pageNumber = _fragment._pageNumber;
-                int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+                SearchResultList searchResultList = _fragment._searchResultList;
+                int pageNumber = _fragment._pageNumber;
+                int maxCellCount = _fragment.MAX_CELL_COUNT;
 
                 if (position == 0)
                 {
                     return VIEW_HEADER;
                 }
-                else if (position == _searchResultList.Items.Count + 1
+                else if (position == searchResultList.Items.Count + 1
                     && (
-                        _pageNumber == 1 ||
-                        (_pageNumber > 1 && _searchResultList.Items.Count == (_pageNumber - 1) * MAX_CELL_COUNT)
+                        pageNumber == 1 ||
+                        (pageNumber > 1 && searchResultList.Items.Count == (pageNumber - 1) * maxCellCount)
                         )
                     )
                 {
@@ -357,22 +357,22 @@ namespace MELBETRA.DROID
                 get
                 {
 
-                    SearchResultList _searchResultList = _fragment._searchResultList;
-                    int _pageNumber = _fragment._pageNumber;
-                    int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+                    SearchResultList searchResultList = _fragment._searchResultList;
+                    int pageNumber = _fragment._pageNumber;
+                    int maxCellCount = _fragment.MAX_CELL_COUNT;
 
                     // Fewer items than full pages means the last fetch came back short, so there
                     // is no more data: header plus items, no loading row. Example: page number 3,
                     // 35 items (under 40) gives 36 rows.
-                    if (_searchResultList.Items.Count < (_pageNumber - 1) * MAX_CELL_COUNT)
+                    if (searchResultList.Items.Count < (pageNumber - 1) * maxCellCount)
                     {
-                        return _searchResultList.Items.Count + 1;
+                        return searchResultList.Items.Count + 1;
                     }
                     else
                     {
                         // Otherwise header, items and a trailing loading row. Example: page number
                         // 3, 40 items gives 42 rows.
-                        return _searchResultList.Items.Count + 2;
+                        return searchResultList.Items.Count + 2;
                     }
 
                 }
