@@ -161,15 +161,15 @@ namespace MELBETRA.DROID
         {
             // Pass on the chosen Search Result to the details page
             var detailsIntent = new Intent();
-            XmlSerializer agreementListSerializer = new XmlSerializer(typeof(Agreement));
+            XmlSerializer agreementSerializer = new XmlSerializer(typeof(Agreement));
             String agreementXml;
-            using (var sww = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (XmlWriter writer = XmlWriter.Create(sww))
+                using (XmlWriter writer = XmlWriter.Create(stringWriter))
                 {
                     // Position is already an item index here.
-                    agreementListSerializer.Serialize(writer, _searchResultList.Items[position].Agreement);
-                    agreementXml = sww.ToString();
+                    agreementSerializer.Serialize(writer, _searchResultList.Items[position].Agreement);
+                    agreementXml = stringWriter.ToString();
                 }
             }
 
