@@ -209,19 +209,19 @@ namespace MELBETRA.DROID
             // Caps the search field at 70% of the toolbar; for example, a 1000 px toolbar gives a
             // 700 px search view.
             _searchView.MaxWidth = (int)(_toolBar.Width * 0.7);
-            LinearLayout _linearLayout = _searchView.FindViewById<LinearLayout>(Resource.Id.search_edit_frame);
-            GradientDrawable _gradient_drawable = new GradientDrawable();
-            _gradient_drawable.SetCornerRadius(7f);
-            _gradient_drawable.SetColor(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.heather)));
-            _linearLayout.Background = _gradient_drawable;
+            LinearLayout searchEditFrame = _searchView.FindViewById<LinearLayout>(Resource.Id.search_edit_frame);
+            GradientDrawable gradientDrawable = new GradientDrawable();
+            gradientDrawable.SetCornerRadius(7f);
+            gradientDrawable.SetColor(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.heather)));
+            searchEditFrame.Background = gradientDrawable;
 
-            ImageView _imageView_search_mag_icon = _searchView.FindViewById<ImageView>(Resource.Id.search_mag_icon);
-            _imageView_search_mag_icon.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.eggplant)));
-            Android.Support.V7.Widget.SearchView.SearchAutoComplete _searchAutoCompleteTextView = _searchView.FindViewById<Android.Support.V7.Widget.SearchView.SearchAutoComplete>(Resource.Id.search_src_text);
-            _searchAutoCompleteTextView.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.eggplant)));
-            _searchAutoCompleteTextView.SetHintTextColor(Android.Graphics.Color.LightGray);
-            ImageView _imageView_search_close_btn = _searchView.FindViewById<ImageView>(Resource.Id.search_close_btn);
-            _imageView_search_close_btn.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.eggplant)));
+            ImageView searchMagIcon = _searchView.FindViewById<ImageView>(Resource.Id.search_mag_icon);
+            searchMagIcon.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.eggplant)));
+            Android.Support.V7.Widget.SearchView.SearchAutoComplete searchAutoCompleteTextView = _searchView.FindViewById<Android.Support.V7.Widget.SearchView.SearchAutoComplete>(Resource.Id.search_src_text);
+            searchAutoCompleteTextView.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.eggplant)));
+            searchAutoCompleteTextView.SetHintTextColor(Android.Graphics.Color.LightGray);
+            ImageView searchCloseButton = _searchView.FindViewById<ImageView>(Resource.Id.search_close_btn);
+            searchCloseButton.SetColorFilter(new Android.Graphics.Color(ContextCompat.GetColor(this.Activity, Resource.Color.eggplant)));
 
             // Passing false puts back the earlier query without submitting it again.
             if (_searchViewQuery != String.Empty)
