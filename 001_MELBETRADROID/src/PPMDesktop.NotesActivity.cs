@@ -167,13 +167,13 @@ namespace MELBETRA.DROID
             public override int GetItemViewType(int position)
             {
                 var noteList = _activity._noteList;
-                bool _isReloadingData = _activity._isReloadingData;
+                bool isReloadingData = _activity._isReloadingData;
 
                 if (noteList.Items.Count > 0)
                 {
                     return VIEW_ITEM;
                 }
-                else if (_isReloadingData)
+                else if (isReloadingData)
                 {
                     return VIEW_LOADING;
                 }
