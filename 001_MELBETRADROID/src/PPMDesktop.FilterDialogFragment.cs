@@ -75,17 +75,17 @@ namespace MELBETRA.DROID
                 // Reads the fragment's working filter at bind time, so a NotifyItemRangeChanged
                 // after a selection is enough to show new names.
                 var filter = _fragment._ppmDesktopFilter;
-                var dealerGroupItemClickableViewHolder = holder as Filter_ItemClickableViewHolder;
+                var itemClickableViewHolder = holder as Filter_ItemClickableViewHolder;
 
                 if (position == 0)
                 {
-                    dealerGroupItemClickableViewHolder.titleTextView.Text = "Dealer Group";
-                    dealerGroupItemClickableViewHolder.detailTextView.Text = filter.DealerGroup.Name;   
+                    itemClickableViewHolder.titleTextView.Text = "Dealer Group";
+                    itemClickableViewHolder.detailTextView.Text = filter.DealerGroup.Name;   
                 }
                 else if (position == 1)
                 {
-                    dealerGroupItemClickableViewHolder.titleTextView.Text = "Dealership";
-                    dealerGroupItemClickableViewHolder.detailTextView.Text = filter.Dealership.Name;   
+                    itemClickableViewHolder.titleTextView.Text = "Dealership";
+                    itemClickableViewHolder.detailTextView.Text = filter.Dealership.Name;   
                 }
             }
 
@@ -153,8 +153,8 @@ namespace MELBETRA.DROID
             // IDialogInterfaceOnDismissListener or the cast throws.
             if (!_dialogCancelled)
             {
-                var activity = (IDialogInterfaceOnDismissListener)this.ParentFragment;
-                activity.OnDismiss(dialog);   
+                var parentListener = (IDialogInterfaceOnDismissListener)this.ParentFragment;
+                parentListener.OnDismiss(dialog);   
             }
         }
 
