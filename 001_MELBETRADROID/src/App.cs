@@ -296,8 +296,8 @@ namespace MELBETRA.DROID
                 // when there are no client credentials.
                 if (clientCredentials != null)
                 {
-                    var cancellationToken = new CancellationTokenSource();
-                    Task<PortableLibrary.UserAccess> task = eBusinessManager.AuthenticateMobileLogin(clientCredentials.Item1, clientCredentials.Item2, cancellationToken);
+                    var cancellationTokenSource = new CancellationTokenSource();
+                    Task<PortableLibrary.UserAccess> task = eBusinessManager.AuthenticateMobileLogin(clientCredentials.Item1, clientCredentials.Item2, cancellationTokenSource);
                     task.ContinueWith(arg =>
                     {
                         // Any failed or thrown login goes to MainActivity with no error code.
@@ -324,8 +324,8 @@ namespace MELBETRA.DROID
                 }
                 else if (customerCredentials != null)
                 {
-                    var cancellationToken = new CancellationTokenSource();
-                    Task<PortableLibrary.UserAccess> task = eBusinessManager.AuthenticateCustomerLogin(customerCredentials.Item1, customerCredentials.Item2, customerCredentials.Item3, customerCredentials.Item4, customerCredentials.Item5, cancellationToken);
+                    var cancellationTokenSource = new CancellationTokenSource();
+                    Task<PortableLibrary.UserAccess> task = eBusinessManager.AuthenticateCustomerLogin(customerCredentials.Item1, customerCredentials.Item2, customerCredentials.Item3, customerCredentials.Item4, customerCredentials.Item5, cancellationTokenSource);
                     task.ContinueWith(arg =>
                     {
                         if (arg.Exception == null)
