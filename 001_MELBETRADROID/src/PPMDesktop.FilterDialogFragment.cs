@@ -61,12 +61,9 @@ namespace MELBETRA.DROID
             // Create new views (invoked by the layout manager)
             public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
             {
-                RecyclerView.ViewHolder viewHolder = null;
-
                 // Setup our view holder
                 View itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Item_Filter, parent, false);
-                viewHolder = new Filter_ItemClickableViewHolder(itemView, OnClick);
-                return viewHolder;
+                return new Filter_ItemClickableViewHolder(itemView, OnClick);
             }
 
             // Replace the contents of a view (invoked by the layout manager)
