@@ -708,7 +708,6 @@ namespace MELBETRA.DROID
             {
                 AgreementList agreementList = _fragment._agreementList;
                 int pageNumber = _fragment._pageNumber;
-                bool isLoadingData = _fragment._isLoadingData;
 
                 // Trailing row at index Items.Count is the loading cell while page 1 is pending or
                 // the last page came back full; otherwise it falls through to item or no-results.
