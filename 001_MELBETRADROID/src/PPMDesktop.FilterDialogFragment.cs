@@ -61,12 +61,9 @@ namespace MELBETRA.DROID
             // Create new views (invoked by the layout manager)
             public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
             {
-                RecyclerView.ViewHolder viewHolder = null;
-
                 // Setup our view holder
                 View itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.Item_Filter, parent, false);
-                viewHolder = new Filter_ItemClickableViewHolder(itemView, OnClick);
-                return viewHolder;
+                return new Filter_ItemClickableViewHolder(itemView, OnClick);
             }
 
             // Replace the contents of a view (invoked by the layout manager)
@@ -75,17 +72,17 @@ namespace MELBETRA.DROID
                 // Reads the fragment's working filter at bind time, so a NotifyItemRangeChanged
                 // after a selection is enough to show new names.
                 var filter = _fragment._ppmDesktopFilter;
-                var dealerGroupItemClickableViewHolder = holder as Filter_ItemClickableViewHolder;
+                var itemClickableViewHolder = holder as Filter_ItemClickableViewHolder;
 
                 if (position == 0)
                 {
-                    dealerGroupItemClickableViewHolder.titleTextView.Text = "Dealer Group";
-                    dealerGroupItemClickableViewHolder.detailTextView.Text = filter.DealerGroup.Name;   
+                    itemClickableViewHolder.titleTextView.Text = "Dealer Group";
+                    itemClickableViewHolder.detailTextView.Text = filter.DealerGroup.Name;   
                 }
                 else if (position == 1)
                 {
-                    dealerGroupItemClickableViewHolder.titleTextView.Text = "Dealership";
-                    dealerGroupItemClickableViewHolder.detailTextView.Text = filter.Dealership.Name;   
+                    itemClickableViewHolder.titleTextView.Text = "Dealership";
+                    itemClickableViewHolder.detailTextView.Text = filter.Dealership.Name;   
                 }
             }
 
@@ -153,8 +150,8 @@ namespace MELBETRA.DROID
             // IDialogInterfaceOnDismissListener or the cast throws.
             if (!_dialogCancelled)
             {
-                var activity = (IDialogInterfaceOnDismissListener)this.ParentFragment;
-                activity.OnDismiss(dialog);   
+                var parentListener = (IDialogInterfaceOnDismissListener)this.ParentFragment;
+                parentListener.OnDismiss(dialog);   
             }
         }
 
