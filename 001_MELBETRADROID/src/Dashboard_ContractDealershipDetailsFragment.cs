@@ -286,9 +286,9 @@ namespace MELBETRA.DROID
                     {
                         List<Dictionary<string, string>> tableData = _fragment._tableData;
                         int pageNumber = _fragment._pageNumber;
-                        int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+                        int maxCellCount = _fragment.MAX_CELL_COUNT;
 
-                        if (tableData.Count < (pageNumber - 1) * MAX_CELL_COUNT)
+                        if (tableData.Count < (pageNumber - 1) * maxCellCount)
                         {
                             if (tableData.Count > 0)
                             {
@@ -310,12 +310,12 @@ namespace MELBETRA.DROID
                 {
                     List<Dictionary<string, string>> tableData = _fragment._tableData;
                     int pageNumber = _fragment._pageNumber;
-                    int MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+                    int maxCellCount = _fragment.MAX_CELL_COUNT;
 
                     // The loading row sits at index tableData.Count. It appears before the first
                     // page arrives, and on later pages only while every page loaded so far was
                     // full.
-                    if (position == tableData.Count && (pageNumber == 1 || (pageNumber > 1 && tableData.Count == (pageNumber - 1) * MAX_CELL_COUNT)))
+                    if (position == tableData.Count && (pageNumber == 1 || (pageNumber > 1 && tableData.Count == (pageNumber - 1) * maxCellCount)))
                     {
                         return VIEW_LOADING;
                     }

@@ -505,11 +505,11 @@ namespace MELBETRA.DROID
 				{
 					var tableData = _fragment._tableData;
 					var pageNumber = _fragment._pageNumber;
-					var MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+					var maxCellCount = _fragment.MAX_CELL_COUNT;
 
 					// A short page means the list has ended, so no loading row is added. An empty
 					// result still yields one row for the no-results view.
-					if (tableData.Count < ((pageNumber - 1) * MAX_CELL_COUNT))
+					if (tableData.Count < ((pageNumber - 1) * maxCellCount))
 					{
 						return tableData.Count > 0 ? tableData.Count : 1;
 					}
@@ -526,13 +526,13 @@ namespace MELBETRA.DROID
 			{
 				var tableData = _fragment._tableData;
 				var pageNumber = _fragment._pageNumber;
-				var MAX_CELL_COUNT = _fragment.MAX_CELL_COUNT;
+				var maxCellCount = _fragment.MAX_CELL_COUNT;
 				var isStores = _fragment.selectedTab == Dashboard_ContractDetailsFragment.LOAD_STORES;
 
 				// The row just past the data is the loading row on the first page, or when every
 				// loaded page was full.
 				if (position == tableData.Count
-					&& (pageNumber == 1 || (pageNumber > 1 && tableData.Count == ((pageNumber - 1) * MAX_CELL_COUNT))))
+					&& (pageNumber == 1 || (pageNumber > 1 && tableData.Count == ((pageNumber - 1) * maxCellCount))))
 				{
 					return VIEW_LOADING;
 				}
