@@ -324,10 +324,10 @@ namespace MELBETRA.DROID
 					detailsFragment = ClaimsDesktop_DetailsFragment.NewInstance(_agreementList.Items[position]);
 
 					// Execute fragment transaction
-					FragmentTransaction viewDetailFragmentTranscation = ChildFragmentManager.BeginTransaction();
-					viewDetailFragmentTranscation.Add(Resource.Id.ClaimsDesktopDetailsFragmentContainer, detailsFragment, "CLAIMS_DESKTOP_DETAILS");
-					viewDetailFragmentTranscation.SetTransition(FragmentTransit.FragmentFade);
-					viewDetailFragmentTranscation.Commit();
+					FragmentTransaction viewDetailFragmentTransaction = ChildFragmentManager.BeginTransaction();
+					viewDetailFragmentTransaction.Add(Resource.Id.ClaimsDesktopDetailsFragmentContainer, detailsFragment, "CLAIMS_DESKTOP_DETAILS");
+					viewDetailFragmentTransaction.SetTransition(FragmentTransit.FragmentFade);
+					viewDetailFragmentTransaction.Commit();
 				}
 				else
 				{

@@ -748,12 +748,12 @@ namespace MELBETRA.DROID
         public class BottomSheetCallback : BottomSheetBehavior.BottomSheetCallback
         {
             BottomSheetBehavior _bottomSheetBehavior;
-            int _mimimumPeekHeight = 0;
+            int _minimumPeekHeight = 0;
 
-            public BottomSheetCallback(BottomSheetBehavior bottomSheetBehavior, int mimimumPeekHeight)
+            public BottomSheetCallback(BottomSheetBehavior bottomSheetBehavior, int minimumPeekHeight)
             {
                 _bottomSheetBehavior = bottomSheetBehavior;
-                _mimimumPeekHeight = mimimumPeekHeight;
+                _minimumPeekHeight = minimumPeekHeight;
             }
 
             public override void OnSlide(View bottomSheet, float slideOffset) { }
@@ -762,7 +762,7 @@ namespace MELBETRA.DROID
             {
                 // Any state change resets the peek to the search-bar height. The taller peek set
                 // by UpdateBottomSheet lasts only until the user first moves the sheet.
-                _bottomSheetBehavior.PeekHeight = _mimimumPeekHeight;
+                _bottomSheetBehavior.PeekHeight = _minimumPeekHeight;
             }
         }
 

@@ -53,14 +53,14 @@ namespace MELBETRA.DROID
                 case Resource.Id.NotesMenuOption:
                     // Convert the selected option object to an XML string
                     var intent = new Intent();
-                    var xmlSearializer = new XmlSerializer(typeof(Agreement));
+                    var xmlSerializer = new XmlSerializer(typeof(Agreement));
 
                     string agreementXml;
                     using (StringWriter sw = new StringWriter())
                     {
                         using (XmlWriter xw = XmlWriter.Create(sw))
                         {
-                            xmlSearializer.Serialize(xw, _agreement);
+                            xmlSerializer.Serialize(xw, _agreement);
                             agreementXml = sw.ToString();
                         }
                     }
@@ -85,10 +85,10 @@ namespace MELBETRA.DROID
             string agreementXml = Intent.GetStringExtra("AGREEMENT_XML");
 
             _agreement = new Agreement();
-            var xmlSearializer = new XmlSerializer(typeof(Agreement));
+            var xmlSerializer = new XmlSerializer(typeof(Agreement));
             // Unlike the notes screen, there is no fallback here; a missing or invalid extra makes
             // this throw.
-            _agreement = (Agreement)xmlSearializer.Deserialize(new StringReader(agreementXml));
+            _agreement = (Agreement)xmlSerializer.Deserialize(new StringReader(agreementXml));
         }
 
         private void SetFragment()

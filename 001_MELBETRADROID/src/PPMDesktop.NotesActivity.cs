@@ -230,7 +230,7 @@ namespace MELBETRA.DROID
         {
             // The note list is saved as an XML string, since the bundle cannot hold the object
             // directly.
-            var xmlSearializer = new XmlSerializer(typeof(NoteList));
+            var xmlSerializer = new XmlSerializer(typeof(NoteList));
 
             // Store the note list information
             string noteListXml;
@@ -238,7 +238,7 @@ namespace MELBETRA.DROID
             {
                 using (XmlWriter xw = XmlWriter.Create(sw))
                 {
-                    xmlSearializer.Serialize(xw, _noteList);
+                    xmlSerializer.Serialize(xw, _noteList);
                     noteListXml = sw.ToString();
                 }
             }
@@ -284,14 +284,14 @@ namespace MELBETRA.DROID
         /** Data Methods **/
         private NoteList GetNoteListFromXml(string noteListXml)
         {
-            var xmlDeSearializer = new XmlSerializer(typeof(NoteList));
+            var xmlDeserializer = new XmlSerializer(typeof(NoteList));
             var noteList = new NoteList();
 
             try
             {
                 // Any failure, including a missing or empty saved string, gives an empty list
                 // instead of a crash.
-                noteList = (NoteList)xmlDeSearializer.Deserialize(new StringReader(noteListXml));
+                noteList = (NoteList)xmlDeserializer.Deserialize(new StringReader(noteListXml));
             }
             catch (Exception)
             {
@@ -304,11 +304,11 @@ namespace MELBETRA.DROID
         private void SetAgreement()
         {
             string agreementXml = Intent.GetStringExtra("AGREEMENT_XML");
-            var xmlSearializer = new XmlSerializer(typeof(Agreement));
+            var xmlSerializer = new XmlSerializer(typeof(Agreement));
 
             try
             {
-                _agreement = (Agreement)xmlSearializer.Deserialize(new StringReader(agreementXml));
+                _agreement = (Agreement)xmlSerializer.Deserialize(new StringReader(agreementXml));
             }
             catch (Exception)
             {
