@@ -135,7 +135,7 @@ namespace MELBETRA.DROID
                     // matches this group. The click handlers capture this same filtered list, so
                     // the positions they receive index into the group, not into the full result
                     // list.
-                    var searchResults = searchResultList.Items.Select(x => x).Where(x => x.SearchCriteria.FieldName == "Customers").ToList();
+                    var searchResults = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == "Customers").ToList();
                     var recyclerViewAdapter = new ResultsListAdapter(_context, searchResults, "Matching Customers");
                     recyclerViewAdapter.ItemClick += (sender, e) =>
                     {
@@ -154,7 +154,7 @@ namespace MELBETRA.DROID
                     var recyclerViewLayoutManager = new LinearLayoutManager(_context);
                     agreementListVH.recyclerView.SetLayoutManager(recyclerViewLayoutManager);
 
-                    var searchResults = searchResultList.Items.Select(x => x).Where(x => x.SearchCriteria.FieldName == "Agreement Numbers").ToList();
+                    var searchResults = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == "Agreement Numbers").ToList();
                     var recyclerViewAdapter = new ResultsListAdapter(_context, searchResults, "Matching Agreement Numbers");
                     recyclerViewAdapter.ItemClick += (sender, e) =>
                     {
@@ -173,7 +173,7 @@ namespace MELBETRA.DROID
                     var recyclerViewLayoutManager = new LinearLayoutManager(_context);
                     vinListVH.recyclerView.SetLayoutManager(recyclerViewLayoutManager);
 
-                    var searchResults = searchResultList.Items.Select(x => x).Where(x => x.SearchCriteria.FieldName == "VINs").ToList();
+                    var searchResults = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == "VINs").ToList();
                     var recyclerViewAdapter = new ResultsListAdapter(_context, searchResults, "Matching VINs");
                     recyclerViewAdapter.ItemClick += (sender, e) =>
                     {

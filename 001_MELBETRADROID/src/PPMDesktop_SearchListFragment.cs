@@ -394,7 +394,7 @@ namespace MELBETRA.DROID
 
                     // Only the results for this row's field name go to its nested list; clicks and
                     // "see more" use this same filtered list.
-                    List<SearchResult> searchResults = searchResultList.Items.Select(x => x).Where(x => x.SearchCriteria.FieldName == CUSTOMER_FIELDNAME).ToList();
+                    List<SearchResult> searchResults = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == CUSTOMER_FIELDNAME).ToList();
                     ResultsListAdapter resultsListAdapter = new ResultsListAdapter(_context, searchResults, "Matching Customers");
                     resultsListAdapter.ItemClick += (sender, e) => ShowDetails(searchResults, e);
                     resultsListAdapter.HeaderClick += (d, e) => ShowMoreResults(searchResults);
@@ -407,7 +407,7 @@ namespace MELBETRA.DROID
                     Android.Support.V7.Widget.RecyclerView.LayoutManager layoutManager = new LinearLayoutManager(_context);
                     viewHolder.recyclerView.SetLayoutManager(layoutManager);
 
-                    List<SearchResult> searchResults = searchResultList.Items.Select(x => x).Where(x => x.SearchCriteria.FieldName == AGREEMENT_NUMBER_FIELDNAME).ToList();
+                    List<SearchResult> searchResults = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == AGREEMENT_NUMBER_FIELDNAME).ToList();
                     ResultsListAdapter resultsListAdapter = new ResultsListAdapter(_context, searchResults, "Matching Agreement Numbers");
                     resultsListAdapter.ItemClick += (sender, e) => ShowDetails(searchResults, e);
                     resultsListAdapter.HeaderClick += (d, e) => ShowMoreResults(searchResults);
@@ -420,7 +420,7 @@ namespace MELBETRA.DROID
                     Android.Support.V7.Widget.RecyclerView.LayoutManager layoutManager = new LinearLayoutManager(_context);
                     viewHolder.recyclerView.SetLayoutManager(layoutManager);
 
-                    List<SearchResult> searchResults = searchResultList.Items.Select(x => x).Where(x => x.SearchCriteria.FieldName == VIN_FIELDNAME).ToList();
+                    List<SearchResult> searchResults = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == VIN_FIELDNAME).ToList();
                     ResultsListAdapter resultsListAdapter = new ResultsListAdapter(_context, searchResults, "Matching VINs");
                     resultsListAdapter.ItemClick += (sender, e) => ShowDetails(searchResults, e);
                     resultsListAdapter.HeaderClick += (d, e) => ShowMoreResults(searchResults);
@@ -433,7 +433,7 @@ namespace MELBETRA.DROID
                     Android.Support.V7.Widget.RecyclerView.LayoutManager layoutManager = new LinearLayoutManager(_context);
                     viewHolder.recyclerView.SetLayoutManager(layoutManager);
 
-                    List<SearchResult> searchResults = searchResultList.Items.Select(x => x).Where(x => x.SearchCriteria.FieldName == CARD_NUMBER_FIELDNAME).ToList();
+                    List<SearchResult> searchResults = searchResultList.Items.Where(x => x.SearchCriteria.FieldName == CARD_NUMBER_FIELDNAME).ToList();
                     ResultsListAdapter resultsListAdapter = new ResultsListAdapter(_context, searchResults, "MATCHING CARD NUMBERS");
                     resultsListAdapter.ItemClick += (sender, e) => ShowDetails(searchResults, e);
                     resultsListAdapter.HeaderClick += (d, e) => ShowMoreResults(searchResults);
