@@ -51,14 +51,14 @@ namespace MELBETRA.DROID
             // Restored instance: a missing load flag defaults to true so an interrupted first load
             // is retried; the reload flag starts false so the adapter shows the empty state rather
             // than a spinner.
-            if (savedInstanceState != null) /// Existing Activity.
+            if (savedInstanceState != null) // Existing Activity.
             {
                 _noteList = GetNoteListFromXml(savedInstanceState.GetString(NOTE_LIST_DATA_KEY));
                 _loadData = savedInstanceState.ContainsKey(LOAD_DATA_KEY) ? savedInstanceState.GetBoolean(LOAD_DATA_KEY) : true;
                 _refreshedTimestamp = savedInstanceState.ContainsKey(REFRESHED_TIMESTAMP_DATA_KEY) ? savedInstanceState.GetString(REFRESHED_TIMESTAMP_DATA_KEY) : string.Empty;
                 _isReloadingData = false;
             }
-            else /// New Activity.
+            else // New Activity.
             {
                 // Fresh instance: start empty and flagged as reloading so the first layout pass
                 // shows the loading row.
@@ -341,11 +341,11 @@ namespace MELBETRA.DROID
                     }
                     else if (isReloading)
                     {
-                        return 1; /// Loading bar.
+                        return 1; // Loading bar.
                     }
                     else
                     {
-                        return 1; /// No Results
+                        return 1; // No Results
                     }
                 }
             }
