@@ -592,7 +592,7 @@ namespace MELBETRA.DROID
 
 					// The first-page spinner fills the space below the toolbars so it looks like a
 					// full-screen loader. Later spinners wrap content.
-					if (agreementList.Items.Count == 0 & loading)
+					if (agreementList.Items.Count == 0 && loading)
 					{
 						customLoadingHolder.ItemView.SetBackgroundColor(new Color(ContextCompat.GetColor(_fragment.Activity, Resource.Color.ENT_BackgroundColor)));
 

@@ -41,7 +41,7 @@ namespace MELBETRA.DROID
             _toolBar = FindViewById<Toolbar>(Resource.Id.toolBarCustomer_DealershipLocator);
 
             // The up button is only enabled when the layout actually contains the toolbar.
-            if (_toolBar is object)
+            if (_toolBar != null)
             {
                 SetSupportActionBar(_toolBar);
 
