@@ -33,7 +33,7 @@ namespace MELBETRA.DROID
         /// <summary>
         /// This is the request code for the barcode scan, matched again in OnActivityResult.
         /// </summary>
-        const int VISION_BARCODE_CAPTURE_RESULT_CODE = 0;
+        const int VISION_BARCODE_CAPTURE_REQUEST_CODE = 0;
         const string VISION_BARCODE_CAPTURE_RESULT_TAG = "SCANNED_BARCODE";
         #endregion
 
@@ -504,7 +504,7 @@ namespace MELBETRA.DROID
 
         public override void OnActivityResult(int requestCode, Android.App.Result resultCode, Intent data)
         {
-            if (requestCode == VISION_BARCODE_CAPTURE_RESULT_CODE)
+            if (requestCode == VISION_BARCODE_CAPTURE_REQUEST_CODE)
             {
                 if (resultCode == Result.Ok)
                 {
@@ -570,7 +570,7 @@ namespace MELBETRA.DROID
                         intent.PutExtra("AutoFocus", true);
                         intent.PutExtra("UseFlash", false);
 
-                        StartActivityForResult(intent, VISION_BARCODE_CAPTURE_RESULT_CODE);
+                        StartActivityForResult(intent, VISION_BARCODE_CAPTURE_REQUEST_CODE);
                         break;
                     }
                 // Every item other than the barcode action, including the home/up button, is

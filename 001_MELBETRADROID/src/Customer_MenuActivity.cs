@@ -23,7 +23,7 @@ namespace MELBETRA.DROID
 		private Customer_PPMDetailsFragment _detailsFragment;
 
 		const string FRAGMENT_TAG = "PPM_DETAILS_FRAGMENT";
-		private const int PPMCARD_REGISTRATION_RESULT_CODE = 0;
+		private const int PPMCARD_REGISTRATION_REQUEST_CODE = 0;
 		private const string SRPCARDNUMBER_TAG = "SRPCARDNUMBER_RESULT";
 
 		protected override void OnCreate(Bundle savedInstanceState)
@@ -51,7 +51,7 @@ namespace MELBETRA.DROID
 				case Resource.Id.customerMenu_maintenanceCard:
 					// Started for a result, as the details fragment does, so the card number comes
 					// back to OnActivityResult.
-					StartActivityForResult(GetAgreementIntent(typeof(Customer_PPMCard_RegistrationActivity)), PPMCARD_REGISTRATION_RESULT_CODE);
+					StartActivityForResult(GetAgreementIntent(typeof(Customer_PPMCard_RegistrationActivity)), PPMCARD_REGISTRATION_REQUEST_CODE);
 					break;
 				case Resource.Id.customerMenu_dealership:
 					StartActivity(GetAgreementIntent(typeof(Customer_DealershipLocationActivity)));
@@ -77,7 +77,7 @@ namespace MELBETRA.DROID
 		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 		{
 			base.OnActivityResult(requestCode, resultCode, data);
-			if (requestCode == PPMCARD_REGISTRATION_RESULT_CODE && resultCode == Result.Ok && data != null)
+			if (requestCode == PPMCARD_REGISTRATION_REQUEST_CODE && resultCode == Result.Ok && data != null)
 			{
 				Agreement agreement = _detailsFragment.Agreement;
 				agreement.Contract.SRPCardNumber = data.GetStringExtra(SRPCARDNUMBER_TAG);

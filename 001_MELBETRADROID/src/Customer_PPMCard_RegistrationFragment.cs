@@ -47,7 +47,7 @@ namespace MELBETRA.DROID
         private const string ISSUER_ID = "3166609323253643082";
         private const string LOYALTY_CLASS_ID = "01_PPMCARDCLASS";
 
-        private const int VISION_BARCODE_CAPTURE_RESULT_CODE = 0;
+        private const int VISION_BARCODE_CAPTURE_REQUEST_CODE = 0;
         private const string VISION_BARCODE_CAPTURE_RESULT_TAG = "SCANNED_BARCODE";
 
         private const int PERMISSION_CALL_PHONE_REQUEST_CODE = 1;
@@ -77,7 +77,7 @@ namespace MELBETRA.DROID
         public override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            if (requestCode == VISION_BARCODE_CAPTURE_RESULT_CODE)
+            if (requestCode == VISION_BARCODE_CAPTURE_REQUEST_CODE)
             {
                 if (resultCode == Result.Ok)
                 {
@@ -557,7 +557,7 @@ namespace MELBETRA.DROID
                 intent.PutExtra(Vision_BarcodeCaptureActivity.UseFlash, false);
 
                 // The scan result comes back in OnActivityResult under this request code.
-                _fragment.StartActivityForResult(intent, VISION_BARCODE_CAPTURE_RESULT_CODE);
+                _fragment.StartActivityForResult(intent, VISION_BARCODE_CAPTURE_REQUEST_CODE);
             }
 
             private void EnterCardNumberButton_Click(object sender, EventArgs e)

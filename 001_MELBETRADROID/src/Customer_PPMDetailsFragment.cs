@@ -36,7 +36,7 @@ namespace MELBETRA.DROID
 
 		private bool _isReloadingData;
 
-		private const int PPMCARD_REGISTRATION_RESULT_CODE = 0;
+		private const int PPMCARD_REGISTRATION_REQUEST_CODE = 0;
 		private const string AGREEMENT_XML_KEY = "AGREEMENT_XML";
 		
 		/// <summary>
@@ -184,7 +184,7 @@ namespace MELBETRA.DROID
 							intent.SetClass(this.Activity, typeof(Customer_PPMCard_RegistrationActivity));
 							// Started from the host activity, so the result comes back to the
 							// activity's OnActivityResult rather than to this fragment's.
-							Activity.StartActivityForResult(intent, PPMCARD_REGISTRATION_RESULT_CODE);
+							Activity.StartActivityForResult(intent, PPMCARD_REGISTRATION_REQUEST_CODE);
 							dialog.Dismiss();
 						};
 
